@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+using MLEM.Misc;
+using TinyLife.Uis;
+using TinyLife.Utilities;
+
+namespace TinyLife;
+
+public class DesktopPlatform : MlemPlatform.DesktopGl<TextInputEventArgs>
+{
+    public DesktopPlatform(Action<GameWindow, EventHandler<TextInputEventArgs>> addListener) : base(addListener)
+    {
+    }
+
+    /// <summary>
+    /// Every SDK is asked at once and all are awaited. Non-null answers are joined in SDK order; if
+    /// none returns text, the result is null.
+    /// </summary>
+    public override async Task<string?> OpenOnScreenKeyboard(string title, string description, string defaultText, bool usePasswordMode)
+    {
+        var keyboards = GameImpl.Instance.Sdks.Select(s => s.OpenOnScreenKeyboard(title, description, defaultText, usePasswordMode));
+        var resultTasks = await Task.WhenAll(keyboards);
+        var result = resultTasks.Where(s => s != null).ToArray();
+        return result.Length > 0 ? string.Concat(result) : null;
+    }
+
+    public override void OpenLinkOrFile(string link)
+    {
+        try
+        {
+            // The first SDK that reports handling the link ends the search; only when none does is
+            // the base platform used.
+            foreach (var sdk in GameImpl.Instance.Sdks)
+                if (sdk.OpenLinkOrFile(link))
+                    return;
+
+            base.OpenLinkOrFile(link);
+        }
+        catch (Exception e)
+        {
+            ProgramConfig.Logger.Error($"Failed to start process for {link}", e);
+            Menus.DisplayErrorInfo(Localization.Get(LnCategory.Ui, "ProcessStartErrorInfo", link), ProgramConfig.DirectorySink.CurrentFile, "ProcessStartError");
+        }
+    }
+}
