@@ -6,7 +6,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using TinyLife.Emotions;
-using TinyLife.Events;
 using TinyLife.Goals;
 using TinyLife.Objects;
 using TinyLife.Skills;

@@ -30,7 +30,7 @@ public partial class ActionType : IEmotionSource
 	/// static action fields; C# runs static field initializers in the order they appear in the
 	/// file, and if this came later it would still be null when the first registration runs.
 	/// </summary>
-	public static readonly Dictionary<string, ActionType> PrivateTypes = new();
+	private static readonly Dictionary<string, ActionType> PrivateTypes = new();
 	/// <summary>
 	/// Read-only view over PrivateTypes rather than a copy, so any type registered later shows up
 	/// here too. Outside code can look types up but cannot add to or remove from the catalogue

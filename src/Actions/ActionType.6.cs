@@ -15,133 +15,6 @@ namespace TinyLife.Actions
 {
     public partial class ActionType : IEmotionSource
     {
-        // Fridge
-        public static readonly ActionType UseFridge = Register(new TypeSettings("UseFridge", ObjectCategory.Fridge)
-        {
-            BasePriority = p => p.HasPersonality(PersonalityType.Lazy) ? 100 : 500,
-            Texture = TextureHandler.UiTexture[new Point(0, 5)],
-            CanExecute = (i, a) => ActionType.IsEmptyHanded(i, a),
-            ArgumentOptionsRetriever = (i, _) => ActionArgument.StoredFurniture(i.GetActionObject<Fridge>()?.Items),
-        });
-
-        public static readonly ActionType FindLeftoversInFridge = Register(new TypeSettings("FindLeftoversInFridge", ObjectCategory.Fridge, typeof(GetLeftoversAction))
-        {
-            BasePriority = p => p.HasPersonality(PersonalityType.Lazy) ? 100 : 500,
-            Texture = TextureHandler.UiTexture[new Point(1, 7)],
-            CanExecute = (i, a) =>
-            {
-                // The fridge is looked up with true, and when no valid leftovers exist the action
-                // shows a "NoLeftovers" reason instead of being hidden.
-                if (!GetLeftoversAction.GetValidLeftovers(i.GetActionObject<Fridge>(true), i.Person).Any())
-                {
-                    return new CanExecuteResult("NoLeftovers", CanExecuteResult.ResultType.Invalid);
-                }
-
-                return ActionType.IsEmptyHanded(i, a);
-            },
-        });
-
-        public static readonly ActionType PlaceGlassInBoilerRoom = Register(new TypeSettings("PlaceGlassInBoilerRoom", ObjectCategory.Boiler, typeof(GlassPlacementAction))
-        {
-            BasePriority = p => p.Age > AgeGroup.Child ? 25 : 50,
-            Texture = TextureHandler.UiTexture[new Point(1, 6)],
-            CanExecute = (i, a) => { if ((!(i.Person.GetHeldObject<Furniture>(true)?.Type == FurnitureType.EmptyGlass && i.Person.CurrentRoom == null)))
-                        { return CanExecuteResult.Hidden; }
-                    return CanExecuteResult.Valid; },
-        });
-
-        public static readonly ActionType BringChildToFamilyFun = Register(new TypeSettings("BringChildToFamilyFun", ObjectCategory.FamilyFun, typeof(FamilyFunAction))
-        {
-            BasePriority = p => p.HasPersonality(PersonalityType.Lazy) ? 0 : 50,
-            Texture = TextureHandler.UiTexture[new Point(5, 2)],
-            GetDisplayName = (s, i) => string.Format(s, i?.Lot?.Name ?? Localization.Get(LnCategory.Ui, "Lot")),
-        });
-
-        public static readonly ActionType TakePill = Register(new TypeSettings("TakePill", ObjectCategory.MedicineCabinet, typeof(TakePillAction))
-        {
-            BasePriority = p => 100f,
-            Texture = TextureHandler.UiTexture[new Point(1, 6)],
-            CanExecute = (i, a) => i.Person.Money < 20f ? CanExecuteResult.NotEnoughMoney : ActionType.IsEmptyHanded(i, a),
-            GetDisplayName = (s, a) => $"{s} ({20:C})",
-        });
-
-        public static readonly ActionType CheckRelationship = Register(new TypeSettings("CheckRelationship", ObjectCategory.SpecialActions, typeof(CheckRelationshipAction))
-        {
-            BasePriority = p => 20f,
-            CanExecute = (i, a) =>
-            {
-                Relationship? relationship = ActionType.Relationship(i, false);
-                // Relationship lookup may return null, so the null test has to come first or
-                // Partner would be dereferenced on a missing relationship.
-                if ((relationship == null) || (relationship.Partner.Age < AgeGroup.Adult) || ((relationship.Genealogy == GenealogyRelationship.None) && (relationship.FriendPercentage < 0.25f)))
-                {
-                    return CanExecuteResult.Hidden;
-                }
-                // Only reached for an adult partner who is family or at least 25% friends; a
-                // farther partner gets a visible "PersonTooFar" reason instead of being hidden.
-                return (Vector2.Distance(i.Person.Position, relationship.Partner.Position) <= 8f) ? CanExecuteResult.Valid : new CanExecuteResult("PersonTooFar", CanExecuteResult.ResultType.Invalid);
-            },
-            Texture = TextureHandler.UiTexture[new Point(0, 4)],
-        });
-
-        public static readonly ActionType IncreaseAge = Register(new TypeSettings("IncreaseAge", ObjectCategory.SpecialActions, typeof(IncreaseAgeAction))
-        {
-            BasePriority = p => 500f,
-            CanExecute = (i, a) => i.Person.IsInLabor ? CanExecuteResult.Valid : CanExecuteResult.Hidden,
-            Texture = TextureHandler.UiTexture[new Point(3, 6)],
-        });
-
-        // Woodwork
-        public static readonly ActionType WoodworkNutcracker = Register(new TypeSettings("WoodworkNutcracker", ObjectCategory.Woodworking, typeof(StartWoodworkAction))
-        {
-            BasePriority = p => ActionType.GetSkillPriorityMod(p, SkillType.Woodworking) * 100,
-            Texture = TextureHandler.UiTexture[new Point(1, 6)],
-            ArgumentOptionsRetriever = (i, _) =>
-            {
-                // While an unfinished piece exists there is nothing to choose, so no recipe
-                // options are offered and the action continues the existing work.
-                if (i.GetInvolvedObject<UnfinishedWoodwork>(null, true, true, null) is not null) return null;
-
-                return WoodworkingRecipe.GetVarieties(i);
-            },
-            CanExecute = (i, a) =>
-            {
-                if (i.Person.HasEmotionModifier(EmotionModifier.WoodworkingSplinter))
-                    return new CanExecuteResult("BlockedBySplinter", CanExecuteResult.ResultType.Invalid);
-
-                // An unfinished piece belonging to someone else shows as not yours; one not
-                // sitting on a woodworking table is hidden entirely.
-                UnfinishedWoodwork? uw = i.GetInvolvedObject<UnfinishedWoodwork>(null, true, true, null);
-                if (uw is not null)
-                {
-                    if (uw.Creator != i.Person)
-                        return CanExecuteResult.NotYours;
-                    else if (uw.ParentFurniture?.Type != FurnitureType.WoodworkingTable)
-                        return CanExecuteResult.Hidden;
-                }
-
-                // Both checks run, so a sad or uncomfortable person and a pregnant one are refused
-                // by the same rule.
-                return TinyLife.Utilities.Extensions.BothValid(ActionType.IsNotEmotional(i, new[] { EmotionType.Uncomfortable, EmotionType.Sad }), ActionType.IsNotPregnant(i, a));
-            },
-        });
-
-        public static readonly ActionType WoodworkCandlestick = Register(new TypeSettings("WoodworkCandlestick", ObjectCategory.Woodworking, typeof(StartWoodworkAction))
-        {
-            BasePriority = p => p.HasPersonality(PersonalityType.Lazy) ? 0 : 100,
-            Texture = TextureHandler.UiTexture[new Point(1, 6)],
-            ArgumentOptionsRetriever = WoodworkNutcracker.ArgumentOptionsRetriever,
-            CanExecute = WoodworkNutcracker.CanExecute,
-        });
-
-        public static readonly ActionType WoodworkBirdHouse = Register(new TypeSettings("WoodworkBirdHouse", ObjectCategory.Woodworking, typeof(StartWoodworkAction))
-        {
-            BasePriority = p => p.HasPersonality(PersonalityType.Lazy) ? 0 : 80,
-            Texture = TextureHandler.UiTexture[new Point(1, 6)],
-            ArgumentOptionsRetriever = WoodworkNutcracker.ArgumentOptionsRetriever,
-            CanExecute = WoodworkNutcracker.CanExecute,
-        });
-
         private static CanExecuteResult CanEmptyTrashCan(ActionInfo i, bool a)
         {
             // A null trash can or an empty one both make the comparison false, so the action is
@@ -368,7 +241,7 @@ namespace TinyLife.Actions
 
         private static CanExecuteResult CanTakePregnancyTest(ActionInfo i, bool a)
         {
-            double? hoursSince = i.Person.GetTimeSinceMemory<Memory>(MemoryType.MayBePregnant, null)?.TotalHours;
+            double? hoursSince = i.Person.GetTimeSinceMemory<Memory>(MemoryType.MayBePregnant, (Func<Memory, bool>)null)?.TotalHours;
             double halfPregnancy = TinyLife.Utilities.Extensions.GetPregnancyHours(i.Person.LifeSpan) / 2;
             // A missing memory gives a null hour count, which fails the comparison and hides the
             // test; it is also hidden once the pregnancy is known or half a pregnancy has passed.
@@ -464,7 +337,7 @@ namespace TinyLife.Actions
             return ActionType.Relationship(i, false) != null ? CanExecuteResult.Valid : CanExecuteResult.Hidden;
         }
 
-        private static void GaugeRelationship(Action a, Person p)
+        private static void OnGaugeRelationshipSucceeded(Action a, Person p)
         {
             // With no relationship the result falls back to acquaintances, so the positive branch
             // runs; relationship types not listed produce no notification or emotion.

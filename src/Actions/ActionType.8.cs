@@ -6,18 +6,14 @@ using MLEM.Data.Json;
 using MLEM.Misc;
 using Newtonsoft.Json;
 using TinyLife.Emotions;
-using TinyLife.FurnitureActions;
 using TinyLife.Goals;
-using TinyLife.Needs;
 using TinyLife.Objects;
-using TinyLife.Objects.Interactables;
 using TinyLife.Skills;
 using TinyLife.Uis;
 using TinyLife.Utilities;
 
 namespace TinyLife.Actions;
 
-[JsonConverter(typeof(StaticJsonConverter<ActionType>), typeof(ActionType), nameof(PrivateTypes))]
 public partial class ActionType : IEmotionSource {
 
 	private static ActionType CreateExplainAction(string topic) {
@@ -159,7 +155,7 @@ public partial class ActionType : IEmotionSource {
 		return CanExecuteResult.Valid;
 	}
 
-	private static void StartDating(Action action, Person partner) {
+	private static void OnStartedDating(Action action, Person partner) {
 		Action.InvokeForBoth(action.Person, partner, (first, second) => {
 			first.GetRelationship(second, true).Dating = true;
 			first.AddEmotion(EmotionModifier.StartedDating, 6, TimeSpan.FromDays(2), action.Type, false);
@@ -238,7 +234,7 @@ public partial class ActionType : IEmotionSource {
 		return AreDating(i, automatic);
 	}
 
-	private static void BreakUp(Action action, Person partner) {
+	private static void OnBrokeUp(Action action, Person partner) {
 		action.Person.GetRelationship(partner, true).Dating = false;
 		partner.GetRelationship(action.Person, true).Dating = false;
 		partner.AddEmotion(EmotionModifier.BrokenUpWith, 9, TimeSpan.FromDays(2), action.Type, false);
@@ -265,7 +261,7 @@ public partial class ActionType : IEmotionSource {
 		return CanBeSexual(i, automatic).BothValid(() => relationship.TryingForBaby ? CanExecuteResult.Valid : HasSpaceInHousehold(i, automatic));
 	}
 
-	private static void ToggleTryingForBaby(Action action, Person partner) {
+	private static void OnToggledTryingForBaby(Action action, Person partner) {
 		Relationship relationship = action.Person.GetRelationship(partner, true);
 		// Both directions of the relationship get the same flipped value in one assignment, so the
 		// pair never disagrees about trying for a baby; the flip is read from the acting person's

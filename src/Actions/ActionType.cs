@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using MLEM.Extensions;
-using TinyLife.Buildings;
 using TinyLife.Emotions;
 using TinyLife.Objects;
 using TinyLife.Skills;
@@ -25,75 +24,8 @@ namespace TinyLife.Actions;
 [JsonConverter(typeof(StaticJsonConverter<ActionType>), typeof(ActionType), nameof(PrivateTypes))]
 public partial class ActionType : IEmotionSource {
 
-    // Private dictionary storing all action types that are constructed by the base game or any mods
-    private static readonly Dictionary<string, ActionType> PrivateTypes = new();
-
-    // Public available action types
-    public static readonly ReadOnlyDictionary<string, ActionType> Types = new(PrivateTypes);
-
     // Action type settings 
     public readonly TypeSettings Settings;
-
-    // All action types from the base game
-    public static readonly ActionType DebugTeleport, DebugDie, DebugAddToHousehold, DebugToggleBroken, DebugToggleDirty,
-        PassOut, PeeSelf, Starve, BeAwayFromLotEmployment, VisitLotEmploymentLocation, DeliverMail, DeliverNewspaper,
-        Die, CollectTrash, VisitorGoHome, GetFoodSomewhereElse, LotEmploymentIdle, PrepareOrder, WaitForOrder,
-        GetFoodFromDisplayCase, AgeUp, CelebrateBirthday
-        , WaitForInviteIn, HelpWithTraining, GoHere, Sit, SitToilet, Sleep, TakeShower
-        , GetIngredientsSingle, GetIngredientsFamily, GetBakingIngredients, PutDown, PrepareFood, CookFood, BakeFood, PickUp, Eat, GrabServing, CallToMeal
-        , PlaySingleplayerGames, PlayOnlineGames, PlayOnlineGamesWith, WatchWalkthroughs, JoinEasyTournament, JoinAdvancedTournament
-        , Chat, ChatWith
-        , CleanDish, ChangeOutfit, EditOutfits, GoHome, VisitLot, Paint, Sell
-        , PracticeSpeech, Read, StudyBook, PutAway
-        , PracticeJokes, Work, GetJob, GetJobFromNewspaper, TakeVacationDay, TakeParentalLeave, QuitJob
-        , MopPuddle, PracticeProgramming
-        , PublishApp, HackSomeone, ResearchProgrammingPatterns
-        , Repair, PayBills, PracticeWriting, SelfPublishBook, HaveBookPublished, LockDoor, AdmireLgbtFlag, GetWater
-        , WashHands, ToggleLight, ToggleAllLights, GrillFood, ThrowAway, Scrap, CleanEverything, Clean, Light
-        , DoHomework, PlayWithToy, CookChildFood
-        , PlayInSandbox, ShufflePuzzle, Puzzle, Store, GetFurnitureMail
-        , ReadNewspaper, ReadJokes, BrewCoffee, MakeTea, TinkerWith, AdmireFood
-        , AddALittleSomething, RunAround, Rummage, AddCandle, BlowOutCandles, PutInFridge, TakeFromFridge, CleanOutFridge
-        , GetLeftovers, AdoptChild, ResearchBusinessPlans, PracticeSalesPitch, ReadSkillBook, ToggleNewspapers,
-        TakeOutTrash
-        , PlayOnJungleGym, ColorColoringBook, CollectSunlight, GoJogging, MoveHere, ChatOnPhone, ChatOnPhoneWith,
-        SetPhoneColor, GetJobPhone, QuitJobPhone, TakeVacationDayPhone, InviteOver, TravelToMap
-        , PsychSelfUp, ReadBabyBook, Potty, UseDiaper, FollowAdult, HaveBaby, HaveAbortion, TakePregnancyTest
-        , TakeOutOfCrib, SleepInCrib
-        , MakeDrinks, MixProteinShake, Woodworking, ShakeTree, RunOnTreadmill, LiftWeights
-        , ConfideIn, ComplainAboutLife, TalkAboutFeelings, ShareIdeas, GaugeRelationship, AskToLeave, CallOver, ThisIsInappropriate, WakeUp
-        , AskAboutPersonality, AskAboutJob, AskToTaste, OrderCoffee, OrderTea, OrderCafeFood, AskAboutNonfictionBooks, AskAboutFictionBooks
-        , PickUpPerson, PutDownPerson
-        , AskToCook, InviteIn, BribeForFriendship
-        , InspectBaby, AnnouncePregnancy
-        , OrderDrinks, Talk, AskAboutDay, TellEngagingStory, TellStory, TalkAboutWork, TalkAboutNeighborhood, TalkAboutOutdoors
-        , TalkAboutFood, DiscussWorkoutRegimen, CompareMuscleSize, GushAboutPartner, AskAboutGamingRig, AskAboutComputerSpecs
-        , BoastAboutPagesWritten, PoseMathPuzzle, ExpressFearOfCrowds, TalkAboutNaps, TalkAboutWatchingTv, InviteToHousehold, AskToTellStory
-        , ComplainAboutAdults, ComplainAboutParent, TalkAboutCartoons, TalkAboutSchool, TalkAboutFavoriteToys, AskAboutFamilyWellbeing,
-        TalkAboutFamily, DebatePineappleOnPizza, DiscussFineDining, TalkAboutSpicyFood, AskMedicalHistory, TalkAboutNatureWalks,
-        CriticizeDeforestation, DiscussNpP, BragAboutComputer, DiscussHomeAutomation, AskIfSingle, SuggestThriftstores,
-        EnthuseAboutCoupons, TalkAboutBestSpots, TalkAboutBestToy, TeachLifeLesson, HowYouveGrown, ComparePhysicalFeatures,
-        AskAboutCareerDreams, AskAboutParenting
-        , ExpressPregnancyConcerns
-    // Jokes
-        , TellJoke, TellFunnyStory, TellRidiculousStory, TellComplexJoke, PlayTrick, JokeAboutWork, JokeAboutOwnUnemployment, JokeAboutTreadmillAccidents, JokeAboutWritingStyle
-        , JokeAboutAromance, JokeAboutAsexuality, TellDadJoke, JokeAboutFamilyGatherings, JokeAboutTrees,
-        JokeAboutSmartHome, JokeAboutOverspending, TalkAboutFunnyCityName
-    // Insults
-        , Insult, ImplyMotherIsCamel, MakeFunOfUnemployment, MakeFunOfLaziness, MakeFunOfIntroversion, MakeFunOfNiceness,
-        ComplainAboutRelationship, MakeFunOfPoorFitness, MakeFunOfFriends, MakeFunOfBeingNerd, MakeFunOfBeingBadAtSchool, ShooChild,
-        MakeFunOfBeingOutdoorsy, ImplyHomeSmarter, ArgueAboutToyOwnership
-    // Flirting
-        , Flirt, ComplimentLooks, MakeRisqueRemark, BeEnticing, CasualCompliment, ReciteLovePoem, DeepCompliment, FlirtyJoke
-        , StartDating, FoolAround, Kiss, AdmitToBeingRomanticWithSomeoneElse, BreakUp
-    // Baby
-        , ToggleTryingForBaby, Babble, CryAt, AskWhy, AskHow, TalkAboutPlaying, YoureSoTall
-        , AskToTakeOutOfCrib, AskFood;
-
-    // Action types from the base game that are made up of multiple variants
-    public static readonly ActionType[] ModGame, CreateApp, WatchTv, WriteBook, ToggleVisitors, HomeworkHelp, ExplainActivities,
-        TellJokeAboutSomething, MakeFunOfFoodIntolerance, ChastiseForFoodBeliefs, HelpBabyBook, HelpPotty, ChangeDiaper, CleanUpBaby,
-        BatheBaby, PutInCrib;
 
     // Returns the string representation of the action type as source, as displayed in the UI for example
     public string SourceString => Localization.Get(LnCategory.Ui, "ActionSource", this.GetDisplayName(null, false));
@@ -401,7 +333,7 @@ public partial class ActionType : IEmotionSource {
     /// mean or angry rule applies.
     /// </summary>
     public static CanExecuteResult IsDislikedOrMean(ActionInfo info, bool automatic) {
-        if (!automatic || info.Person.HasPersonality(PersonalityType.Mean) || (info.Person.Age >= LifeStage.Kid && info.Person.Emotion == EmotionType.Angry)) {
+        if (!automatic || info.Person.HasPersonality(PersonalityType.Mean) || (info.Person.Age >= AgeGroup.Child && info.Person.Emotion == EmotionType.Angry)) {
             return CanExecuteResult.Valid;
         }
 
@@ -424,7 +356,7 @@ public partial class ActionType : IEmotionSource {
 
         Relationship? rel = info.Person.GetRelationship(person, false);
         // Any family link, through genealogy, rules out romance.
-        if (rel is not null && rel.Genealogy != Relationship.FamilyType.None) {
+        if (rel is not null && rel.Genealogy != GenealogyType.Unrelated) {
             return CanExecuteResult.Hidden;
         }
 
