@@ -196,7 +196,7 @@ public class RuntimeTexturePacker : IDisposable {
         public readonly int Padding = padding;
         public readonly bool PadWithPixels = padWithPixels;
         public readonly bool IgnoreTransparent = ignoreTransparent;
-        public Point Size => region.Area.Size + new Point(2 * padding);
+        public Point Size => this.Region.Area.Size + new Point(2 * this.Padding);
         public Point Position;
 
     }

@@ -16,10 +16,10 @@ public readonly struct GenericInput : IEquatable<GenericInput> {
     /// <summary>Creates an input from a <see cref="Keys"/>, <see cref="MLEM.Input.MouseButton"/> or <see cref="Buttons"/> value.</summary>
     public GenericInput(Enum value) {
         this.Type = value switch {
-            Keys => InputType.Keyboard,
-            MouseButton => InputType.Mouse,
-            Buttons => InputType.Gamepad,
-            null => InputType.None,
+            Keys _ => InputType.Keyboard,
+            MLEM.Input.MouseButton _ => InputType.Mouse,
+            Buttons _ => InputType.Gamepad,
+            _ when value is null => InputType.None,
             _ => throw new ArgumentException($"{value.GetType()} is not a keyboard, mouse or gamepad input", nameof(value))
         };
         this.value = value == null ? 0 : Convert.ToInt32(value);
