@@ -52,7 +52,8 @@ public class DataTextureAtlas {
             var v = parts.Skip(1).Select(int.Parse).ToArray();
             var area = new Rectangle(texture.Area.X + v[0], texture.Area.Y + v[1], v[2], v[3]);
             atlas.regions[parts[0]] = new TextureRegion(texture.Texture, area) {
-                Pivot = v.Length > 4 ? new Vector2(v[4] / (float) v[2], v[5] / (float) v[3]) : Vector2.Zero
+                Name = parts[0],
+                PivotPixels = v.Length > 4 ? new Vector2(v[4], v[5]) : Vector2.Zero
             };
         }
         return atlas;

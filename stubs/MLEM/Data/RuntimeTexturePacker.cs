@@ -175,7 +175,7 @@ public class RuntimeTexturePacker : IDisposable {
                 source.Dispose();
         }
         foreach (var r in done) {
-            var inPacked = placedSet.Contains(r) ? new TextureRegion(texture, new Rectangle(r.Position + new Point(r.Padding), r.Region.Area.Size)) {Pivot = r.Region.Pivot} : null;
+            var inPacked = placedSet.Contains(r) ? new TextureRegion(texture, new Rectangle(r.Position + new Point(r.Padding), r.Region.Area.Size)) {Pivot = r.Region.Pivot, Name = r.Region.Name} : null;
             r.Result(inPacked);
         }
     }
