@@ -214,12 +214,6 @@ public class UiControls {
 
     private bool TryConsume(Keys key) => this.Input.TryConsumePressed(key);
 
-    private bool ConsumeIfPressed(Keybind keybind) {
-        if (!keybind.IsPressed(this.Input))
-            return false;
-        foreach (var combination in keybind.GetCombinations())
-            this.Input.TryConsumePressed(combination.Key);
-        return true;
-    }
+    private bool ConsumeIfPressed(Keybind keybind) => keybind.TryConsumePressed(this.Input);
 
 }

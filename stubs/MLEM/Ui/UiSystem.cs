@@ -178,19 +178,15 @@ public class UiSystem {
 
     // ---- sprite batch state (SpriteBatchContext comes from MLEM.Graphics) ----
 
-    internal static SpriteBatchContext CreateContext() {
-        return new SpriteBatchContext(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.Identity);
-    }
+    internal static SpriteBatchContext CreateContext() => new(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp);
 
-    internal static Matrix GetTransform(SpriteBatchContext context) => context.TransformMatrix;
+    internal static Matrix GetTransform(SpriteBatchContext context) => context.TransformMatrix == default ? Matrix.Identity : context.TransformMatrix;
 
     internal static SpriteBatchContext WithTransform(SpriteBatchContext context, Matrix transform) {
         context.TransformMatrix = transform;
         return context;
     }
 
-    internal static void Begin(SpriteBatch batch, SpriteBatchContext context) {
-        batch.Begin(context.SortMode, context.BlendState, context.SamplerState, context.DepthStencilState, context.RasterizerState, context.Effect, context.TransformMatrix);
-    }
+    internal static void Begin(SpriteBatch batch, SpriteBatchContext context) => context.Begin(batch);
 
 }

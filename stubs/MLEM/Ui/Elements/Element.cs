@@ -134,7 +134,7 @@ public abstract class Element : GenericDataHolder {
     public RectangleF Area => ElementHelper.Offset(this.UnscrolledArea, this.ScrollOffset);
     public RectangleF DisplayArea => ElementHelper.Shrink(this.Area, this.Padding, this.Scale);
     /// <summary>The area children are laid out in: the unscrolled area without Padding and ChildPadding.</summary>
-    public RectangleF ChildPaddedArea => ElementHelper.Shrink(ElementHelper.Shrink(this.UnscrolledArea, this.Padding, this.Scale), this.ChildPadding, this.Scale);
+    public virtual RectangleF ChildPaddedArea => ElementHelper.Shrink(ElementHelper.Shrink(this.UnscrolledArea, this.Padding, this.Scale), this.ChildPadding, this.Scale);
     public bool AreaDirty => this.areaDirty;
 
     // ---- children ----
