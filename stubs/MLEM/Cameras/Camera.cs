@@ -16,7 +16,7 @@ public class Camera
 
     private readonly GraphicsDevice graphicsDevice;
     private float scale = 1;
-    private float minScale;
+    private float minScale = float.Epsilon;
     private float maxScale = float.MaxValue;
 
     /// <summary>The world position at the top left of the screen.</summary>
