@@ -1,4 +1,6 @@
 // Part of the replacement for the Coroutine library, written from the game's calls.
+using System.Runtime.ExceptionServices;
+
 namespace Coroutine;
 
 /// <summary>
@@ -40,8 +42,8 @@ public static class CoroutineHandler {
             }
         }
         // resume in the order they started waiting
-        for (var i = due.Count - 1; i >= 0; i--)
-            Resume(due[i]);
+        due.Reverse();
+        ResumeAll(due);
     }
 
     /// <summary>Resumes every coroutine that was waiting for this event when it was raised.</summary>
@@ -51,8 +53,20 @@ public static class CoroutineHandler {
             if (!EventWaiting.Remove(evt, out waiting))
                 return;
         }
-        foreach (var c in waiting)
-            Resume(c);
+        ResumeAll(waiting);
+    }
+
+    // Resumes each coroutine; one that throws doesn't stop the others, and the first exception is rethrown after.
+    private static void ResumeAll(List<ActiveCoroutine> coroutines) {
+        ExceptionDispatchInfo error = null;
+        foreach (var c in coroutines) {
+            try {
+                Resume(c);
+            } catch (Exception e) {
+                error ??= ExceptionDispatchInfo.Capture(e);
+            }
+        }
+        error?.Throw();
     }
 
     private static void Resume(ActiveCoroutine coroutine) {
