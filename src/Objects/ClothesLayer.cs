@@ -57,3 +57,17 @@ public enum ClothesLayer
     /// </summary>
     Shoes = 1 << 11
 }
+
+/// <summary>
+/// Combinations of <see cref="ClothesLayer"/> flags. They are not enum members, so <see cref="Clothes.Layers"/> lists only the real layers.
+/// </summary>
+public static class ClothesLayerCombinations
+{
+    extension(ClothesLayer)
+    {
+        /// <summary>
+        /// No layer.
+        /// </summary>
+        public static ClothesLayer None => 0;
+    }
+}

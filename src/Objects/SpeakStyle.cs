@@ -87,3 +87,17 @@ public enum SpeakStyle
 	/// </summary>
 	Thinking = 131072
 }
+
+/// <summary>
+/// Combinations of <see cref="SpeakStyle"/> flags. They are not enum members, so <see cref="Person.SpeakStyles"/> lists only the real styles.
+/// </summary>
+public static class SpeakStyleCombinations
+{
+    extension(SpeakStyle)
+    {
+        /// <summary>
+        /// No speak style.
+        /// </summary>
+        public static SpeakStyle None => 0;
+    }
+}

@@ -25,3 +25,17 @@ public enum SkillCategory
     /// </summary>
     Physical = 1 << 3
 }
+
+/// <summary>
+/// Combinations of <see cref="SkillCategory"/> flags. They are not enum members, so <see cref="SkillType.AllCategories"/> lists only the real categories.
+/// </summary>
+public static class SkillCategoryCombinations
+{
+    extension(SkillCategory)
+    {
+        /// <summary>
+        /// Every skill category.
+        /// </summary>
+        public static SkillCategory All => SkillCategory.Creative | SkillCategory.Logical | SkillCategory.Social | SkillCategory.Physical;
+    }
+}

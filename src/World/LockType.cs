@@ -34,3 +34,17 @@ public enum LockType
 	/// </summary>
 	Others = 8,
 }
+
+/// <summary>
+/// Combinations of <see cref="LockType"/> flags. They are not enum members, so listing the lock types offers only the real ones.
+/// </summary>
+public static class LockTypeCombinations
+{
+	extension(LockType)
+	{
+		/// <summary>
+		/// Not locked for anyone.
+		/// </summary>
+		public static LockType None => 0;
+	}
+}

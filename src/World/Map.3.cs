@@ -62,7 +62,7 @@ namespace TinyLife.World
         /// <summary>Gets all valid exit points of this map</summary>
         public IEnumerable<(Point Point, Direction2 Direction)> GetExitPoints()
         {
-            foreach (var (edgePos, dir) in this.GetEdgeSlots())
+            foreach (var (edgePos, dir) in this.GetBorderPositions())
             {
                 if (this.IsRoad(edgePos))
                 {

@@ -134,6 +134,18 @@ namespace TinyLife.World
         }
 
         /// <summary>
+        /// Gets the rooms on the same floor that the given person can reach from this room by walking through an opening in one of its border walls
+        /// </summary>
+        public IEnumerable<Room> GetConnectedRooms(Person person)
+        {
+            return this.GetWalls(true)
+                .Where(kv => kv.Item1.Opening != null && kv.Item1.Opening.CanWalkThrough(this.Map, kv.Item1, person))
+                .Select(kv => this.Map.GetRoom(kv.Item1.Positions[1 - kv.Item2], this.Floor))
+                .Where(r => r != null && r != this)
+                .Distinct();
+        }
+
+        /// <summary>
         /// Gets references to all staircases in this specific room
         /// </summary>
         public IEnumerable<Stairs> GetStairs()
