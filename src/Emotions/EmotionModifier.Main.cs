@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using MLEM.Textures;
 using TinyLife.Actions;
 using TinyLife.Goals;
-using TinyLife.Localizations;
 using TinyLife.Objects;
 using TinyLife.Skills;
 using TinyLife.Utilities;
@@ -80,7 +79,7 @@ public partial class EmotionModifier {
 	public static readonly EmotionModifier PleasantInteraction = Register(new EmotionModifier(nameof(PleasantInteraction), TextureHandler.UiTexture[6, 13], EmotionType.Happy));
 	/// <summary>
 	/// Frisky modifiers are remapped by GetCausedEmotion for asexual persons and for those younger
-	/// than Youth.
+	/// than Adult.
 	/// </summary>
 	public static readonly EmotionModifier LovelyInteraction = Register(new EmotionModifier(nameof(LovelyInteraction), TextureHandler.UiTexture[7, 13], EmotionType.Frisky));
 	public static readonly EmotionModifier FailedRomance = Register(new EmotionModifier(nameof(FailedRomance), TextureHandler.UiTexture[8, 13], EmotionType.Embarrassed));
@@ -351,15 +350,15 @@ public partial class EmotionModifier {
 		// A missing memory is treated as zero elapsed time, so the amount is negative until two
 		// days have passed since the last logical skill use. For example, 3.5 days gives (int) 1.5
 		// = 1.
-		Register(new EmotionModifier("NoLogicalActivities", TextureHandler.UiTexture[4, 14], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Thinker, () => (p.GetTimeSinceMemory(MemoryType.UsedSkillCategory[SkillCategory.Logical]) ?? TimeSpan.Zero).TotalDays - 2)));
-		Register(new EmotionModifier("ExtrovertedUnderstimulated", TextureHandler.UiTexture[14, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Extroverted, () => (p.GetTimeSinceMemory(MemoryType.SocialAction) ?? TimeSpan.Zero).TotalDays - 1)));
+		Register(new EmotionModifier("NoLogicalActivities", TextureHandler.UiTexture[4, 14], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Thinker, () => (p.GetTimeSinceMemory<Memory>(MemoryType.UsedSkillCategory[SkillCategory.Logical]) ?? TimeSpan.Zero).TotalDays - 2)));
+		Register(new EmotionModifier("ExtrovertedUnderstimulated", TextureHandler.UiTexture[14, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Extroverted, () => (p.GetTimeSinceMemory<Memory>(MemoryType.SocialAction) ?? TimeSpan.Zero).TotalDays - 1)));
 
 		// Amount 1 while the ambitious person has no job at all, otherwise 0.
 		Register(new EmotionModifier("Jobless", TextureHandler.UiTexture[10, 13], EmotionType.Uneasy, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Ambitious, () => p.Jobs.Count > 0 ? 0 : 1)));
 		// The amount grows by one per day once more than 14 days have passed since the last
 		// promotion or raise.
-		Register(new EmotionModifier("NoPromotion", TextureHandler.UiTexture[10, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Ambitious, () => (p.GetTimeSinceMemory(MemoryType.PromotionOrRaise!) ?? TimeSpan.Zero).TotalDays - 14)));
-		Register(new EmotionModifier("NotEnoughCreative", TextureHandler.UiTexture[15, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Creative, () => (p.GetTimeSinceMemory(MemoryType.UsedSkillCategory[SkillCategory.Creative]) ?? TimeSpan.Zero).TotalDays - 2)));
+		Register(new EmotionModifier("NoPromotion", TextureHandler.UiTexture[10, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Ambitious, () => (p.GetTimeSinceMemory<Memory>(MemoryType.PromotionOrRaise!) ?? TimeSpan.Zero).TotalDays - 14)));
+		Register(new EmotionModifier("NotEnoughCreative", TextureHandler.UiTexture[15, 13], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Creative, () => (p.GetTimeSinceMemory<Memory>(MemoryType.UsedSkillCategory[SkillCategory.Creative]) ?? TimeSpan.Zero).TotalDays - 2)));
 
 		// Rating thresholds are inclusive: a room rating of 5 or more is pleasant, and -5 or less
 		// is ugly.
@@ -367,23 +366,23 @@ public partial class EmotionModifier {
 		Register(new EmotionModifier("UglySurroundings", TextureHandler.UiTexture[0, 13], EmotionType.Uncomfortable, p => p.Age >= AgeGroup.Child && p.CurrentRoomDecorativeRating <= -5 ? 6 : 0));
 		// Only applies to family-focused persons with at least one relative; the amount is the
 		// hours since the last family social memory minus 12, and no memory counts as 0 hours.
-		Register(new EmotionModifier("TooLongAwayFromFamily", TextureHandler.UiTexture[11, 15], EmotionType.Sad, p => p.HasPersonality(PersonalityType.FamilyFocused) && p.Relationships.Any(r => r.Genealogy != Genealogy.None) ? (PersonalityType.FamilyFocused, (int) (p.GetTimeSinceMemory(MemoryType.FamilySocial)?.TotalHours ?? 0) - 12) : (null, 0)));
+		Register(new EmotionModifier("TooLongAwayFromFamily", TextureHandler.UiTexture[11, 15], EmotionType.Sad, p => p.HasPersonality(PersonalityType.FamilyFocused) && p.Relationships.Any(r => r.Genealogy != GenealogyType.Unrelated) ? (PersonalityType.FamilyFocused, (int) (p.GetTimeSinceMemory<Memory>(MemoryType.FamilySocial)?.TotalHours ?? 0) - 12) : (null, 0)));
 		// A missing memory makes the comparison false, so no amount is produced without at least
 		// one family social memory.
-		Register(new EmotionModifier("WithFamily", TextureHandler.UiTexture[11, 15], EmotionType.Happy, p => EmotionModifier.IfHasPersonality(p, PersonalityType.FamilyFocused, () => p.GetTimeSinceMemory(MemoryType.FamilySocial) <= TimeSpan.FromHours(2) ? 4 : 0)));
+		Register(new EmotionModifier("WithFamily", TextureHandler.UiTexture[11, 15], EmotionType.Happy, p => EmotionModifier.IfHasPersonality(p, PersonalityType.FamilyFocused, () => p.GetTimeSinceMemory<Memory>(MemoryType.FamilySocial) <= TimeSpan.FromHours(2) ? 4 : 0)));
 		// The source is always HatesChildren, but the amount is 0 for persons without that
 		// personality. Only persons wearing clothes and aged Child or younger count.
-		Register(new EmotionModifier("HasToBeAroundChildren", TextureHandler.UiTexture[12, 10], EmotionType.Angry, p => (PersonalityType.HatesChildren, p.HasPersonality(PersonalityType.HatesChildren) && EmotionModifier.IsObjectAround<Person>(p, 8, o => o.WornLayers != WornLayers.None && o.Age <= AgeGroup.Child) ? 4 : 0)));
+		Register(new EmotionModifier("HasToBeAroundChildren", TextureHandler.UiTexture[12, 10], EmotionType.Angry, p => (PersonalityType.HatesChildren, p.HasPersonality(PersonalityType.HatesChildren) && EmotionModifier.IsObjectAround<Person>(p, 8, o => o.WornLayers != ClothesLayer.None && o.Age <= AgeGroup.Child) ? 4 : 0)));
 		// Both lighting modifiers test the same kind of light: enabled, non-electrical and
 		// flickering. Children and older find it calming; younger persons find it scary.
 		Register(new EmotionModifier("CalmingLighting", TextureHandler.UiTexture[5, 15], EmotionType.Relaxed, p => p.Age >= AgeGroup.Child && EmotionModifier.IsObjectAround<LightFurniture>(p, 5, f => !f.IsDisabled && !f.LightSettings.IsElectrical && f.LightSettings.Flickers) ? 3 : 0));
 		Register(new EmotionModifier("ScaryLighting", TextureHandler.UiTexture[5, 15], EmotionType.Uneasy, p => p.Age < AgeGroup.Child && EmotionModifier.IsObjectAround<LightFurniture>(p, 5, f => !f.IsDisabled && !f.LightSettings.IsElectrical && f.LightSettings.Flickers) ? 2 : 0));
-		Register(new EmotionModifier("OutdoorsyInsideTooMuch", TextureHandler.UiTexture[3, 15], EmotionType.Uncomfortable, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Outdoorsy, () => (p.GetTimeSinceMemory(MemoryType.WasOutside) ?? TimeSpan.Zero).TotalHours - 8)));
+		Register(new EmotionModifier("OutdoorsyInsideTooMuch", TextureHandler.UiTexture[3, 15], EmotionType.Uncomfortable, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Outdoorsy, () => (p.GetTimeSinceMemory<Memory>(MemoryType.WasOutside) ?? TimeSpan.Zero).TotalHours - 8)));
 		Register(new EmotionModifier("OutdoorsyOutside", TextureHandler.UiTexture[10, 10], EmotionType.Happy, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Outdoorsy, () => p.CurrentRoom == null ? 1 : 0)));
 		Register(new EmotionModifier("OutdoorsyAtPark", TextureHandler.UiTexture[10, 10], EmotionType.Creative, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Outdoorsy, () => p.CurrentLot?.Type == LotType.Park ? 2 : 0)));
 		// Either memory type resets the timer: using a computer or working as a programmer.
-		Register(new EmotionModifier("TechieWithdrawal", TextureHandler.UiTexture[1, 15], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Techie, () => (p.GetTimeSinceMemory(MemoryType.UsedFurniture[ObjectCategory.Computer], MemoryType.WorkedAtJob[JobType.Programmer]) ?? TimeSpan.Zero).TotalHours - 8)));
-		Register(new EmotionModifier("TechieFocused", TextureHandler.UiTexture[9, 10], EmotionType.Focused, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Techie, () => (p.GetTimeSinceMemory(MemoryType.UsedFurniture[ObjectCategory.Computer], MemoryType.WorkedAtJob[JobType.Programmer]) ?? TimeSpan.Zero).TotalHours <= 1 ? 3 : 0)));
+		Register(new EmotionModifier("TechieWithdrawal", TextureHandler.UiTexture[1, 15], EmotionType.Sad, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Techie, () => (p.GetTimeSinceMemory<Memory>(MemoryType.UsedFurniture[ObjectCategory.Computer], MemoryType.WorkedAtJob[JobType.Programmer]) ?? TimeSpan.Zero).TotalHours - 8)));
+		Register(new EmotionModifier("TechieFocused", TextureHandler.UiTexture[9, 10], EmotionType.Focused, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Techie, () => (p.GetTimeSinceMemory<Memory>(MemoryType.UsedFurniture[ObjectCategory.Computer], MemoryType.WorkedAtJob[JobType.Programmer]) ?? TimeSpan.Zero).TotalHours <= 1 ? 3 : 0)));
 		Register(new EmotionModifier("TechieBrokenObjectNear", TextureHandler.UiTexture[1, 15], EmotionType.Uneasy, p => EmotionModifier.IfHasPersonality(p, PersonalityType.Techie, () => EmotionModifier.IsObjectAround<BreakableFurniture>(p, 5, f => f.Broken && f.Type.Settings.ElectricityRating > 0) ? 4 : 0)));
 
 		// Other
@@ -396,10 +395,10 @@ public partial class EmotionModifier {
 
 		// A nearby person counts as a stranger with no relationship, or as someone outside the
 		// household whose friendship is below 0.2 in either direction.
-		Register(new EmotionModifier("AfraidOfStrangers", TextureHandler.UiTexture[22, 9], EmotionType.Uneasy, p => (PersonalityType.AfraidOfStrangers, p.HasPersonality(PersonalityType.AfraidOfStrangers) && EmotionModifier.IsObjectAround<Person>(p, 10, o => o.WornLayers != WornLayers.None && (p.GetRelationship(o, false) is not { } r || (p.Household != o.Household && Math.Abs(r.FriendPercentage) < 0.2f))) ? 5 : 0)));
+		Register(new EmotionModifier("AfraidOfStrangers", TextureHandler.UiTexture[22, 9], EmotionType.Uneasy, p => (PersonalityType.AfraidOfStrangers, p.HasPersonality(PersonalityType.AfraidOfStrangers) && EmotionModifier.IsObjectAround<Person>(p, 10, o => o.WornLayers != ClothesLayer.None && (p.GetRelationship(o, false) is not { } r || (p.Household != o.Household && Math.Abs(r.FriendPercentage) < 0.2f))) ? 5 : 0)));
 		// Familiar means a friendship of at least 0.25 within a range of 5, which is tighter than
 		// the range of 10 used for strangers.
-		Register(new EmotionModifier("AfraidOfStrangersHome", TextureHandler.UiTexture[22, 9], EmotionType.Relaxed, p => (PersonalityType.AfraidOfStrangers, p.HasPersonality(PersonalityType.AfraidOfStrangers) && EmotionModifier.IsObjectAround<Person>(p, 5, o => { return o.WornLayers != WornLayers.None && (p.GetRelationship(o, false) is { } r && r.FriendPercentage >= 0.25f); }) ? 3 : 0)));
+		Register(new EmotionModifier("AfraidOfStrangersHome", TextureHandler.UiTexture[22, 9], EmotionType.Relaxed, p => (PersonalityType.AfraidOfStrangers, p.HasPersonality(PersonalityType.AfraidOfStrangers) && EmotionModifier.IsObjectAround<Person>(p, 5, o => { return o.WornLayers != ClothesLayer.None && (p.GetRelationship(o, false) is { } r && r.FriendPercentage >= 0.25f); }) ? 3 : 0)));
 		// The baby variants use their own thresholds, for example 0.5 for social, so they trigger
 		// earlier than the 0.35 default for older ages.
 		Register(new EmotionModifier("VeryTiredBaby", TextureHandler.UiTexture[4, 11], EmotionType.Angry, p => EmotionModifier.GetWorseWithNeed(p, NeedType.Energy, AgeGroup.Baby, 0.4f)));

@@ -8,7 +8,6 @@ using MLEM.Textures;
 using Newtonsoft.Json;
 using TinyLife.Actions;
 using TinyLife.Goals;
-using TinyLife.Localizations;
 using TinyLife.Objects;
 using TinyLife.Skills;
 using TinyLife.Utilities;
@@ -86,14 +85,14 @@ namespace TinyLife.Emotions {
 		/// </summary>
 		public EmotionType GetCausedEmotion(Person person) {
 			// Only Frisky is remapped, and Asexual is checked before age, so an asexual person
-			// under Youth gets Happy rather than Embarrassed.
+			// under Adult gets Happy rather than Embarrassed.
 			if (this.Emotion == EmotionType.Frisky) {
 				if (person.HasPersonality(PersonalityType.Asexual))
 					return EmotionType.Happy;
 
-				// Relies on AgeGroup values being ordered by age, so every group below Youth
+				// Relies on AgeGroup values being ordered by age, so every group below Adult
 				// counts as younger.
-				if (person.Age < AgeGroup.Youth)
+				if (person.Age < AgeGroup.Adult)
 					return EmotionType.Embarrassed;
 			}
 

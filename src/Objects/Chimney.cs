@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using MLEM.Extensions;
 using MLEM.Misc;
 using TinyLife.Actions;
-using TinyLife.UI;
 using TinyLife.Utilities;
 using TinyLife.World;
 

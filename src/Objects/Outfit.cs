@@ -56,7 +56,7 @@ public class Outfit
 
         // Unstyled items count a quarter, so one styled item beats up to three unstyled ones; ties
         // fall to the first entry in StylePreferences.
-        return points.MaxBy(kv => kv.Value * (kv.Key == StylePreference.None ? 0.25f : 1)).Key;
+        return points.MaxBy(kv => kv.Value * (kv.Key == StylePreference.Neutral ? 0.25f : 1)).Key;
     }
 
     /// <summary>
@@ -131,7 +131,7 @@ public class Outfit
                                     var weight = c.RandomWeight(c, this);
                                     // Items of another style stay possible but at a quarter
                                     // weight; unstyled items are never penalised.
-                                    if (preferredStyle.HasValue && c.StylePreference != StylePreference.None &&
+                                    if (preferredStyle.HasValue && c.StylePreference != StylePreference.Neutral &&
                                         c.StylePreference != preferredStyle)
                                         weight *= 0.25f;
                                     return weight;

@@ -128,7 +128,7 @@ public partial class Person : MapObject, IUpdatingObject
 
 						// Forced entries skip the executability check. Non-forced ones that fail
 						// are dequeued and reported as failed rather than retried.
-						if (!nextForce && this.CanExecuteAction(next.Type, next.Info, next.StartedAutomatically).Type != ExecutabilityType.Executable)
+						if (!nextForce && this.CanExecuteAction(next.Type, next.Info, next.StartedAutomatically).Type != CanExecuteResult.ResultType.Valid)
 						{
 							this.OnActionCompleted(next, CompletionType.Failed);
 						}
@@ -198,8 +198,8 @@ public partial class Person : MapObject, IUpdatingObject
 			this.DaysLived++;
 			this.CurrentAgeDays++;
 
-			// Seniors never age further, so no birthday or age-up is checked for them.
-			if (this.Age < AgeGroup.Senior)
+			// Adults, the last age group, never age further, so no birthday or age-up is checked for them.
+			if (this.Age < AgeGroup.Adult)
 			{
 				var daysBeforeAging = this.Age.GetDaysBeforeAging(this.LifeSpan);
 				// The notification fires on the exact day the threshold is reached; the age-up
@@ -268,7 +268,7 @@ public partial class Person : MapObject, IUpdatingObject
 
 			if (this.CurrentRoom != null)
 			{
-				if (this.Age >= AgeGroup.YoungAdult)
+				if (this.Age >= AgeGroup.Adult)
 				{
 					// Aromantic people tolerate more. For them only relationships at romance level
 					// 0.75 or higher count, compared with 0.25 for others.
@@ -279,13 +279,13 @@ public partial class Person : MapObject, IUpdatingObject
 					if (foundInappropriateness.Length != 0)
 					{
 						this.AddEmotion(EmotionModifier.SawSomethingPersonal, 3, TimeSpan.FromHours(1));
-						this.DisplayEmoteAndSpeak(EmoteCategory.Negative, SpeakStyle.Confused | SpeakStyle.Scared, minPitchBias: 1, maxPitchBias: 3);
+						this.DisplayEmoteAndSpeak(EmoteCategory.Negative, SpeakStyle.Confused | SpeakStyle.Scared, minimumSeconds: 1, maximumSeconds: 3);
 						TellPeopleToLeaveRoomAction.TryToLeaveRoom(this.CurrentRoom, this);
 
 						foreach (var f in foundInappropriateness)
 						{
 							f.AddEmotion(EmotionModifier.CaughtBeingInappropriate, 3, TimeSpan.FromHours(1));
-							f.DisplayEmoteAndSpeak(EmoteCategory.Negative, SpeakStyle.Confused | SpeakStyle.Scared, minPitchBias: 1, maxPitchBias: 3);
+							f.DisplayEmoteAndSpeak(EmoteCategory.Negative, SpeakStyle.Confused | SpeakStyle.Scared, minimumSeconds: 1, maximumSeconds: 3);
 						}
 					}
 				}
@@ -381,7 +381,7 @@ public partial class Person : MapObject, IUpdatingObject
 				{
 					CameraOffset = new Vector2(Random.NextSingle(-0.2f, 0.2f), Random.NextSingle(-0.2f, 0.2f)),
 					CameraMotion = new Vector2(-0.003f * Random.NextSingle(1f, 1.5f), -0.003f * Random.NextSingle(1f, 1.5f)),
-					DrawOffset = new Vector2(0, -(.5f + 1 * Random.NextSingle() - (this.Age < AgeGroup.Senior ? 0.5f : 0)) * Tile.Height),
+					DrawOffset = new Vector2(0, -(.5f + 1 * Random.NextSingle() - (this.Age < AgeGroup.Adult ? 0.5f : 0)) * Tile.Height),
 					ScaleFunction = Easings.AndReverse(Easings.ScaleOutput(Easings.InOutSine, 0, .75f)),
 					DepthPosOffset = new Vector2(1),
 					ParentInfo = this.ParentInfo,

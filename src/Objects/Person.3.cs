@@ -15,9 +15,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using NuGet.Versioning;
 using TinyLife.Actions;
-using TinyLife.CareerFairs;
 using TinyLife.Emotions;
-using TinyLife.Framework.DynamicEnums;
 using TinyLife.Goals;
 using TinyLife.Skills;
 using TinyLife.Tools;
@@ -252,7 +250,7 @@ namespace TinyLife.Objects {
             this.UpdateAnimations(TimeSpan.Zero, 0F);
         }
 
-        public virtual bool FocusCameraOnEvent(bool onlyIfImportant, bool switchToMap = true) {
+        public virtual bool FocusCameraOnEvent(bool onlyIfImportant = true, bool switchToMap = true) {
             // Current household members are always followed; others need a current-household
             // partner when onlyIfImportant is set, and a visible current lot if they are on one.
             if (!this.IsCurrentHousehold) {
@@ -417,10 +415,10 @@ namespace TinyLife.Objects {
         }
 
         public virtual void DrawUi(SpriteBatch batch, Vector2 pos, float scale, Direction2 rotation = Direction2.Down) {
-            this.DrawUi(batch, pos, rotation, scale, this.CurrentOutfit, this.Age.GetDefaultPose(), this.Age);
+            Person.DrawUi(batch, pos, rotation, scale, this.CurrentOutfit, this.Age.GetDefaultPose(), this.Age);
         }
 
-        public Relationship GetRelationship(Person person, bool initialize) {
+        public Relationship GetRelationship(Person person, bool initialize = false) {
             if (person == null) return null;
             var rel = this.Relationships.FirstOrDefault(r => r.OtherPerson == person.Id);
             // With initialize set, a missing relationship is created and stored, so the result is
@@ -446,14 +444,14 @@ namespace TinyLife.Objects {
 
             var rel = this.GetRelationship(person, true);
             var oldFriend = rel.Type;
-            // Modifiers apply only to gains and stack by multiplication; for example an early teen
+            // Modifiers apply only to gains and stack by multiplication; for example a child
             // who is FamilyFocused with family turns 10 into 10 * 1.5 * 2 = 30.
             if (amount > 0) {
-                if (this.Age <= AgeGroup.EarlyTeen)
+                if (this.Age <= AgeGroup.Child)
                     amount *= 1.5F;
-                if (this.HasPersonality(PersonalityType.FamilyFocused) && rel.Genealogy != FriendGenealogy.None)
+                if (this.HasPersonality(PersonalityType.FamilyFocused) && rel.Genealogy != GenealogyType.Unrelated)
                     amount *= 2;
-                if (this.HasPersonality(PersonalityType.HatesChildren) && rel.Partner.Age <= AgeGroup.EarlyTeen)
+                if (this.HasPersonality(PersonalityType.HatesChildren) && rel.Partner.Age <= AgeGroup.Child)
                     amount *= .5F;
                 if (this.HasPersonality(PersonalityType.CommunicativeBaby))
                     amount *= 2;
@@ -471,10 +469,10 @@ namespace TinyLife.Objects {
 
             if (person.IsCurrentHousehold || this.IsCurrentHousehold) {
                 // Particles are skipped while nothing is worn.
-                if (this.WornLayers != ClothingLayer.None) {
+                if (this.WornLayers != ClothesLayer.None) {
                     var tex = TextureHandler.ParticleTexture[amount > 0 ? 0 : 1, 1];
                     Particle.Spawn(this.Map, this.VisualPosition, p => new Particle(tex, TimeSpan.FromSeconds(1D), p, this.Floor) {
-                        DrawOffset = new Vector2(Tile.Width / 4, -Tile.Height) - this.DrawSize.ToVector2() * .5F + tex.Size.ToVector2() / 2F,
+                        DrawOffset = new Vector2(Tile.Width / 4, -Tile.Height) - Person.DrawSize.ToVector2() * .5F + tex.Size.ToVector2() / 2F,
                         DepthPosOffset = new Vector2(0, 1),
                         ParentInfo = this.ParentInfo
                     });
@@ -486,7 +484,7 @@ namespace TinyLife.Objects {
             if (rel.Type != oldFriend && this.IsCurrentHousehold)
                 Uis.Notifications.Add(person, Localization.Get(LnCategory.Ui, "RelationshipChanged", person.FullName, Localization.Get(LnCategory.Ui, rel.Type.ToString()), this.FullName), NotifType.Info);
             
-            if (this.HasPersonality(PersonalityType.FamilyFocused) && rel.Genealogy != FriendGenealogy.None)
+            if (this.HasPersonality(PersonalityType.FamilyFocused) && rel.Genealogy != GenealogyType.Unrelated)
                 this.AddMemory<Memory>(MemoryType.FamilySocial);
         }
 
@@ -503,10 +501,10 @@ namespace TinyLife.Objects {
             rel.RomanceLevel += amount;
 
             if (person.IsCurrentHousehold || this.IsCurrentHousehold) {
-                if (this.WornLayers != ClothingLayer.None) {
+                if (this.WornLayers != ClothesLayer.None) {
                     var tex = TextureHandler.ParticleTexture[amount > 0 ? 3 : 4, 1];
                     Particle.Spawn(this.Map, this.VisualPosition, p => new Particle(tex, TimeSpan.FromSeconds(1D), p, this.Floor) {
-                        DrawOffset = new Vector2(-Tile.Width / 4, -Tile.Height) - this.DrawSize.ToVector2() * .5F + tex.Size.ToVector2() / 2F,
+                        DrawOffset = new Vector2(-Tile.Width / 4, -Tile.Height) - Person.DrawSize.ToVector2() * .5F + tex.Size.ToVector2() / 2F,
                         DepthPosOffset = new Vector2(0, 1),
                         ParentInfo = this.ParentInfo
                     });
@@ -522,7 +520,7 @@ namespace TinyLife.Objects {
             // StopEmoting.
             if (this.emoteTime > TimeSpan.Zero) return;
             // The duration is random between the minimum and maximum seconds.
-            this.emoteTime = TimeSpan.FromSeconds(this.Random.NextSingle(minimumSeconds, maximumSeconds));
+            this.emoteTime = TimeSpan.FromSeconds(Person.Random.NextSingle(minimumSeconds, maximumSeconds));
             this.emoteThought = thought;
             this.CurrentEmote = TinyLife.Actions.Emote.GetRandomEmote(possibleCategories);
         }
@@ -536,7 +534,7 @@ namespace TinyLife.Objects {
             // As with emotes, speaking won't restart until the current speech ends or StopSpeaking
             // is called.
             if (this.speakTime > TimeSpan.Zero) return;
-            this.speakTime = TimeSpan.FromSeconds(this.Random.NextSingle(minimumSeconds, maximumSeconds));
+            this.speakTime = TimeSpan.FromSeconds(Person.Random.NextSingle(minimumSeconds, maximumSeconds));
             this.CurrentSpeakStyle = possibleStyles;
         }
 
@@ -567,7 +565,7 @@ namespace TinyLife.Objects {
             }
         }
 
-        public virtual void OccupyActionSpot(Furniture furniture, ActionSpot spot, bool visual = false, Direction2? rotation = null, bool stayOccupied = false) {
+        public virtual void OccupyActionSpot(Furniture furniture = null, ActionSpot spot = null, bool visual = false, Direction2? rotation = null, bool stayOccupied = false) {
             // Passing null furniture releases every occupied spot; a null spot releases only spots
             // on that furniture.
             if (furniture == null) {
@@ -629,7 +627,7 @@ namespace TinyLife.Objects {
             return this.Needs[type.Name].Percentage;
         }
 
-        public virtual void RestoreNeed(NeedType type, float amount, ActionInfo info, float speedMultiplier) {
+        public virtual void RestoreNeed(NeedType type, float amount, ActionInfo info = null, float speedMultiplier = 1) {
             // Each involved object multiplies in its modifier, with the main object told apart
             // from the others; the lambda returns false on every call.
             if (info != null) {
@@ -701,7 +699,7 @@ namespace TinyLife.Objects {
             return level <= 0 || this.GetSkillLevel(type) >= level;
         }
 
-        public virtual bool GainSkill(SkillType type, float amount, ActionInfo info, float speedMultiplier) {
+        public virtual bool GainSkill(SkillType type, float amount, ActionInfo info, float speedMultiplier = 1) {
             var skill = this.GetSkill(type, true);
             // Gaining fails for people whose age can't learn this skill.
             if (skill == null) return false;

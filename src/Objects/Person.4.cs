@@ -40,7 +40,7 @@ namespace TinyLife.Objects {
         /// <param name="type">The <see cref="NeedType"/> to change</param>
         /// <param name="amount">How much difference should be made</param>
         /// <param name="speedMultiplier">A multiplier to <paramref name="amount"/></param>
-        public virtual void DepleteNeed(NeedType type, float amount, float speedMultiplier) {
+        public virtual void DepleteNeed(NeedType type, float amount, float speedMultiplier = 1) {
             if(Debug.NoNeed)
                 return;
             this.Needs[type.Name].Value -= amount * speedMultiplier;
@@ -55,12 +55,12 @@ namespace TinyLife.Objects {
         /// <summary>
         /// Starts the <see cref="ActionType"/> with the given parameters. Returns the started action, or <c>null</c> if the action was not possible to start
         /// </summary>
-        public virtual T EnqueueAction<T>(ActionType type, ActionInfo info, bool automatic, bool priority = false, bool force = false, params ActionArgument[] chosenArguments) where T : Action {
+        public virtual T EnqueueAction<T>(ActionType type, ActionInfo info, bool automatic = false, bool priority = false, bool force = false, params ActionArgument[] chosenArguments) where T : Action {
             // The queue is limited to 10 entries. This limit applies even when force is set.
             if(this.ActionQueue.Count >= 10)
                 return null;
             if(!force)
-                if(this.CanExecuteAction(type, info, automatic).Type != ActionManager.TestResultType.Success)
+                if(this.CanExecuteAction(type, info, automatic).Type != CanExecuteResult.ResultType.Valid)
                     return null;
             // If no arguments are given, random valid ones are chosen. An empty result means no
             // valid arguments exist, and the action only starts in that case when it is forced.
@@ -206,7 +206,7 @@ namespace TinyLife.Objects {
                 // Adding half a tile to the tile coordinates puts the gravestone in the centre of
                 // the found tile rather than on its corner.
                 var gravestone = FurnitureType.Gravestone.Construct<Gravestone>(new[] {0}, this.Map, spot.ToVector2() + Vector2.One / 2, this.Floor);
-                gravestone.Rotation = this.Random.GetRandomEntry(Direction2Helper.Adjacent);
+                gravestone.Rotation = Person.Random.GetRandomEntry(Direction2Helper.Adjacent);
                 gravestone.DeadPerson = this;
                 gravestone.Reason = reason;
                 this.Map.AddObject(gravestone);
@@ -313,7 +313,7 @@ namespace TinyLife.Objects {
         /// <param name="source">The source that this emotion came from, if any</param>
         /// <param name="increaseExisting">If the <paramref name="time"/> and <paramref name="amount"/> should combine if this emotion is already active</param>
         /// <returns>If the emotion modifier was added</returns>
-        public virtual bool AddEmotion(EmotionModifier type, int amount, TimeSpan time, IEmotionSource source, bool increaseExisting = false) {
+        public virtual bool AddEmotion(EmotionModifier type, int amount, TimeSpan time, IEmotionSource source = null, bool increaseExisting = false) {
             var existing = this.EmotionModifiers.FirstOrDefault(m => m.Type == type);
             if(existing != null) {
                 if(increaseExisting) {
@@ -391,7 +391,7 @@ namespace TinyLife.Objects {
         public virtual float GetWalkSpeed() {
             // The multipliers stack. For example, a lazy baby walks at 0.6 × 0.9 = 0.54 of the
             // default speed.
-            float speed = this.DefaultWalkSpeed * (this.Age == AgeGroup.Baby ? 0.6f : 1F);
+            float speed = Person.DefaultWalkSpeed * (this.Age == AgeGroup.Baby ? 0.6f : 1F);
             if(this.HasPersonality(PersonalityType.Lazy)) speed *= .9f;
             if(this.HasPersonality(PersonalityType.Energetic)) speed *= 1.1f;
             if(this.Emotion == EmotionType.Stunned) speed *= .65f;
@@ -518,7 +518,7 @@ namespace TinyLife.Objects {
             // The index is captured before filtering, so the returned value is the position in
             // Outfits, not in the filtered list.
             var outfits = this.Outfits.Select((o, i) => (o, i)).Where(kv => kv.o.Intentions.HasFlag(intention)).ToArray();
-            return outfits.Length == 0 ? -1 : this.Random.GetRandomEntry(outfits).i;
+            return outfits.Length == 0 ? -1 : Person.Random.GetRandomEntry(outfits).i;
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace TinyLife.Objects {
         /// <param name="toKeep">The optional amount of memories of the given type to keep instead of just adding a new one</param>
         /// <param name="timeOccured">The optional time that the memory occurred, if different from <see cref="MapObject.Map">Map's</see> <see cref="Map.Time">Time</see>.</param>
         /// <returns>The newly created memory's instance</returns>
-        public virtual T AddMemory<T>(MemoryType type, ActionInfo info, int toKeep = 0, TimeSpan? timeOccured = null)
+        public virtual T AddMemory<T>(MemoryType type, ActionInfo info = null, int toKeep = 0, TimeSpan? timeOccured = null)
             where T : Memory {
             // Memories of this type are trimmed to toKeep - 1 before the new one is added, so the
             // total ends at toKeep. For example, toKeep 3 keeps 2 and then adds 1. When toKeep is
@@ -746,7 +746,7 @@ namespace TinyLife.Objects {
                         // uses.
                         var mems = list.Where(m => m.GetType() == typeof(T) && (condition == null || condition((T)m)));
                         if(toKeep > 0)
-                            mems = mems.OrderBy(m => m.Time).Skip(toKeep);
+                            mems = mems.OrderBy(m => m.TimeOccured).Skip(toKeep);
                         foreach(var remove in mems) {
                             list.Remove(remove);
                             removed++;

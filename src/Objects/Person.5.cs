@@ -15,7 +15,6 @@ using TinyLife.Actions;
 using TinyLife.Emotions;
 using TinyLife.Goals;
 using TinyLife.Mods;
-using TinyLife.Objects.NPCPersonalities;
 using TinyLife.Skills;
 using TinyLife.Tools;
 using TinyLife.Utilities;
@@ -159,7 +158,7 @@ public partial class Person : MapObject, IUpdatingObject
         var rnd = new SeedSource().Add(this.Id).Random();
         var pos = this.HomeLot.GetHomeLocation(this);
         // first try to get a free spot that isn't inside a building
-        var spots = this.Map.GetTilesAround(pos, 0, 2, includeCenter: false, onlyInside: false, onlyFree: true, inside: p => this.Map.GetRoom(p) == null).ToList();
+        var spots = this.Map.GetTilesAround(pos, 0, 2, valid: p => p != pos.ToPoint() && this.Map.GetRoom(p) == null).ToList();
         Point choice;
         // The spot list must hold at least one tile, or indexing it fails. Each try removes the
         // chosen spot. If none of the spots is free, the last one drawn is used anyway.
@@ -212,12 +211,12 @@ public partial class Person : MapObject, IUpdatingObject
                     }
 
                     if (f.Type.Settings.HeldArmsOut)
-                        offset += new Vector2(1f / 16, 0) * this.DrawSize.ToVector2();
+                        offset += new Vector2(1f / 16, 0) * Person.DrawSize.ToVector2();
                     break;
                 case Person p:
                     // The held-person offset is 1/16 of the draw width across and 6/64 of the draw
                     // height down.
-                    offset += new Vector2(1f / 16, 6f / 64) * this.DrawSize.ToVector2();
+                    offset += new Vector2(1f / 16, 6f / 64) * Person.DrawSize.ToVector2();
                     break;
             }
         }
@@ -249,7 +248,7 @@ public partial class Person : MapObject, IUpdatingObject
     /// <summary>
     /// Checks if the given action can be executed by this Person
     /// </summary>
-    public virtual CanExecuteResult CanExecuteAction(ActionType type, ActionInfo info, bool automatic)
+    public virtual CanExecuteResult CanExecuteAction(ActionType type, ActionInfo info, bool automatic = false)
     {
         // A default flag value means no age restriction. Each failed requirement hides the action
         // rather than greying it out.
@@ -276,7 +275,7 @@ public partial class Person : MapObject, IUpdatingObject
         try
         {
             var personRes = type.Settings.CanExecute(info, automatic);
-            if (personRes.Type != CanExecuteType.Valid)
+            if (personRes.Type != CanExecuteResult.ResultType.Valid)
                 return personRes;
         }
         catch (Exception e)
@@ -285,7 +284,7 @@ public partial class Person : MapObject, IUpdatingObject
             return CanExecuteResult.Hidden;
         }
         // The lot is asked only after the action's own check has passed.
-        if (info.Lot != null && info.Lot.Type.CanExecuteAction?.Invoke(type, info, automatic) is { Type: not CanExecuteType.Valid } lotRes)
+        if (info.Lot != null && info.Lot.Type.CanExecuteAction?.Invoke(type, info, automatic) is { Type: not CanExecuteResult.ResultType.Valid } lotRes)
             return lotRes;
 
         var objResult = CanExecuteResult.Valid;
@@ -298,7 +297,7 @@ public partial class Person : MapObject, IUpdatingObject
             var res = o.CanExecuteAction(type, info, automatic, o != main);
             if (type.Settings.IgnoreObjectConditions?.Invoke((info, automatic, o, o != main, res)) != true)
                 objResult = res;
-            return objResult.Type != CanExecuteType.Valid;
+            return objResult.Type != CanExecuteResult.ResultType.Valid;
         });
         return objResult;
     }
@@ -452,9 +451,9 @@ public partial class Person : MapObject, IUpdatingObject
             IGoalTriggerable.Trigger(goals, action, GoalTrigger.ActionCompleted, true, action, 1f);
         if (completion == CompletionType.Completed)
         {
-            if (this.HasPersonality(PersonalityType.Creative) && this.Random.NextSingle() <= .1f)
+            if (this.HasPersonality(PersonalityType.Creative) && Person.Random.NextSingle() <= .1f)
                 this.AddEmotion(EmotionModifier.CreativelyInspired, 2, TimeSpan.FromHours(1), PersonalityType.Creative);
-            if (this.HasPersonality(PersonalityType.Thinker) && this.Random.NextSingle() <= .1f)
+            if (this.HasPersonality(PersonalityType.Thinker) && Person.Random.NextSingle() <= .1f)
                 this.AddEmotion(EmotionModifier.StrokeOfGenius, 2, TimeSpan.FromHours(1), PersonalityType.Thinker);
         }
         else if (completion == CompletionType.Failed)
@@ -474,15 +473,15 @@ public partial class Person : MapObject, IUpdatingObject
                 if (this.HasPersonality(PersonalityType.Introverted))
                 {
                     var relType = this.GetRelationship(sa.Partner, false)?.Type ?? RelationshipType.Acquaintances;
-                    // This relies on the enum order, where Lovers and everything above it count as
+                    // This relies on the enum order, where GoodFriends and everything above it count as
                     // close.
-                    if (relType >= RelationshipType.Lovers)
+                    if (relType >= RelationshipType.GoodFriends)
                         this.AddEmotion(EmotionModifier.IntrovertedCloseConversation, 3, TimeSpan.FromHours(1), PersonalityType.Introverted);
                     else
                     {
                         // Friends trigger the overstimulation check only a quarter of the time.
                         // Other non-close relationships always trigger it.
-                        if (relType != RelationshipType.Friends || this.Random.NextSingle() <= .25f)
+                        if (relType != RelationshipType.Friends || Person.Random.NextSingle() <= .25f)
                         {
                             var socialActionsWithinHour = this.RecentActions.Take(20).Count(kv => kv.Item1.IsActionType<SocialAction>()); // take the 20 most recent actions, which are ~ 50 minutes
                             if (socialActionsWithinHour >= 10) // this is clearly too many social actions for an introvert
@@ -503,25 +502,25 @@ public partial class Person : MapObject, IUpdatingObject
             {
                 // The chance of soreness falls with fitness: 25% at no fitness and 0% at full. The
                 // positive emotion uses a separate roll.
-                if (this.Random.NextSingle() <= .25f * (1 - this.GetSkillTotalPercentage(SkillType.Fitness)))
+                if (Person.Random.NextSingle() <= .25f * (1 - this.GetSkillTotalPercentage(SkillType.Fitness)))
                     this.AddEmotion(EmotionModifier.StandingDeskSore, 3, TimeSpan.FromHours(1), desk.Type, true);
-                else if (this.Random.NextSingle() <= .75f)
+                else if (Person.Random.NextSingle() <= .75f)
                     this.AddEmotion(EmotionModifier.StandingDeskPositive, 2, TimeSpan.FromHours(1), desk.Type);
             }
 
             // Only furniture that has a creator counts, so furniture without one is skipped.
             if (action.Info.GetInvolvedObject<Furniture>(Actions.Action.GetSeatCategory(this), true) is { CreatorId: var id } f && id != Guid.Empty)
             {
-                if (f.Quality is < Quality.Average && this.Random.NextSingle() <= .75f)
+                if (f.Quality is < Quality.Average && Person.Random.NextSingle() <= .75f)
                     this.AddEmotion(EmotionModifier.UncomfortableCraftedFurniture, 3, TimeSpan.FromHours(1), f.Type);
                 else
                 {
                     // && binds tighter than ||, so Perfect quality has a 50% chance and
                     // Masterpiece always applies.
-                    if (f.Quality is Quality.Perfect && this.Random.NextSingle() <= .5f || f.Quality == Quality.Masterpiece)
+                    if (f.Quality is Quality.Perfect && Person.Random.NextSingle() <= .5f || f.Quality == Quality.Masterpiece)
                         this.AddEmotion(EmotionModifier.AmazingCraftedFurniture, 2, TimeSpan.FromHours(1), f.Type);
                     // This can stack with the quality emotion, and it lasts two hours.
-                    if (f.Creator == this && this.Random.NextSingle() <= .75f)
+                    if (f.Creator == this && Person.Random.NextSingle() <= .75f)
                         this.AddEmotion(EmotionModifier.SelfCraftedFurniture, 2, TimeSpan.FromHours(2), f.Type);
                 }
             }

@@ -18,11 +18,9 @@ using Newtonsoft.Json.Linq;
 using TinyLife.Actions;
 using TinyLife.Emotions;
 using TinyLife.Goals;
-using TinyLife.Items;
 using TinyLife.Skills;
 using TinyLife.Tools;
 using TinyLife.Uis;
-using TinyLife.Uis.GameStates;
 using TinyLife.Utilities;
 using TinyLife.World;
 
@@ -176,7 +174,7 @@ namespace TinyLife.Objects
             }
             SaveHandler.AddErrorNotification("ActionException", this.FullName);
         }
-        internal void ClearAllActions(bool notify)
+        internal void ClearAllActions(bool notify = true)
         {
             if (notify)
                 foreach (var action in this.AllActions)
@@ -304,8 +302,8 @@ namespace TinyLife.Objects
             if (initializeName)
             {
                 // With no style preference, the name is masculine about half the time.
-                var masc = style == StylePreference.Masculine || (style == StylePreference.None && Random.NextSingle() <= 0.5f); // picks a masculine name if preference
-                p.FirstName = random.GetRandomEntry(Localization.Names[masc ? NameCategory.MaleFirstNames : NameCategory.FemaleFirstNames]);
+                var masc = style == StylePreference.Masculine || (style == StylePreference.Neutral && Random.NextSingle() <= 0.5f); // picks a masculine name if preference
+                p.FirstName = random.GetRandomEntry(Localization.Names[masc ? NameCategory.MasculineFirstNames : NameCategory.FeminineFirstNames]);
                 p.LastName = random.GetRandomEntry(Localization.Names[NameCategory.LastNames]).Trim(); // Trim is a quick fix for trailing spaces in file
             }
 
@@ -354,7 +352,7 @@ namespace TinyLife.Objects
 
             p.PregnancyAbility = random.GetRandomWeightedEntry(EnumHelper.GetValues<PregnancyAbility>(), p =>
             {
-                if (p == PregnancyAbility.None)
+                if (p == PregnancyAbility.Neither)
                     return 1;
                 // A pregnancy ability matching the style weighs 20, a mismatching one 5, and None
                 // weighs 1.

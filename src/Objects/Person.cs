@@ -13,7 +13,6 @@ using MLEM.Data;
 using MLEM.Extensions;
 using Newtonsoft.Json;
 using TinyLife.Actions;
-using TinyLife.Audio;
 using TinyLife.Emotions;
 using TinyLife.Mods;
 using TinyLife.Utilities;

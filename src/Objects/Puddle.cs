@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
 using MLEM.Extensions;
-using TinyLife.Graphics;
 using TinyLife.Utilities;
 using TinyLife.World;
 

@@ -277,12 +277,12 @@ public class FoodType : IEmotionSource
                 return r;
         }
 
-        // Anyone younger than YoungAdult is refused. NotForChildren raises the limit to Adult
+        // Babies, anyone younger than Child, are refused. NotForChildren raises the limit to Adult
         // below.
-        if (this.Intolerances.HasFlag(FoodIntolerance.NotForBabies) && person.Age < LifeStage.YoungAdult)
+        if (this.Intolerances.HasFlag(FoodIntolerance.NotForBabies) && person.Age < AgeGroup.Child)
             return new CanExecuteResult("NotForBabies", CanExecuteResult.ResultType.Invalid);
         
-        if (this.Intolerances.HasFlag(FoodIntolerance.NotForChildren) && person.Age < LifeStage.Adult)
+        if (this.Intolerances.HasFlag(FoodIntolerance.NotForChildren) && person.Age < AgeGroup.Adult)
             return new CanExecuteResult("NotForChildren", CanExecuteResult.ResultType.Invalid);
 
         // Food that goes against the person's diet stays available when chosen by hand, but is
@@ -382,9 +382,9 @@ public class FoodType : IEmotionSource
                 PassivePriority = p =>
                 {
                     // A group meal is ranked low when anyone in the household is younger than
-                    // YoungAdult and the food is NotForBabies.
+                    // Child and the food is NotForBabies.
                     if (servingSize > 1 && f.Intolerances.HasFlag(FoodIntolerance.NotForBabies)
-                        && p.Household?.Members.Any(m => m.Age < LifeStage.YoungAdult) is true)
+                        && p.Household?.Members.Any(m => m.Age < AgeGroup.Child) is true)
                         return 1;
                     
                     // Ranked 1 instead of 10 when the food conflicts with the person's diet.

@@ -149,7 +149,7 @@ public class SkillType {
     /// whose only source is the child stove.
     /// </summary>
     public static readonly SkillType Cooking = Register(new SkillType("Cooking", TextureHandler.UiTexture[0, 3], 10, SkillCategory.Creative) {
-        AdditionalEarnedActions = (p, s) => FoodType.Types.Values.Where(t => t.RequiredSkill == s.Type && (p.Age < AgeGroup.YoungAdult || t.Sources.Any(ts => ts != FoodType.IngredientSource.ChildStove))).Select(t => (t.RequiredSkillLevel, Localization.Get(LnCategory.Ui, "Cook", t.DisplayName))),
+        AdditionalEarnedActions = (p, s) => FoodType.Types.Values.Where(t => t.RequiredSkill == s.Type && (p.Age < AgeGroup.Adult || t.Sources.Any(ts => ts != FoodType.IngredientSource.ChildStove))).Select(t => (t.RequiredSkillLevel, Localization.Get(LnCategory.Ui, "Cook", t.DisplayName))),
     });
     public static readonly SkillType Painting = Register(new SkillType("Painting", TextureHandler.UiTexture[1, 3], 10, SkillCategory.Creative));
     public static readonly SkillType Charisma = Register(new SkillType("Charisma", TextureHandler.UiTexture[2, 3], 10, SkillCategory.Social));
@@ -161,7 +161,7 @@ public class SkillType {
     public static readonly SkillType Fitness = Register(new SkillType("Fitness", TextureHandler.UiTexture[8, 3], 10, SkillCategory.Physical));
     public static readonly SkillType Cleaning = Register(new SkillType("Cleaning", TextureHandler.UiTexture[9, 3], 5, SkillCategory.Physical));
     public static readonly SkillType Baking = Register(new SkillType("Baking", TextureHandler.UiTexture[8, 4], 10, SkillCategory.Creative) {
-        AdditionalEarnedActions = (p, s) => FoodType.Types.Values.Where(t => t.RequiredSkill == s.Type && (p.Age < AgeGroup.YoungAdult || t.Sources.Any(ts => ts != FoodType.IngredientSource.ChildStove))).Select(t => (t.RequiredSkillLevel, Localization.Get(LnCategory.Ui, "Bake", t.DisplayName))),
+        AdditionalEarnedActions = (p, s) => FoodType.Types.Values.Where(t => t.RequiredSkill == s.Type && (p.Age < AgeGroup.Adult || t.Sources.Any(ts => ts != FoodType.IngredientSource.ChildStove))).Select(t => (t.RequiredSkillLevel, Localization.Get(LnCategory.Ui, "Bake", t.DisplayName))),
     });
     public static readonly SkillType Reasoning = Register(new SkillType("Reasoning", TextureHandler.UiTexture[16, 4], 10, SkillCategory.Logical));
     public static readonly SkillType Woodworking = Register(new SkillType("Woodworking", TextureHandler.UiTexture[9, 4], 10, SkillCategory.Creative|SkillCategory.Physical) {

@@ -207,7 +207,7 @@ namespace TinyLife.World
             return this.members.Count > 0;
         }
         
-        public ExportedHousehold Export(bool thorough, bool custom, bool ignoreStorage = false) => Export(this.lotMap, thorough, custom, this.Money, this.Members, ignoreStorage ? Enumerable.Empty<Furniture>() : this.FurnitureStorage, ignoreStorage ? Enumerable.Empty<WornClothes>() : this.ClothesStorage, this.Description);
+        public ExportedHousehold Export(bool thorough = false, bool custom = false, bool ignoreStorage = false) => Export(this.lotMap, thorough, custom, this.Money, this.Members, ignoreStorage ? Enumerable.Empty<Furniture>() : this.FurnitureStorage, ignoreStorage ? Enumerable.Empty<WornClothes>() : this.ClothesStorage, this.Description);
 
         public void Import(ExportedHousehold household, bool useExistingVisitors = false)
         {
@@ -270,7 +270,7 @@ namespace TinyLife.World
         /// </summary>
         public bool AreUtilitiesDisabled(TimeSpan? time = default) => Debug.ForceUtilitiesDisabled || this.UnopenedMail.OfType<BillsMail>().FirstOrDefault() is { } mail && (time ?? this.lotMap.Time) - mail.SentTime >= TimeSpan.FromDays(3);
 
-        public static bool HasAdult(IEnumerable<Person> members) => members.Any(m => m.Age > Age.Child);
+        public static bool HasAdult(IEnumerable<Person> members) => members.Any(m => m.Age > AgeGroup.Child);
 
         internal static ExportedHousehold Export(Map map, bool thorough, bool custom, float money, IEnumerable<Person> members, IEnumerable<Furniture> furnitureStorage, IEnumerable<WornClothes> clothesStorage, string description) => new()
         {

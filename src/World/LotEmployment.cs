@@ -175,7 +175,7 @@ public class LotEmployment
 		var personPanel = panel.AddChild(new Panel(Anchor.AutoLeft, new(1, 130), Vector2.Zero, false, true, false) { ChildPadding = new Padding(0), Texture = null });
 		// Candidates come from exported households; only young adults and older may be employed.
 		foreach (var person in Household.GetExportedHouseholds().SelectMany(kv => kv.Household.Members).OrderBy(p => p.FullName))
-			if (person.Age >= Age.YoungAdult)
+			if (person.Age >= AgeGroup.Adult)
 			{
 				person.ValidateClothes();
 

@@ -105,14 +105,14 @@ public class LotType {
         },
         CanExecuteAction = (a, i, wasForced) => i.Person.LotEmployment?.Lot == i.Lot || a != ActionType.BrewCoffee && a != ActionType.MakeTea && a != ActionType.GetIngredientsSingle && a != ActionType.GetIngredientsFamily && a != ActionType.GetBakingIngredients && a != ActionType.CookFood && a != ActionType.BakeFood && a != ActionType.PrepareFood ? CanExecuteResult.Valid : CanExecuteResult.LotStaffOnly
     });
-    public static readonly LotType KidsPlayground = Register(new LotType("KidsPlayground", TextureHandler.UiTexture[17, 2], false, (l, p) => GetScalingVisitPriority(l, p.Age > Age.Toddler ? 100 : 800, 50),
+    public static readonly LotType KidsPlayground = Register(new LotType("KidsPlayground", TextureHandler.UiTexture[17, 2], false, (l, p) => GetScalingVisitPriority(l, p.Age > AgeGroup.Child ? 100 : 800, 50),
         (f => f.Type.HasCategory(ObjectCategory.Sandbox), 1, "AnySandbox"),
         (f => f.Type.HasCategory(ObjectCategory.JungleGym), 1, "JungleGym"),
         (f => f.Type.HasCategory(ObjectCategory.Chair) && f.Type.Settings.Tab.HasFlag(FurnitureTool.Tab.Outside), 2, "Benches")
     ) {
         VisitHours = (8, 18)
     });
-    public static readonly LotType Library = Register(new LotType("Library", TextureHandler.UiTexture[20, 2], false, (l, p) => GetScalingVisitPriority(l, p.Age <= Age.Toddler ? 100 : 150, 30),
+    public static readonly LotType Library = Register(new LotType("Library", TextureHandler.UiTexture[20, 2], false, (l, p) => GetScalingVisitPriority(l, p.Age <= AgeGroup.Child ? 100 : 150, 30),
             (f => f.Type.HasCategory(ObjectCategory.Bookshelf), 4, "Bookshelves"),
             (f => f.Type.HasCategory(ObjectCategory.Toilet), 1, "Toilet"),
             (f => f.Type.HasCategory(ObjectCategory.Table), 2, "Tables"),
@@ -146,7 +146,7 @@ public class LotType {
     /// Only young adults and older are interested at all. The draw is higher from 17:00 through
     /// 03:59 than at other times.
     /// </summary>
-    public static readonly LotType Bar = Register(new LotType("Bar", TextureHandler.UiTexture[20, 4], false, (l, p) => GetScalingVisitPriority(l, p.Age >= Age.YoungAdult ? l.Map.Time.Hours is >= 17 or <= 3 ? 500 : 200 : 0, 30),
+    public static readonly LotType Bar = Register(new LotType("Bar", TextureHandler.UiTexture[20, 4], false, (l, p) => GetScalingVisitPriority(l, p.Age >= AgeGroup.Adult ? l.Map.Time.Hours is >= 17 or <= 3 ? 500 : 200 : 0, 30),
             (f => f.Type.HasCategory(ObjectCategory.Chair), 4, "Chairs"),
             (f => f.Type.HasCategory(ObjectCategory.Counter), 4, "Counters"),
             (f => f.Type.HasCategory(ObjectCategory.Toilet), 1, "Toilet"),

@@ -20,7 +20,7 @@ namespace TinyLife.World {
         /// <summary>
         /// Gets the depth of a certain position
         /// </summary>
-        public float GetDepth(Vector2 worldPos, float floor, float offset = 0, bool center = true, bool borderOffset = false, bool applyCameraRotation = true) {
+        public float GetDepth(Vector2 worldPos, float floor = 0, float offset = 0, bool center = true, bool borderOffset = false, bool applyCameraRotation = true) {
             // Screen-space Y plus the caller's offset, scaled by depthSizeMultiplier, gives the
             // base depth, so positions lower on screen get a larger value.
             float depth = (worldPos.ToScreenPos(0, center, applyCameraRotation, borderOffset).Y + offset) * this.depthSizeMultiplier;
@@ -54,9 +54,9 @@ namespace TinyLife.World {
         }
 
         /// <summary>
-        /// Gets the roads that are closest around the given position
+        /// Gets the roads that are closest around the given position, within the given radius (by default, all roads of the map)
         /// </summary>
-        public IEnumerable<Point> GetClosestRoads(Point pos, int radius) {
+        public IEnumerable<Point> GetClosestRoads(Point pos, int radius = int.MaxValue / 2) {
             // The box is 2 * radius + 1 tiles wide and centered on pos. Results are sorted nearest
             // first.
             var area = new Rectangle(pos, new Point(1));
@@ -233,7 +233,7 @@ namespace TinyLife.World {
             }
             // Event subscribers are notified only after validation and the optional preload, and
             // then the render targets are marked for redraw.
-            this.OnEventsAttachable?.Invoke(this);
+            Map.OnEventsAttachable?.Invoke(this);
             this.RenderTargetsDirty = true;
             this.redrawStaticBatch = true;
         }
@@ -241,7 +241,7 @@ namespace TinyLife.World {
         /// <summary>
         /// Gets the room at this position, if present
         /// </summary>
-        public Room GetRoom(Point pos, int floor) {
+        public Room GetRoom(Point pos, int floor = 0) {
             foreach (var room in this.GetSection(pos).IntersectingRooms) {
                 if (room.Floor == floor && room.Tiles.Contains(pos))
                     return room;
@@ -331,11 +331,11 @@ namespace TinyLife.World {
         #region walls
 
         /// <summary>
-        /// Adds a new wall
+        /// Adds a new wall. With <paramref name="skipUpdatePasses"/>, the wall's <see cref="WallLike.OnAdded"/> passes (pathfinding, neighbors) are left to the caller.
         /// </summary>
-        public bool AddWall(WallLike wall) {
+        public bool AddWall(WallLike wall, bool skipUpdatePasses = false) {
             // A wall is stored in the section of its first position.
-            return this.GetSection(wall.Positions[0])!.AddWall(wall);
+            return this.GetSection(wall.Positions[0])!.AddWall(wall, skipUpdatePasses);
         }
 
         /// <summary>
@@ -378,14 +378,14 @@ namespace TinyLife.World {
         /// <summary>
         /// Gets the tile at the given pos and floor, if any
         /// </summary>
-        public Tile GetTile(Point pos, int floor) {
+        public Tile GetTile(Point pos, int floor = 0) {
             return this.GetSection(pos)!.GetTile(pos, floor);
         }
 
         /// <summary>
-        /// Sets the tile at the given pos and floor.
+        /// Sets the tile at the given pos and floor. With <paramref name="updateNeighbors"/> unset, the neighboring tiles are not notified.
         /// </summary>
-        public void SetTile(Point pos, int floor, Tile tile) {
+        public void SetTile(Point pos, int floor, Tile tile, bool updateNeighbors = true) {
             // Changing a tile refreshes ground drawing (floor 0 only), pathfinding and rooms.
             // Neighbors in all eight directions are then notified so that they can adapt.
             this.GetSection(pos)!.SetTile(pos, floor, tile);
@@ -393,6 +393,8 @@ namespace TinyLife.World {
                 this.MarkGroundTileDirtyForDrawing(pos);
             this.MarkDirtyForPathfinding(pos, floor);
             this.ValidateRooms(pos, floor);
+            if (!updateNeighbors)
+                return;
             foreach (var d in Direction2Helper.AllExceptNone) {
                 var t = pos + Direction2Helper.Offset(d);
                 if (this.IsInBounds(t))
@@ -649,7 +651,7 @@ namespace TinyLife.World {
         /// Gets the section at the given position
         /// </summary>
         public MapSection GetSection(Point pos) {
-            var (sX, sY) = this.GetSectionPos(pos);
+            var (sX, sY) = Map.GetSectionPos(pos);
             // Clamping means positions outside the map resolve to the nearest edge section instead
             // of throwing. GetTile and SetTile inherit this behavior for out-of-bounds points.
             sX = MathHelper.Clamp(sX, 0, this.SizeInSections.X - 1);
@@ -662,19 +664,19 @@ namespace TinyLife.World {
         /// <summary>
         /// Gets all sections that intersect with the given point plus the radius
         /// </summary>
-        public IEnumerable<MapSection> GetSections(Point point, int radiusIncrease) => this.GetSections((RectangleF)new Rectangle(point, Point.Zero), radiusIncrease);
+        public IEnumerable<MapSection> GetSections(Point point, int radiusIncrease = 0) => this.GetSections((RectangleF)new Rectangle(point, Point.Zero), radiusIncrease);
 
         /// <summary>
         /// Gets all sections that intersect with the given area plus radius
         /// </summary>
-        public IEnumerable<MapSection> GetSections(RectangleF area, int radiusIncrease) {
+        public IEnumerable<MapSection> GetSections(RectangleF area, int radiusIncrease = 0) {
             // The area is floored at its top-left and ceiled at its bottom-right, then widened by
             // radiusIncrease sections and clamped to the grid. Objects overlapping a section
             // boundary are therefore still found.
-            var (tlX, tlY) = this.GetSectionPos(new Point(area.Left.Floor(), area.Top.Floor()));
+            var (tlX, tlY) = Map.GetSectionPos(new Point(area.Left.Floor(), area.Top.Floor()));
             tlX = Math.Max(tlX - radiusIncrease, 0);
             tlY = Math.Max(tlY - radiusIncrease, 0);
-            var (brX, brY) = this.GetSectionPos(new Point(area.Right.Ceil(), area.Bottom.Ceil()));
+            var (brX, brY) = Map.GetSectionPos(new Point(area.Right.Ceil(), area.Bottom.Ceil()));
             brX = Math.Min(brX + radiusIncrease, this.SizeInSections.X - 1);
             brY = Math.Min(brY + radiusIncrease, this.SizeInSections.Y - 1);
             for (var x = tlX; x <= brX; x++) {
@@ -749,7 +751,7 @@ namespace TinyLife.World {
         /// <summary>
         /// Gets whether the given position is a free spot
         /// </summary>
-        public bool IsFreeSpot(Point pos, int floor) {
+        public bool IsFreeSpot(Point pos, int floor = 0) {
             var node = this.GetPathfindingNode(pos, floor);
             return node != null && node.IsFreeSpot;
         }

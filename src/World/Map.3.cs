@@ -256,7 +256,7 @@ namespace TinyLife.World
         /// <param name="area">The area to shift</param>
         /// <param name="moveLots">Whether <see cref="Lot">lots</see> that intersect the <see cref="area"/> should be moved by the offset as well. This will remove lots that would be outside the map as a result of the move</param>
         /// <param name="defaultTile">An optional default tile for the <see cref="offset"/> area</param>
-        public void MoveEverything(Point offset, Rectangle area, bool moveLots, Tile defaultTile = null)
+        public void MoveEverything(Point offset, Rectangle area, bool moveLots = false, Tile defaultTile = null)
         {
             // Tiles
             var sections = this.GetSections((RectangleF) area).ToArray();
@@ -297,7 +297,7 @@ namespace TinyLife.World
                         var pos2 = pos;
                         // updateNeighbors is off because neighbours may still hold pre-move tiles
                         // while the queue runs.
-                        setTiles += () => this.SetTile(tile, pos2, floor, updateNeighbors: false);
+                        setTiles += () => this.SetTile(pos2, floor, tile, updateNeighbors: false);
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace TinyLife.World
         /// <summary>Marks the requested <see cref="pos">position</see> as "dirty", which will re-draw it to the ground render target as soon as possible.</summary>
         public void MarkGroundTileDirtyForDrawing(Point pos)
         {
-            var sectionPos = this.GetSectionPos(pos);
+            var sectionPos = Map.GetSectionPos(pos);
             // Dirty tiles are grouped per section, and each section's set is created on first use.
             if (!this.DirtyGroundTilesForDrawing.TryGetValue(sectionPos, out var list))
             {

@@ -283,7 +283,7 @@ namespace TinyLife.World {
 
             var room = this.GetRoom(worldPos.ToPoint(), floor.Floor());
             // A sound inside a room on a hidden lot plays at 15% volume.
-            if(room != null && this.IsLotHidden(this.GetLot(room.Center)))
+            if(room != null && Map.IsLotHidden(this.GetLot(room.Center)))
                 return 0.15f;
 
             return 1;
@@ -372,7 +372,7 @@ namespace TinyLife.World {
                     var other = pos == stairs.BottomEntryPosition ? (stairs.TopEntryPosition, stairs.Floor + 1) : (stairs.BottomEntryPosition, stairs.Floor);
                     // Only young adults and older people may use stairs; other map objects are not
                     // restricted.
-                    connections.Add(other, o => !(o is Person p && p.Age < Person.AgeGroup.YoungAdult));
+                    connections.Add(other, o => !(o is Person p && p.Age < AgeGroup.Adult));
                 }
 
                 var cost = this.GetTile(pos, floor)?.PathCostModifier ?? 1;
@@ -573,7 +573,7 @@ namespace TinyLife.World {
         private void DrawWall(GameTime time, SpriteBatch batch, WallLike wall, bool selectionMode)
         {
             wall.Draw(this, time, batch, WallLike.GetDrawPos(wall.Positions[0], wall.Positions[1], wall.Floor), selectionMode ? SelectionHandler.GetObjectColor(wall) : null, true, true);
-            this.DrawnWalls++;
+            Map.DrawnWalls++;
         }
     }
 }

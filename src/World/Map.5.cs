@@ -23,13 +23,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Serialization;
 using TinyLife.Actions;
-using TinyLife.Framework;
 using TinyLife.Objects;
-using TinyLife.Objects.Special;
 using TinyLife.Uis;
 using TinyLife.Utilities;
-using TinyLife.World.Commercial;
-using TinyLife.World.Outside;
 
 namespace TinyLife.World;
 
@@ -118,7 +114,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder
         batch.End();
     }
     
-    private void UpdateObjects(GameTime time, TimeSpan passedInGame, float speedMultiplier, IUpdatingObject.UpdateMode mode, bool stagger)
+    private void UpdateObjects(GameTime time, TimeSpan passedInGame, float speedMultiplier, IUpdatingObject.UpdateMode mode, bool stagger = false)
     {
         var objs = this.UpdatingObjects[mode];
         if (objs.Count == 0)
@@ -322,7 +318,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder
         // add random people as child/adult visitors/employees
         if (regularVisitors.Count < max || vacatedEmployments.Count > 0)
         {
-            var householdPeople = Household.GetExportedHouseholds().SelectMany(h => h.Item2.Members).Where(p => p != null && p.Age >= AgeGroup.Teenager && !maps.Any(m => m.GetPeople().Any(p.IsIdMatch) || m.GetStoredDeadPeople().Any(s => p.IsIdMatch(s.Item2)))).ToList();
+            var householdPeople = Household.GetExportedHouseholds().SelectMany(h => h.Item2.Members).Where(p => p != null && p.Age >= AgeGroup.Child && !maps.Any(m => m.GetPeople().Any(p.IsIdMatch) || m.GetStoredDeadPeople().Any(s => p.IsIdMatch(s.Item2)))).ToList();
 
             // If visitors already meet or exceed the maximum, this count is zero or negative and
             // the loop adds nobody.
@@ -348,8 +344,8 @@ public partial class Map : JsonTypeSafeGenericDataHolder
                 setProgress?.Invoke(i / (float)addCount * 0.5f);
             }
 
-            // Only young adults and older take employments.
-            var adults = householdPeople.Where(p => p.Age >= AgeGroup.YoungAdult).ToList();
+            // Only adults take employments.
+            var adults = householdPeople.Where(p => p.Age >= AgeGroup.Adult).ToList();
             var vacatedCount = vacatedEmployments.Count;
             for (var i = 0; i < vacatedCount; i++)
             {

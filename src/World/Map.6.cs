@@ -17,9 +17,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using TinyLife.Actions;
 using TinyLife.Objects;
-using TinyLife.Ui;
 using TinyLife.Utilities;
-using TinyLife.Utilities.Pathfinding;
 using MapObject = TinyLife.Objects.MapObject;
 
 namespace TinyLife.World

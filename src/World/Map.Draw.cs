@@ -34,7 +34,7 @@ namespace TinyLife.World {
             var matrix = visibleMatrix ?? camera.ViewMatrix;
             var lightmap0 = lightmap ?? this.lightmap;
             var options = Options.Instance;
-            var mapSampler = this.GetMapSampler();
+            var mapSampler = Map.GetMapSampler();
 
             // These sets and counters are per-frame state: the room pass fills them and the
             // outside pass skips anything already in them, so they must be reset before either
@@ -46,7 +46,7 @@ namespace TinyLife.World {
             this.DrawnInsideObjects.Clear();
             this.DrawnInsideParticles.Clear();
             this.DrawnInsideLights.Clear();
-            this.DrawnObjects = this.DrawnWalls = this.DrawnTiles = this.DrawnRooms = this.DrawnLights = 0;
+            Map.DrawnObjects = Map.DrawnWalls = Map.DrawnTiles = Map.DrawnRooms = Map.DrawnLights = 0;
 
             // Daylight is forced fully opaque because it is used as the clear colour of the
             // lightmap, which is later blended over the scene.
@@ -58,7 +58,7 @@ namespace TinyLife.World {
             // colour moved 40% of the way from daylight toward Black.Invert().
             var insideDarkness = Color.Lerp(daylight, Color.Black.Invert(), 0.4f);
 
-            var visibleWorldArea = visibleArea ?? this.GetVisibleWorldArea(camera.GetVisibleRectangle());
+            var visibleWorldArea = visibleArea ?? Map.GetVisibleWorldArea(camera.GetVisibleRectangle());
             // VisibleSections covers only the visible area, while the extended set adds a margin
             // of two around it. Rooms and objects are iterated over the extended set so that
             // things reaching into view from a neighbouring section are still found.
@@ -68,7 +68,7 @@ namespace TinyLife.World {
 
             // we do inside drawing outside of the lock so we don't hold it up when drawing
             if(selectionMode)
-                batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, this.DepthStencilState, null, effect, matrix);
+                batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, Map.DepthStencilState, null, effect, matrix);
 
             foreach(var sec in this.VisibleSectionsExtended) {
                 foreach(var room in sec.Rooms) {
@@ -77,7 +77,7 @@ namespace TinyLife.World {
                     // covered sections are read under the map lock.
                     lock(this.AccessLock) if(!room.CoveredSections.Overlaps(this.VisibleSections)) continue;
 
-                    var isLotHidden = this.IsLotHidden(this.GetLot(room.Center));
+                    var isLotHidden = Map.IsLotHidden(this.GetLot(room.Center));
                     // On a hidden lot, floors above the current one are still treated as on the
                     // current floor. On such a lot only rooms that are not fully roofed count as
                     // visible, and a room that isn't visible still draws its walls, stairs and
@@ -96,7 +96,7 @@ namespace TinyLife.World {
                                 if(isVisible) {
                                     batch.Begin(SpriteSortMode.Deferred, null, SamplerState.LinearClamp, null, null, null, matrix);
                                     foreach(var light in room.GetLights())
-                                        this.DrawLight(time, batch, light);
+                                        Map.DrawLight(time, batch, light);
                                     batch.End();
                                 }
                             }
@@ -107,7 +107,7 @@ namespace TinyLife.World {
                         this.DrawnInsideLights.UnionWith(room.GetLights());
 
                         if(!Debug.HideInside && drawSomethingInside)
-                            batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, this.DepthStencilState, null, effect, matrix);
+                            batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, Map.DepthStencilState, null, effect, matrix);
                     }
 
                     // Only the wall face whose index matches the camera-facing index is recorded
@@ -134,7 +134,7 @@ namespace TinyLife.World {
                         this.DrawnInsideObjects.Add(obj);
                         if(!Debug.HideInside && isVisible) {
                             obj.DoDraw(time, batch, selectionMode ? SelectionHandler.GetObjectColor(obj) : null, ignoreObjectVisibility);
-                            this.DrawnObjects++;
+                            Map.DrawnObjects++;
                         }
                     }
 
@@ -146,7 +146,7 @@ namespace TinyLife.World {
                             if(options.ShowBuildModeGrid && tool != Tool.PlayModeTool && room.Floor == options.CurrentFloor && !isLotHidden)
                                 this.DrawBuildModeGrid(batch, tile, room.Floor, false);
 
-                            this.DrawnTiles++;
+                            Map.DrawnTiles++;
                         }
                     }
 
@@ -169,13 +169,13 @@ namespace TinyLife.World {
                             // The room's lightmap is composited straight after the room's sprites
                             // end. The depth-stencil response state presumably restricts this to
                             // pixels the room just wrote.
-                            batch.Begin(SpriteSortMode.Immediate, this.LightBlend, SamplerState.LinearClamp, this.DepthStencilResponse);
+                            batch.Begin(SpriteSortMode.Immediate, Map.LightBlend, SamplerState.LinearClamp, Map.DepthStencilResponse);
                             batch.Draw(lightmap0, Vector2.Zero, Color.White);
                             batch.End();
                         }
                     }
 
-                    ++this.DrawnRooms;
+                    ++Map.DrawnRooms;
                 }
             }
 
@@ -193,7 +193,7 @@ namespace TinyLife.World {
                     foreach(var sec in this.VisibleSectionsExtended)
                         foreach(var light in sec.Lights)
                             if(!this.DrawnInsideLights.Contains(light))
-                                this.DrawLight(time, batch, light);
+                                Map.DrawLight(time, batch, light);
                     batch.End();
                 }
             }
@@ -203,9 +203,9 @@ namespace TinyLife.World {
             // and it shares the same depth-stencil state, so both layer against each other by
             // depth.
             if(!Debug.HideOutside && !Debug.HideStatic && !selectionMode)
-                GameImpl.Instance.StaticOutsideBatch.Draw(BlendState.AlphaBlend, mapSampler, this.DepthStencilState, effect: effect, transformationMatrix: matrix);
+                GameImpl.Instance.StaticOutsideBatch.Draw(BlendState.AlphaBlend, mapSampler, Map.DepthStencilState, effect: effect, transformationMatrix: matrix);
 
-            batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, this.DepthStencilState, null, effect, matrix);
+            batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, Map.DepthStencilState, null, effect, matrix);
 
             if(!Debug.HideOutside) {
 
@@ -215,7 +215,7 @@ namespace TinyLife.World {
                             // Items on floors above the current one are hidden unless their lot is
                             // hidden. The same rule repeats for walls, stairs, tiles, objects and
                             // roofs below.
-                            if(particle.Floor <= options.CurrentFloor || this.IsLotHidden(this.GetLot(particle.Position.ToPoint()))) {
+                            if(particle.Floor <= options.CurrentFloor || Map.IsLotHidden(this.GetLot(particle.Position.ToPoint()))) {
                                 particle.Draw(time, batch);
                             }
                         }
@@ -225,7 +225,7 @@ namespace TinyLife.World {
                 foreach(var sec in this.VisibleSections) {
                     foreach(var wallLike in sec.WallLikes) {
                         if(!this.DrawnInsideWalls.Contains(wallLike)) {
-                            if(wallLike.Floor <= options.CurrentFloor || this.IsLotHidden(this.GetLot(wallLike.Positions[0]))) {
+                            if(wallLike.Floor <= options.CurrentFloor || Map.IsLotHidden(this.GetLot(wallLike.Positions[0]))) {
                                 this.DrawWall(time, batch, wallLike, selectionMode);
                             }
                         }
@@ -233,7 +233,7 @@ namespace TinyLife.World {
 
                     foreach(var stairs in sec.Stairs) {
                         if(!this.DrawnInsideStairs.Contains(stairs)) {
-                            if(stairs.Floor <= options.CurrentFloor || this.IsLotHidden(this.GetLot(stairs.Position))) {
+                            if(stairs.Floor <= options.CurrentFloor || Map.IsLotHidden(this.GetLot(stairs.Position))) {
                                 stairs.Draw(time, batch, selectionMode ? SelectionHandler.GetObjectColor(stairs) : null);
                             }
                         }
@@ -247,12 +247,12 @@ namespace TinyLife.World {
                             for(var x = 0; x < 8; x++) {
                                 for(var y = 0; y < 8; y++) {
                                     var pos = sec.Pos + new Point(x, y);
-                                    if(floor <= options.CurrentFloor || this.IsLotHidden(this.GetLot(pos))) {
+                                    if(floor <= options.CurrentFloor || Map.IsLotHidden(this.GetLot(pos))) {
                                         if(this.GetRoom(pos, floor) == null) { // we ignore rooms since we already drew them above
                                             var tile = sec.GetTile(pos, floor);
                                             if(tile != null) {
                                                 tile.Draw(time, batch, this, pos, floor, pos.ToVector2().ToScreenPos(floor, true, true, true));
-                                                this.DrawnTiles++;
+                                                Map.DrawnTiles++;
                                             }
                                         }
                                     }
@@ -267,7 +267,7 @@ namespace TinyLife.World {
                     if(!selectionMode && (camera.Scale >= 1f || ignoreObjectVisibility)) {
                         foreach(var (pos, tile) in sec.AnimatedStaticGroundTiles) {
                             tile.Draw(time, batch, this, pos, 0, pos.ToVector2().ToScreenPos(0f, true, true, true), animated: true);
-                            this.DrawnTiles++;
+                            Map.DrawnTiles++;
                         }
                     }
                 }
@@ -281,13 +281,13 @@ namespace TinyLife.World {
                         if(objs.Count > 0) {
                             foreach(var obj in objs) {
                                 if(!this.DrawnInsideObjects.Contains(obj)) { // objects' active rooms aren't reliable in-layering-wise so we check for rendering them inside
-                                    if(obj.Floor.Floor() <= options.CurrentFloor || this.IsLotHidden(obj.CurrentLot)) {
+                                    if(obj.Floor.Floor() <= options.CurrentFloor || Map.IsLotHidden(obj.CurrentLot)) {
                                         // Objects from the extended margin are drawn only if their
                                         // section is visible, visibility is ignored, or the object
                                         // asks to be drawn whenever it is in the extended area.
                                         if(isVisible || ignoreObjectVisibility || obj.Visibility == Visibility.WhenVisibleExt) {
                                             obj.DoDraw(time, batch, selectionMode ? SelectionHandler.GetObjectColor(obj) : null, ignoreObjectVisibility);
-                                            ++this.DrawnObjects;
+                                            ++Map.DrawnObjects;
                                         }
                                     }
                                 }
@@ -299,7 +299,7 @@ namespace TinyLife.World {
                         // Roofs above the current floor are only shown on hidden lots; every other
                         // roof is always drawn.
                         if(roof.Floor > options.CurrentFloor) {
-                            if(!this.IsLotHidden(this.GetLot(roof.Area.Center)))
+                            if(!Map.IsLotHidden(this.GetLot(roof.Area.Center)))
                                 continue;
                         }
 
@@ -312,7 +312,7 @@ namespace TinyLife.World {
 
             // draw more sun light effects
             if(!selectionMode && !Debug.HideOutside) {
-                batch.Begin(SpriteSortMode.Immediate, this.LightBlend, SamplerState.LinearClamp, this.DepthStencilResponse);
+                batch.Begin(SpriteSortMode.Immediate, Map.LightBlend, SamplerState.LinearClamp, Map.DepthStencilResponse);
                 batch.Draw(lightmap0, Vector2.Zero, Color.White);
                 batch.End();
             }
@@ -325,10 +325,10 @@ namespace TinyLife.World {
                     using(device.WithRenderTarget(this.outline)) {
                         device.Clear(Color.Transparent);
 
-                        batch.Begin(SpriteSortMode.Deferred, null, mapSampler, null, null, this.NoTextureColors, matrix);
+                        batch.Begin(SpriteSortMode.Deferred, null, mapSampler, null, null, Map.NoTextureColors, matrix);
                         lock(this.AccessLock)
                             foreach(var per in this.InternalPeople)
-                                if(per.Intersects(visibleWorldArea) && (!this.IsLotHidden(per.CurrentLot) || per.CurrentRoom?.FullyRoofed != true))
+                                if(per.Intersects(visibleWorldArea) && (!Map.IsLotHidden(per.CurrentLot) || per.CurrentRoom?.FullyRoofed != true))
                                     per.DoDraw(time, batch, Color.White, ignoreObjectVisibility);
                         batch.End();
                     }
@@ -342,7 +342,7 @@ namespace TinyLife.World {
                     using(device.WithRenderTarget(this.outline)) {
                         device.Clear(Color.Transparent);
 
-                        batch.Begin(SpriteSortMode.Deferred, null, mapSampler, null, null, this.NoTextureColors, matrix);
+                        batch.Begin(SpriteSortMode.Deferred, null, mapSampler, null, null, Map.NoTextureColors, matrix);
                         Tool.SelectedObject.DoDraw(time, batch, Color.White, ignoreObjectVisibility);
                         batch.End();
                     }
@@ -353,10 +353,10 @@ namespace TinyLife.World {
 
             // stuff like room highlights happen here
             if(!selectionMode) {
-                batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, this.DepthStencilState, null, effect, matrix);
+                batch.Begin(SpriteSortMode.BackToFront, null, mapSampler, Map.DepthStencilState, null, effect, matrix);
                 if(tool != Tool.PlayModeTool) {
                     if(lot != null)
-                        batch.DrawIsoArea((RectangleF) lot.Area, 0f, this.GetLotColor(lot, false), false, (p, f) => Tile.GetDepth(this, p, f, 0.0125f, false));
+                        batch.DrawIsoArea((RectangleF) lot.Area, 0f, Map.GetLotColor(lot, false), false, (p, f) => Tile.GetDepth(this, p, f, 0.0125f, false));
                 }
 
                 // Every lot is outlined when editing the world, when choosing a household, or when
@@ -365,7 +365,7 @@ namespace TinyLife.World {
                 // not over the UI.
                 if(Debug.EditWorld || GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold || camera.Scale <= camera.MinScale) {
                     foreach(var iteratedLot in this.lots.Values) {
-                        var color = this.GetLotColor(iteratedLot, GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold);
+                        var color = Map.GetLotColor(iteratedLot, GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold);
                         if(GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold) {
                             if(iteratedLot == MapSelectUi.SelectedLot || (iteratedLot == MapSelectUi.GetHoveredLot() && !GameImpl.Instance.IsCursorOnUi())) {
                                 color = new(color * 0.6f, 1f);

@@ -14,10 +14,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TinyLife.Mods;
 using TinyLife.Objects;
-using TinyLife.Objects.Interactions;
 using TinyLife.Skills;
-using TinyLife.Tiles;
-using TinyLife.Tweening;
 using TinyLife.Utilities;
 
 namespace TinyLife.World;
@@ -169,7 +166,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder {
                 var count = (objects.Count / (float) perFrame).Ceil();
                 // On an active map, staggered Always objects are all updated in the same frame
                 // instead of being spread out.
-                if (this.IsActive && mode == IUpdatingObject.UpdateMode.Always)
+                if (this.IsActive && mode == IUpdatingObject.UpdateMode.AlwaysMajor)
                     count = objects.Count;
                 for (var o = 0; o < count; o++) {
                     // ReSharper disable once InvertIf
@@ -277,7 +274,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder {
                 if (!minorUpdate && (currentMode == IUpdatingObject.UpdateMode.Minor || newMode == IUpdatingObject.UpdateMode.Minor))
                     return false; // no minor updates on this frame
 
-                if (!activeUpdate && (currentMode == IUpdatingObject.UpdateMode.MajorIfActive || newMode == IUpdatingObject.UpdateMode.Always))
+                if (!activeUpdate && (currentMode == IUpdatingObject.UpdateMode.MajorIfActive || newMode == IUpdatingObject.UpdateMode.AlwaysMajor))
                     return false; // no active updates on this frame
 
                 // A null previous mode means the object is not yet in any list. Otherwise it is

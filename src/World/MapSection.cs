@@ -261,12 +261,13 @@ public class MapSection : JsonTypeSafeGenericDataHolder {
     /// <summary>
     /// Refuses a second wall of any kind between the same two positions on the same floor.
     /// </summary>
-    internal bool AddWall(WallLike wall) {
+    internal bool AddWall(WallLike wall, bool skipUpdatePasses = false) {
         if (this.GetWallBetween<WallLike>(wall.Positions[0], wall.Positions[1], wall.Floor) is not null)
             return false;
 
         this.WallLikes.Add(wall);
-        wall.OnAdded(this.Map!);
+        if (!skipUpdatePasses)
+            wall.OnAdded(this.Map!);
 
         return true;
     }
