@@ -106,7 +106,7 @@ public class AchievementType
         Register(new AchievementType(
             "Befriend25People", TextureHandler.UiTexture[28, 14],
             AutoGoalInfo.Conditioned<Person>("Befriend",
-                p => p.Relationships.Count(r => r.Type >= RelationshipType.Friend) >= 25, GoalTrigger.PersonUpdate)
+                p => p.Relationships.Count(r => r.Type >= RelationshipType.Friends) >= 25, GoalTrigger.PersonUpdate)
         ));
     }
 

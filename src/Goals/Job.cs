@@ -149,7 +149,7 @@ public class Job : JsonTypeSafeGenericDataHolder
 			}
 		}
 		this.Type.UpdateWorking(this, action, passedInGame, speedMultiplier);
-		this.Person.AddMemory(MemoryType.WorkedAtJob[this.Type], action.Info);
+		this.Person.AddMemory<Memory>(MemoryType.WorkedAtJob[this.Type], action.Info);
 	}
 
     public void AddPerformance(float performance)
@@ -207,7 +207,7 @@ public class Job : JsonTypeSafeGenericDataHolder
 				// The promotion bonus uses the new level's pay: 30 hours at 16 per hour gives 480.
 				var reward = this.CurrentHourlyPay * 30;
 				this.Person.Money += reward;
-				this.Person.AddMemory(MemoryType.PromotionOrRaise);
+				this.Person.AddMemory<Memory>(MemoryType.PromotionOrRaise);
 				if (this.Person.IsCurrentHousehold)
 					Notifications.Add(this.Person, Localization.Get(LnCategory.Ui, this.Type.GetLocalizationKey("Promoted"), this.Person.FullName, this.Type.GetDisplayName(this.Level), reward.ToString("C")), NotifType.VeryPositive);
 			}
@@ -229,7 +229,7 @@ public class Job : JsonTypeSafeGenericDataHolder
 
 		this.AmountOfRaises++;
 		this.Type.OnRaiseReceived(this);
-		this.Person.AddMemory(MemoryType.PromotionOrRaise);
+		this.Person.AddMemory<Memory>(MemoryType.PromotionOrRaise);
 		
 		if (this.Person.IsCurrentHousehold)
 			Notifications.Add(this.Person, Localization.Get(LnCategory.Ui, this.Type.GetLocalizationKey("GotRaise"), this.Person.FullName, Localization.Get(LnCategory.Ui, "PerHour", this.CurrentHourlyPay.ToString("C"))), NotifType.VeryPositive);

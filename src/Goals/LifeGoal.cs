@@ -71,7 +71,7 @@ public class LifeGoal {
     public static readonly LifeGoal Chef = Register(new(nameof(Chef), PersonalityType.MasterChef,
         new(
             AutoGoalInfo.Conditioned<Person>("CookingLevel2", p => p.HasSkillLevel(SkillType.Cooking, 2), GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Amount<FoodTypedItem>("Cook10Times", 10, trigger: GoalTrigger.FurnitureCreated)
+            AutoGoalInfo.Amount<FoodTypedItem>("Cook10Times", 10, triggers: GoalTrigger.FurnitureCreated)
         ),
         new(
             AutoGoalInfo.Conditioned<Person>("CookingLevel5", p => p.HasSkillLevel(SkillType.Cooking, 5), GoalTrigger.PersonUpdate),
@@ -79,7 +79,7 @@ public class LifeGoal {
         ),
         new(
             AutoGoalInfo.Conditioned<Person>("CookingLevel10", p => p.HasSkillLevel(SkillType.Cooking, 10), GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Distinct<FoodTypedItem>("CookEverything", FoodType.Types.Values.Where(t => t.Sources.Any(s => s == FoodType.IngredientSource.Fridge || s == FoodType.IngredientSource.Barbecue)).Select(t => t.Name), f => f.FoodType.Name, trigger: GoalTrigger.FurnitureCreated)
+            AutoGoalInfo.Distinct<FoodTypedItem>("CookEverything", FoodType.Types.Values.Where(t => t.Sources.Any(s => s == FoodType.IngredientSource.Fridge || s == FoodType.IngredientSource.Barbecue)).Select(t => t.Name), f => f.FoodType.Name, triggers: GoalTrigger.FurnitureCreated)
         )
     ) {
         // Restricting to adults overrides the default of children and adults.
@@ -88,11 +88,11 @@ public class LifeGoal {
 
     public static readonly LifeGoal SmartKid = Register(new(nameof(SmartKid), PersonalityType.SmartKid,
         new(
-            AutoGoalInfo.Amount<DoHomeworkAction>("CompleteHomework5Times", 5, trigger: GoalTrigger.ActionCompleted),
+            AutoGoalInfo.Amount<DoHomeworkAction>("CompleteHomework5Times", 5, triggers: GoalTrigger.ActionCompleted),
             AutoGoalInfo.Distinct<TalkAction>("Ask5AdultsForStories", 5, a => a.Partner.Id.ToString(), a => a.Type == ActionType.AskToTellStory, GoalTrigger.ActionCompleted)
         ),
         new(
-            AutoGoalInfo.Timed<StudyBookAction>("Study10Hours", TimeSpan.FromHours(10), trigger: GoalTrigger.ActionUpdate),
+            AutoGoalInfo.Timed<StudyBookAction>("Study10Hours", TimeSpan.FromHours(10), triggers: GoalTrigger.ActionUpdate),
             AutoGoalInfo.Conditioned<Person>("BecomeBStudent", p => p.Jobs.FirstOrDefault(j => j.Type is StudentJobType)?.Level >= 3, GoalTrigger.PersonUpdate)
         ),
         new(
@@ -110,7 +110,7 @@ public class LifeGoal {
             AutoGoalInfo.Conditioned<Person>("CleaningLevel3", p => p.HasSkillLevel(SkillType.Cleaning, 3), GoalTrigger.PersonUpdate)
         ),
         new(
-            AutoGoalInfo.Amount<RepairAction>("Repair3Objects", 3, trigger: GoalTrigger.ActionCompleted),
+            AutoGoalInfo.Amount<RepairAction>("Repair3Objects", 3, triggers: GoalTrigger.ActionCompleted),
             AutoGoalInfo.Conditioned<Person>("RepairLevel5", p => p.HasSkillLevel(SkillType.Repair, 5), GoalTrigger.PersonUpdate)
         ),
         new(
@@ -123,12 +123,12 @@ public class LifeGoal {
 
     public static readonly LifeGoal ComputerAddict = Register(new(nameof(ComputerAddict), PersonalityType.ComputerAddict,
         new(
-            AutoGoalInfo.Timed<PracticeProgrammingAction>("PracticeProgramming5Hours", TimeSpan.FromHours(5), trigger: GoalTrigger.ActionUpdate),
-            AutoGoalInfo.Amount<WatchWalkthroughsAction>("Watch5Walkthroughs", 5, trigger: GoalTrigger.ActionCompleted)
+            AutoGoalInfo.Timed<PracticeProgrammingAction>("PracticeProgramming5Hours", TimeSpan.FromHours(5), triggers: GoalTrigger.ActionUpdate),
+            AutoGoalInfo.Amount<WatchWalkthroughsAction>("Watch5Walkthroughs", 5, triggers: GoalTrigger.ActionCompleted)
         ),
         new(
-            AutoGoalInfo.Amount<ModGameAction>("Finish3Mods", 3, trigger: GoalTrigger.ActionCompleted),
-            AutoGoalInfo.Amount<JoinTournamentAction>("Earn500ThroughTournaments", 500, trigger: GoalTrigger.EarnMoney)
+            AutoGoalInfo.Amount<ModGameAction>("Finish3Mods", 3, triggers: GoalTrigger.ActionCompleted),
+            AutoGoalInfo.Amount<JoinTournamentAction>("Earn500ThroughTournaments", 500, triggers: GoalTrigger.EarnMoney)
         ),
         new(
             AutoGoalInfo.Conditioned<Person>("ProgrammingLevel10", p => p.HasSkillLevel(SkillType.Programming, 10), GoalTrigger.PersonUpdate),
@@ -140,22 +140,22 @@ public class LifeGoal {
 
     public static readonly LifeGoal FriendOfEveryone = Register(new(nameof(FriendOfEveryone), PersonalityType.FriendOfEveryone,
         new(
-            AutoGoalInfo.Distinct<TalkAction>("TalkTo10People", 10, a => a.Partner.Id.ToString(), trigger: GoalTrigger.ActionCompleted),
-            AutoGoalInfo.Amount<SocialAction>("Complete30Socials", 30, trigger: GoalTrigger.ActionCompleted)
+            AutoGoalInfo.Distinct<TalkAction>("TalkTo10People", 10, a => a.Partner.Id.ToString(), triggers: GoalTrigger.ActionCompleted),
+            AutoGoalInfo.Amount<SocialAction>("Complete30Socials", 30, triggers: GoalTrigger.ActionCompleted)
         ),
         new(
-            AutoGoalInfo.Conditioned<Person>("Have10Friends", p => p.Relationships.Count(r => r.Type >= Relationship.FriendType.Regular) >= 10, GoalTrigger.PersonUpdate),
+            AutoGoalInfo.Conditioned<Person>("Have10Friends", p => p.Relationships.Count(r => r.Type >= RelationshipType.Friends) >= 10, GoalTrigger.PersonUpdate),
             AutoGoalInfo.Conditioned<Person>("Know5PeoplesPersonalities", p => p.Relationships.Count(r => r.KnownPersonalityTypes.Count >= r.Partner?.PersonalityTypes.Count) >= 5, GoalTrigger.PersonUpdate)
         ),
         new(
             AutoGoalInfo.Conditioned<Person>("CharismaLevel10", p => p.HasSkillLevel(SkillType.Charisma, SkillType.Charisma.GetMaxLevel(p.Age)), GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Conditioned<Person>("Have15GoodFriends", p => p.Relationships.Count(r => r.Type >= Relationship.FriendType.Good) >= 15, GoalTrigger.PersonUpdate)
+            AutoGoalInfo.Conditioned<Person>("Have15GoodFriends", p => p.Relationships.Count(r => r.Type >= RelationshipType.GoodFriends) >= 15, GoalTrigger.PersonUpdate)
         )
     ));
 
     public static readonly LifeGoal Millionaire = Register(new(nameof(Millionaire), PersonalityType.Millionaire,
         new(
-            AutoGoalInfo.Amount<object>("Earn3000TinyBucks", 3000, trigger: GoalTrigger.EarnMoney),
+            AutoGoalInfo.Amount<object>("Earn3000TinyBucks", 3000, triggers: GoalTrigger.EarnMoney),
             AutoGoalInfo.Conditioned<Person>("Have25000TinyBucks", p => p.Money >= 25000, GoalTrigger.PersonUpdate)
         ),
         new(
@@ -172,11 +172,11 @@ public class LifeGoal {
 
     public static readonly LifeGoal PerfectPainter = Register(new(nameof(PerfectPainter), PersonalityType.PerfectPainter,
         new(
-            AutoGoalInfo.Amount<Painting>("Create5Paintings", 5, trigger: GoalTrigger.FurnitureCreated),
+            AutoGoalInfo.Amount<Painting>("Create5Paintings", 5, triggers: GoalTrigger.FurnitureCreated),
             AutoGoalInfo.Conditioned<Painting>("CreatePaintingAtPark", p => p.CurrentLot?.Type == LotType.Park, GoalTrigger.FurnitureCreated)
         ),
         new(
-            AutoGoalInfo.Amount<Painting>("Earn1000FromPaintings", 1000, trigger: GoalTrigger.EarnMoney),
+            AutoGoalInfo.Amount<Painting>("Earn1000FromPaintings", 1000, triggers: GoalTrigger.EarnMoney),
             AutoGoalInfo.Amount<Painting>("Finish3PaintingsCreative", 3, p => p.Creator?.Emotion == EmotionType.Creative, GoalTrigger.FurnitureCreated)
         ),
         new(
@@ -189,15 +189,15 @@ public class LifeGoal {
 
     public static readonly LifeGoal CreativeChild = Register(new(nameof(CreativeChild), PersonalityType.CreativeChild,
         new(
-            AutoGoalInfo.Timed<PlayWithToyAction>("PlayWithToys2Hours", TimeSpan.FromHours(2), trigger: GoalTrigger.ActionUpdate),
-            AutoGoalInfo.Amount<CookChildFoodAction>("Cook5ChildMeals", 3, trigger: GoalTrigger.ActionCompleted)
+            AutoGoalInfo.Timed<PlayWithToyAction>("PlayWithToys2Hours", TimeSpan.FromHours(2), triggers: GoalTrigger.ActionUpdate),
+            AutoGoalInfo.Amount<CookChildFoodAction>("Cook5ChildMeals", 3, triggers: GoalTrigger.ActionCompleted)
         ),
         new(
             AutoGoalInfo.Amount<SocialAction>("Tell15Stories", 15, s => Regex.IsMatch(s.Type.Settings.NameWithoutCategory, "Tell\\w*Story"), GoalTrigger.ActionCompleted),
-            AutoGoalInfo.Amount<ReadAction>("Read10Times", 10, trigger: GoalTrigger.ActionCompleted)
+            AutoGoalInfo.Amount<ReadAction>("Read10Times", 10, triggers: GoalTrigger.ActionCompleted)
         ),
         new(
-            AutoGoalInfo.Timed<ColoringBookAction>("Color5Hours", TimeSpan.FromHours(5), trigger: GoalTrigger.ActionUpdate),
+            AutoGoalInfo.Timed<ColoringBookAction>("Color5Hours", TimeSpan.FromHours(5), triggers: GoalTrigger.ActionUpdate),
             AutoGoalInfo.Conditioned<Person>("PaintingLevel3", p => p.HasSkillLevel(SkillType.Painting, 3), GoalTrigger.PersonUpdate)
         )
     ) {
@@ -215,7 +215,7 @@ public class LifeGoal {
         ),
         new(
             AutoGoalInfo.Conditioned<Person>("WoodworkingLevel10", p => p.HasSkillLevel(SkillType.Woodworking, 10), GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Distinct<Furniture>("CreateEveryWoodwork", WoodworkingRecipe.Recipes.Values.Select(r => r.Output.Settings.Name), f => f.Type.Settings.Name, trigger: GoalTrigger.FurnitureCreated)
+            AutoGoalInfo.Distinct<Furniture>("CreateEveryWoodwork", WoodworkingRecipe.Recipes.Values.Select(r => r.Output.Settings.Name), f => f.Type.Settings.Name, triggers: GoalTrigger.FurnitureCreated)
         )
     ) {
         AllowedAges = AgeGroup.Adult
@@ -224,11 +224,11 @@ public class LifeGoal {
     public static readonly LifeGoal GymRat = Register(new(nameof(GymRat), PersonalityType.GymRat,
         new(
             AutoGoalInfo.Conditioned<Person>("FitnessLevel3", p => p.HasSkillLevel(SkillType.Fitness, 3), GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Timed<WorkoutAction>("WorkOut5Hours", TimeSpan.FromHours(5), trigger: GoalTrigger.ActionUpdate)
+            AutoGoalInfo.Timed<WorkoutAction>("WorkOut5Hours", TimeSpan.FromHours(5), triggers: GoalTrigger.ActionUpdate)
         ),
         new(
             AutoGoalInfo.Timed<Person>("BeAtGym10Hours", TimeSpan.FromHours(10), p => p.CurrentLot?.Type == LotType.Gym, GoalTrigger.PersonUpdate),
-            AutoGoalInfo.Amount<MixProteinShakeAction>("Create5ProteinShakes", 5, trigger: GoalTrigger.ActionCompleted)
+            AutoGoalInfo.Amount<MixProteinShakeAction>("Create5ProteinShakes", 5, triggers: GoalTrigger.ActionCompleted)
         ),
         new(
             AutoGoalInfo.Timed<WorkoutAction>("WorkOut1HourWhileEnergetic", TimeSpan.FromHours(1), a => a.Person.Emotion == EmotionType.Energetic, GoalTrigger.ActionUpdate),

@@ -245,7 +245,7 @@ public class Furniture : MapObject
                 if (this.Type.HasCategory(ObjectCategory.WallHanging) && this.Type.HasCategory(ObjectCategory.NonColliding) && this.AttachedWall is { } wall && wall.IsDown())
                     return true;
 
-                if (this.Type.HasCategory(ObjectCategory.CeilingHanging) && Options.Instance.WallMode != WallMode.Full)
+                if (this.Type.HasCategory(ObjectCategory.CeilingHanging) && Options.Instance.WallMode != WallDisplay.Up)
                     return true;
             }
 
@@ -905,7 +905,7 @@ public class Furniture : MapObject
     public void UnlinkParentsAndChildren()
     {
         // The holding person lets go first so the object is fully free once its links are cleared.
-        _ = this.HoldingPerson?.SetHeldObject(null, false);
+        this.HoldingPerson?.SetHeldObject(null, false);
 
         foreach (var child in this.GetChildren<Furniture>())
             child.SetParent(null, null);

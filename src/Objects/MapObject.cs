@@ -415,7 +415,7 @@ public class MapObject : JsonTypeSafeGenericDataHolder
         if (color.A <= 0 || !parent.ShouldDraw)
             return;
 
-        if (parent.Type != ParentInfo.ParentType.None)
+        if (parent.Type != ParentInfo.AttachmentType.None)
         {
             if (editDrawPos)
                 drawPos += parent.GetDrawOffset(position);
@@ -468,7 +468,7 @@ public class MapObject : JsonTypeSafeGenericDataHolder
                 if (Debug.ShowDepth)
                 {
                     if (batch is SpriteBatch b2)
-                        b2.Draw(b2.GetBlankTexture(), outPos.ToScreenPos(outFloor), null, parent.Type == ParentInfo.ParentType.None ? Color.Yellow : Color.Orange, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
+                        b2.Draw(b2.GetBlankTexture(), outPos.ToScreenPos(outFloor), null, parent.Type == ParentInfo.AttachmentType.None ? Color.Yellow : Color.Orange, 0, Vector2.Zero, 1, SpriteEffects.None, 1);
                 }
 
                 j += width;

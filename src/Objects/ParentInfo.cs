@@ -206,8 +206,8 @@ public readonly struct ParentInfo {
                     Direction2.Right => (new Vector2(spotY, spotX + .1F), new Vector2(0, .1F)),
                     _ => (new Vector2(0, spotY), new Vector2(spotX, 0))
                 };
-                var amount = (firstRowColSize.X + rowColSize.X * (rowsColsDrawn.X - .5F)) / textureSize.X;
-                return (position + Vector2.Lerp(right, left, amount), floor);
+                var columnAmount = (firstRowColSize.X + rowColSize.X * (rowsColsDrawn.X - .5F)) / textureSize.X;
+                return (position + Vector2.Lerp(right, left, columnAmount), floor);
             }
         }
     }

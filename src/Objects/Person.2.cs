@@ -39,12 +39,12 @@ public partial class Person : MapObject, IUpdatingObject
 
 		// Iterates backwards so RemoveAt does not skip the entry that shifts into the freed index.
 		for (var i = this.occupiedFurniture.Count - 1; i >= 0; i--)
-			if (!this.occupiedFurniture[i].isLying || this.Map.GetObject<Furniture>(this.occupiedFurniture[i].furniture) == null)
+			if (!this.occupiedFurniture[i].IsSitting || this.Map.GetObject<Furniture>(this.occupiedFurniture[i].FurnitureId) == null)
 				this.occupiedFurniture.RemoveAt(i);
 
 		// A visual spot only survives while it is a lying spot on furniture that still exists on
 		// the map; otherwise the drawn position falls back to the real one.
-		if (!this.visuallyOccupiedSpot.lying || Map.GetObject<Furniture>(this.visuallyOccupiedSpot.furniture) == null)
+		if (!this.visuallyOccupiedSpot.IsSitting || Map.GetObject<Furniture>(this.visuallyOccupiedSpot.FurnitureId) == null)
 		{
 			this.visuallyOccupiedSpot = default;
 			this.visualPosition = null;
@@ -113,7 +113,7 @@ public partial class Person : MapObject, IUpdatingObject
 		{
 			// Only the first queued action that can start now is considered. At most one queued
 			// action is started per frame.
-			var queueIndex = this.ActionQueue.FindIndex(a => a.action.CanStartNow());
+			var queueIndex = this.ActionQueue.FindIndex(a => a.Action.CanStartNow());
 			if (queueIndex >= 0)
 			{
 				var (next, nextForce) = this.ActionQueue[queueIndex];

@@ -575,8 +575,8 @@ namespace TinyLife.Objects {
             }
 
             if (spot == null) {
-                this.occupiedFurniture.RemoveAll(kv => kv.furniture == furniture.Id);
-                if (this.visuallyOccupiedSpot.furniture == furniture.Id)
+                this.occupiedFurniture.RemoveAll(kv => kv.FurnitureId == furniture.Id);
+                if (this.visuallyOccupiedSpot.FurnitureId == furniture.Id)
                     this.visuallyOccupiedSpot = default;
                 return;
             }

@@ -629,7 +629,7 @@ namespace TinyLife.Objects {
                 // The category bonus is applied when the skill shares any category flag with the
                 // trait, and it is added on top of any per-skill bonus from the same trait.
                 if((skill.Categories & type.BoostedSkills.Category) != 0)
-                    boost += type.BoostedSkills.Modifier;
+                    boost += type.BoostedSkills.Multiplier;
             }
 
             this.OnGetPersonalitySkillBoost?.Invoke(skill, ref boost);

@@ -201,7 +201,7 @@ namespace TinyLife.Objects
         internal bool IsOccupying(Furniture furniture, ActionSpot furnitureSpot, bool visualOnly, bool includeGroup)
         {
             bool checker((Guid furniture, int spot, bool isGroup) occupied)
-                => (includeGroup || !occupied.isGroup) && occupied.IsOccupying(furniture, furnitureSpot);
+                => (includeGroup || !occupied.isGroup) && occupied.furniture == furniture.Id && occupied.spot == Array.IndexOf(furniture.Type.Settings.ActionSpots, furnitureSpot);
             // visualOnly checks only the single visually occupied spot. Otherwise any spot in the
             // occupied list counts.
             return visualOnly ? checker(this.visuallyOccupiedSpot) : this.occupiedFurniture.Any(checker);
@@ -419,7 +419,7 @@ namespace TinyLife.Objects
                             select (c, i);
 
             var personIndex = Array.IndexOf(MapObject.PersonRotationOrder, rotation);
-            var (_, poseIndex, directionXOffset, directionYOffset, red, _, _, skipFrame, leftArmInFront, rightArmInFront, _) = pose.GetAnimationInfo(age, personIndex);
+            var (_, poseIndex, directionXOffset, directionYOffset, red, _, _, (skipFrame, leftArmInFront, rightArmInFront, _)) = pose.GetAnimationInfo(age, personIndex);
 
             if (TextureHandler.ClothesTextures.TryGetValue((age, ClothesLayer.Body), out var bt))
                 batch.Draw(bt[new Point(personIndex, poseIndex)], pos, Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);

@@ -176,7 +176,7 @@ public partial class Lot : JsonTypeSafeGenericDataHolder
     /// </summary>
     public IEnumerable<(Point pos, int floor, Tile tile)> GetTiles() =>
         this.GetSections()
-            .SelectMany(s => s.GetAllTiles().Where(t => this.Area.Contains(t.pos)));
+            .SelectMany(s => s.GetAllTiles().Where(t => this.Area.Contains(t.Pos)));
 
     /// <summary>
     /// Gets the default tile type for this lot.

@@ -54,7 +54,7 @@ public class LotEmployment
 		/// Saves that carry a name look the job up by name; older saves without one fall back to
 		/// the obsolete slot index, which yields null when the slot is out of range.
 		/// </summary>
-		public LotEmployment Type => (this.lot == Guid.Empty ? MapWideEmployments : this.Lot?.Type.Employments) is { } employments ? (this.name != null ? employments.FirstOrDefault(e => e.Name == this.name) : (employments.Count > this.slot ? employments[this.slot] : null)) : null;
+		public LotEmployment Type => (this.lot == Guid.Empty ? (IList<LotEmployment>) MapWideEmployments : this.Lot?.Type.Employments) is { } employments ? (this.name != null ? employments.FirstOrDefault(e => e.Name == this.name) : (employments.Count > this.slot ? employments[this.slot] : null)) : null;
 		[DataMember]
 		public bool SetManually { get; internal set; }
 
@@ -173,8 +173,8 @@ public class LotEmployment
 		Uis.InGameHint.LotEmployments.Display();
 
 		var personPanel = panel.AddChild(new Panel(Anchor.AutoLeft, new(1, 130), Vector2.Zero, false, true, false) { ChildPadding = new Padding(0), Texture = null });
-		// Candidates come from exported households; only young adults and older may be employed.
-		foreach (var person in Household.GetExportedHouseholds().SelectMany(kv => kv.Household.Members).OrderBy(p => p.FullName))
+		// Candidates come from exported households; only adults may be employed.
+		foreach (var person in Household.GetExportedHouseholds().SelectMany(kv => kv.Data.Members).OrderBy(p => p.FullName))
 			if (person.Age >= AgeGroup.Adult)
 			{
 				person.ValidateClothes();

@@ -547,7 +547,7 @@ namespace TinyLife.World {
                     // An updating object may sit in the pending move list, one UpdatingObjects
                     // list and any staggered groups. It is cleared from all of them so it is never
                     // updated after removal.
-                    this.UpdatingObjectsToMove.RemoveWhere(kv => u == kv.Object);
+                    this.UpdatingObjectsToMove.RemoveWhere(kv => u == kv.obj);
                     foreach (var l in this.UpdatingObjects.Values) {
                         // The loop stops at the first list that held the object, so this assumes
                         // an object is in at most one of these lists.
@@ -556,7 +556,7 @@ namespace TinyLife.World {
                     }
                     // A staggered group is dropped only when this removal leaves it empty. Groups
                     // that did not contain the object are kept.
-                    this.StaggeredUpdates.RemoveAll(s => s.Objects.Remove(u) && s.Objects.Count <= 0);
+                    this.StaggeredUpdates.RemoveAll(s => s.objects.Remove(u) && s.objects.Count <= 0);
                 }
             }
             // The section is found from the current position. If the object's position no longer

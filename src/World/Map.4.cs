@@ -137,7 +137,7 @@ namespace TinyLife.World {
                 if(currPerson == null)
                     continue;
 
-                var (existEmployment, lot) = this.GetAllLotEmployments().FirstOrDefault(e => e.LotEmployment == newEmployment && e.Lot?.Id == newLot?.Id);
+                var (existEmployment, lot) = this.GetAllLotEmployments().FirstOrDefault(e => e.Employment == newEmployment && e.Lot?.Id == newLot?.Id);
                 // Only assigns the template's worker when the matching employment here has nobody,
                 // so a player's existing worker is never replaced.
                 if(existEmployment != null && existEmployment.GetCurrentPerson(this, lot) == null) {

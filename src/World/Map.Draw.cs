@@ -277,7 +277,7 @@ namespace TinyLife.World {
                     lock(this.AccessLock) {
                         // Selection mode considers every object in the section, not just
                         // ObjectsToDraw, so that hidden ones can still be picked.
-                        var objs = selectionMode ? sec.Objects : sec.ObjectsToDraw;
+                        var objs = selectionMode ? (ICollection<MapObject>) sec.Objects : sec.ObjectsToDraw;
                         if(objs.Count > 0) {
                             foreach(var obj in objs) {
                                 if(!this.DrawnInsideObjects.Contains(obj)) { // objects' active rooms aren't reliable in-layering-wise so we check for rendering them inside
