@@ -141,14 +141,26 @@ public class Panel : Element {
             base.DrawChildren(time, batch, alpha, context);
             return;
         }
-        WidgetHelper.DrawClipped(batch, context, this.DisplayArea, c => base.DrawChildren(time, batch, alpha, c));
+        WidgetHelper.DrawClipped(batch, context, this.ClipArea, c => base.DrawChildren(time, batch, alpha, c));
     }
 
-    /// <summary>For a scrolling panel, children are only found inside the panel's visible area.</summary>
+    /// <summary>Where a scrolling panel's children are visible: the panel's width and its content area's height.</summary>
+    private RectangleF ClipArea {
+        get {
+            var display = this.DisplayArea;
+            var inner = ElementHelper.Shrink(display, this.ChildPadding, this.Scale);
+            return new RectangleF(display.X, inner.Y, display.Width, inner.Height);
+        }
+    }
+
+    /// <summary>For a scrolling panel, children are only found inside the visible area.</summary>
     public override Element GetElementUnderPos(Vector2 position) {
-        if (this.ScrollBar != null && !this.IsHidden && !this.DisplayArea.Contains(this.TransformInverse(position)))
-            return null;
-        return base.GetElementUnderPos(position);
+        if (this.ScrollBar == null || this.IsHidden)
+            return base.GetElementUnderPos(position);
+        var pos = this.TransformInverse(position);
+        if (this.ClipArea.Contains(pos))
+            return base.GetElementUnderPos(position);
+        return this.CanBeMoused && this.DisplayArea.Contains(pos) ? this : null;
     }
 
 }

@@ -26,6 +26,7 @@ public class Paragraph : Element {
     private bool truncateIfLong;
     private float lastScale;
     private bool? canBeMoused;
+    private bool hasLinks;
 
     public TextCallback GetTextCallback;
     /// <summary>Called when a link is clicked; when null, the link target (or the link text) is opened.</summary>
@@ -81,7 +82,7 @@ public class Paragraph : Element {
 
     /// <summary>Paragraphs can be moused only when they hold links, unless set otherwise.</summary>
     public override bool CanBeMoused {
-        get => this.canBeMoused ?? this.tokens?.Tokens.Any(t => t.AppliedCodes.Any(c => c is LinkCode)) == true;
+        get => this.canBeMoused ?? this.hasLinks;
         set => this.canBeMoused = value;
     }
 
@@ -122,9 +123,12 @@ public class Paragraph : Element {
             return new Vector2(this.AutoAdjustWidth ? outer.Width : size.X, outer.Height);
         if (this.tokens == null) {
             this.tokens = formatter.Tokenize(this.Text, this.Alignment);
+            this.hasLinks = false;
             foreach (var token in this.tokens.Tokens) {
-                foreach (var link in token.AppliedCodes.OfType<LinkCode>())
+                foreach (var link in token.AppliedCodes.OfType<LinkCode>()) {
                     link.LinkColor = this.Style.Value?.LinkColor;
+                    this.hasLinks = true;
+                }
             }
         }
         var textScale = this.ActualTextScale;
