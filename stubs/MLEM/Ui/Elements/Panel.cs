@@ -11,8 +11,8 @@ namespace MLEM.Ui.Elements;
 
 /// <summary>A box drawn with <see cref="Texture"/> (none when null). With scrollOverflow, children are clipped to the panel and scrolled by
 /// its <see cref="ScrollBar"/> (a child of the panel that stays through <see cref="RemoveChildren"/>), which the mouse wheel moves;
-/// the content area leaves room for the bar on the right.</summary>
-public class Panel : Element {
+/// the content area leaves room for the bar on the right. It is a <see cref="Group"/> (the game picks "a group or the panel" with ??).</summary>
+public class Panel : Group {
 
     /// <summary>The width of a scroll bar, in units.</summary>
     private const float ScrollBarWidth = 4;
@@ -32,11 +32,9 @@ public class Panel : Element {
         set => this.texture = value;
     }
 
-    public Panel(Anchor anchor, Vector2 size, Vector2 positionOffset = default, bool setHeightBasedOnChildren = false, bool scrollOverflow = false, bool autoHideScrollbar = true) : base(anchor, size) {
+    public Panel(Anchor anchor, Vector2 size, Vector2 positionOffset = default, bool setHeightBasedOnChildren = false, bool scrollOverflow = false, bool autoHideScrollbar = true) : base(anchor, size, setHeightBasedOnChildren) {
         this.PositionOffset = positionOffset;
-        this.SetHeightBasedOnChildren = setHeightBasedOnChildren;
         this.ChildPadding = new Padding(5);
-        this.CanBeSelected = false;
         this.scrollOverflow = scrollOverflow;
         if (scrollOverflow) {
             this.ScrollBar = this.AddChild(new ScrollBar(Anchor.TopRight, new Vector2(ScrollBarWidth, 1), 8, 0) {
