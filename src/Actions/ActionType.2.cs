@@ -63,7 +63,7 @@ namespace TinyLife.Actions
 
         public static CanExecuteResult CanBeSexual(ActionInfo info, bool automatic)
         {
-            if (info.Person.Age < Age.YoungAdult)
+            if (info.Person.Age < AgeGroup.Adult)
                 return CanExecuteResult.Hidden;
 
             if (automatic && info.Person.HasPersonality(PersonalityType.Asexual))

@@ -58,7 +58,7 @@ public partial class ActionType : IEmotionSource {
 	}
 
 	private static CanExecuteResult IsRelated(ActionInfo i, bool automatic) {
-		return Genealogy(i) == GenealogyType.None ? CanExecuteResult.Hidden : CanExecuteResult.Valid;
+		return Genealogy(i) == GenealogyType.Unrelated ? CanExecuteResult.Hidden : CanExecuteResult.Valid;
 	}
 
 	private static CanExecuteResult PartnerHasNoJob(ActionInfo i, bool automatic) {

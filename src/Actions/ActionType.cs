@@ -349,8 +349,8 @@ public partial class ActionType : IEmotionSource {
 
     public static CanExecuteResult IsReadyForRomance(ActionInfo info, bool automatic) {
         Person person = info.GetActionObject<Person>(true);
-        // Both people must be at least teens.
-        if (info.Person.Age < LifeStage.Teen || person.Age < LifeStage.Teen) {
+        // Both people must be adults; the age groups have no teens.
+        if (info.Person.Age < AgeGroup.Adult || person.Age < AgeGroup.Adult) {
             return CanExecuteResult.Hidden;
         }
 
