@@ -120,7 +120,7 @@ public class JobType : GenericDataHolder, IEmotionSource
         // example "Doctor0".
         var name = Localization.Get(LnCategory.Jobs, this.Name);
         if (level != null)
-            name += ": " + Localization.Get(LnCategory.JobLevelNames, this.Name + level);
+            name += ": " + Localization.Get(LnCategory.Jobs, this.Name + level);
         return name;
     }
 
@@ -249,7 +249,7 @@ public class JobType : GenericDataHolder, IEmotionSource
             DisplayName = () => $"<b>{t.GetDisplayName(0)}</b>\n{Localization.Get(LnCategory.Ui, "PerHour", t.HourlyPay.ToString("C"))}\n{t.ToScheduleString()}",
             Description = () => Localization.Get(LnCategory.Jobs, t.Name + "Description"),
             CanExecute = (i, _) => t.RequiredAges.HasFlag(i.Person.Age) ? CanExecuteResult.Valid : CanExecuteResult.Hidden,
-            CustomLayout = (l) => l.Button.AddChild(new Image(Anchor.CenterLeft, new Vector2(12), t.Icon) { PositionOffset = new Vector2(2, 0), CanBeMoused = false }, -1),
+            CustomLayout = (l) => l.button.AddChild(new Image(Anchor.CenterLeft, new Vector2(12), t.Icon) { PositionOffset = new Vector2(2, 0), CanBeMoused = false }, -1),
         });
     }
 

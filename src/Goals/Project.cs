@@ -201,7 +201,7 @@ public class Project : JsonTypeSafeGenericDataHolder
                 onNameChosen?.Invoke(project);
             },
             s => action.Person.GetProject(type, s) == null,
-            defaultName: defaultName);
+            defaultText: defaultName);
     }
 
     public static void OpenScrapPrompt(Actions.Action action, string type, string name, System.Action onScrapped = null)

@@ -61,7 +61,7 @@ public abstract class AbstractSpot
 
     public Direction2 GetVisualDirection(Direction2 rotation) => this.VisualDirection.RotateBy(rotation);
 
-    public Vector2 GetLocation(Furniture furniture, bool visual)
+    public Vector2 GetLocation(Furniture furniture, bool visual = false)
     {
         var offset = visual ? this.VisualOffset : this.Offset;
         // Both offsets are rotated with the furniture's rotation, so the same spot follows the

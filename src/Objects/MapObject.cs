@@ -369,7 +369,7 @@ public class MapObject : JsonTypeSafeGenericDataHolder
     {
     }
 
-    public void DoDraw(GameTime time, object batch, Color? color, bool ignoreVisibility, List<StaticSpriteBatch.Item> items)
+    public void DoDraw(GameTime time, object batch, Color? color, bool ignoreVisibility, List<StaticSpriteBatch.Item> items = null)
     {
         // HideZoomedOut objects are skipped below a camera scale of 1 unless the caller forces
         // drawing.

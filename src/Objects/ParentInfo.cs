@@ -127,7 +127,7 @@ public readonly struct ParentInfo {
                 var parentRotation = this.furniture.VisualRotation;
                 var parentSize = this.furniture.Type.GetSize(parentRotation);
                 var parentRegion = this.furniture.Type.GetReferenceTexture(parentRotation);
-                var parentDrawPos = this.furniture.Position.ToScreenPos(this.furniture.Floor) - this.furniture.Type.GetRotatedOffset(Vector2.Zero, parentRotation, Options.Instance.CameraRotation).ToScreenPos(this.furniture.Floor, useZOffset: false);
+                var parentDrawPos = this.furniture.Position.ToScreenPos(this.furniture.Floor) - this.furniture.Type.GetRotatedOffset(Vector2.Zero, parentRotation, Options.Instance.CameraRotation).ToScreenPos(0f);
                 return this.GetParentDepthPosFromColumn(map, drawCoords.X, firstRowColSize.X, pivot, rowsColsDrawn.X, rowColSize.X, this.furniture.Position, this.furniture.Floor, parentDrawPos, parentSize, parentRegion.Size, parentRegion.Pivot, this.furniture.ParentInfo);
             }
             case AttachmentType.Person: {

@@ -133,7 +133,7 @@ public class Particle
         TextureRegion region = this.Animation.CurrentRegion;
         // Subtracting half the scaled region size centers the sprite on its position.
         Vector2 pos = this.Position.ToScreenPos(this.Floor, false, true, false) + this.CameraOffset.ToScreenPos(0, false, false, false) + this.DrawOffset - region.Size.ToVector2() / 2 * this.Scale;
-        MapObject.DrawColumns(Map, this.Position + this.DepthPosOffset.ToVisualY(), this.Floor, batch, pos, region, this.Color, this.Scale, Point.One, null, true, this.ParentInfo, this.DepthOffset, this.SpriteEffects, !this.IgnoreParentDrawPos);
+        MapObject.DrawColumns(Map, this.Position + this.DepthPosOffset.ToVisualY(), this.Floor, batch, pos, region, this.Color, this.Scale, new Point(1), null, true, this.ParentInfo, this.DepthOffset, this.SpriteEffects, !this.IgnoreParentDrawPos);
     }
 
     public void Remove()

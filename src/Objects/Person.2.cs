@@ -69,7 +69,7 @@ public partial class Person : MapObject, IUpdatingObject
 				this.UpdateAction(action, time, passedInGame, speedMultiplier, goals);
 
 				var completionType = action.IsCompleted();
-				if (completionType != CompletionType.NotCompleted)
+				if (completionType != CompletionType.Active)
 				{
 					this.OnActionCompleted(action, completionType);
 
@@ -274,7 +274,7 @@ public partial class Person : MapObject, IUpdatingObject
 					// 0.75 or higher count, compared with 0.25 for others.
 					var minRomance = this.HasPersonality(PersonalityType.Aromantic) ? 0.75f : 0.25f;
 
-					var foundInappropriateness = this.CurrentRoom.GetObjects<Person>().Where(p => p != this && this.Relationships.GetOrDefault(p, false) is { } r && r.RomanceLevel >= minRomance).ToArray();
+					var foundInappropriateness = this.CurrentRoom.GetObjects<Person>().Where(p => p != this && this.GetRelationship(p, false) is { } r && r.RomancePercentage >= minRomance).ToArray();
 
 					if (foundInappropriateness.Length != 0)
 					{

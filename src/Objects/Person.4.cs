@@ -296,7 +296,7 @@ namespace TinyLife.Objects {
                             panel.AddChild(button);
 
                             GameImpl.Instance.UiSystem.Add("EveryoneDied", group);
-                        }, transitionInType: Menus.TransitionType.Swipe, transitionOutType: Menus.TransitionType.Swipe);
+                        }, inType: Menus.TransitionType.Swipe, outType: Menus.TransitionType.Swipe);
                     }
                 }
             }

@@ -483,7 +483,7 @@ public partial class Person : MapObject, IUpdatingObject
                         // Other non-close relationships always trigger it.
                         if (relType != RelationshipType.Friends || Person.Random.NextSingle() <= .25f)
                         {
-                            var socialActionsWithinHour = this.RecentActions.Take(20).Count(kv => kv.Item1.IsActionType<SocialAction>()); // take the 20 most recent actions, which are ~ 50 minutes
+                            var socialActionsWithinHour = this.RecentActions.Take(20).Count(kv => kv.Item1.IsActionType(typeof(SocialAction))); // take the 20 most recent actions, which are ~ 50 minutes
                             if (socialActionsWithinHour >= 10) // this is clearly too many social actions for an introvert
                                 this.AddEmotion(EmotionModifier.IntrovertedOverstimulated, socialActionsWithinHour - 8, TimeSpan.FromHours(1), PersonalityType.Introverted);
                         }

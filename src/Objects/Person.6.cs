@@ -354,14 +354,14 @@ namespace TinyLife.Objects
             {
                 if (p == PregnancyAbility.Neither)
                     return 1;
-                // A pregnancy ability matching the style weighs 20, a mismatching one 5, and None
+                // A pregnancy ability matching the style weighs 20, a mismatching one 5, and Neither
                 // weighs 1.
-                if (style == Extensions.GetMostFittingStyle(p))
+                if (style == Utilities.Extensions.GetMostFittingStyle(p))
                     return 20;
                 return 5; // not impossible to be opposite, just less likely!
             });
 
-            p.VoiceStyle = random.GetRandomWeightedEntry(new[] { VoiceStyle.High, VoiceStyle.Low }, s => style == Extensions.GetMostFittingStyle(s) ? 1 : 0.2f);
+            p.VoiceStyle = random.GetRandomWeightedEntry(new[] { VoiceStyle.High, VoiceStyle.Low }, s => style == Utilities.Extensions.GetMostFittingStyle(s) ? 1 : 0.2f);
             p.VoicePitch = random.NextSingle(-0.25f, 0.25f);
             if (initializePersonality)
                 PersonalityType.FillRandomly(p, random); // if personality should be initialized, do so randomly

@@ -90,7 +90,7 @@ public class Vehicle : MapObject, IUpdatingObject
 		{
 			var animation = this.animations[i];
 			if (animation.CurrentRegion is not null)
-				DrawColumns(this.Map, this.Position, this.Floor, batch, drawPos, animation.CurrentRegion, overrideColor ?? Color.White, items: items, parent: this.ParentInfo, depthOffset: i * this.ParentInfo.LayerDepth, pivot: true);
+				DrawColumns(this.Map, this.Position, this.Floor, batch, drawPos, animation.CurrentRegion, overrideColor ?? Color.White, 1, new Point(1), items: items, parent: this.ParentInfo, depthOffset: i * this.ParentInfo.LayerDepth, pivot: true);
 		}
 	}
 

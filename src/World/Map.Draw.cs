@@ -266,7 +266,7 @@ namespace TinyLife.World {
                     // mode.
                     if(!selectionMode && (camera.Scale >= 1f || ignoreObjectVisibility)) {
                         foreach(var (pos, tile) in sec.AnimatedStaticGroundTiles) {
-                            tile.Draw(time, batch, this, pos, 0, pos.ToVector2().ToScreenPos(0f, true, true, true), animated: true);
+                            tile.Draw(time, batch, this, pos, 0, pos.ToVector2().ToScreenPos(0f, true, true, true), hasStaticContext: true);
                             Map.DrawnTiles++;
                         }
                     }

@@ -97,7 +97,7 @@ namespace TinyLife.World
         /// Gets all walls of this room
         /// </summary>
         /// <param name="borderOnly">Whether to only get walls on the border of the room</param>
-        public IEnumerable<(Wall, int)> GetWalls(bool borderOnly)
+        public IEnumerable<(Wall, int)> GetWalls(bool borderOnly = false)
         {
             // The lock is held while the caller iterates, since this is an iterator; long work per
             // item delays other map access.

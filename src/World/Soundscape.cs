@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using MLEM.Cameras;
 using MLEM.Startup;
 using TinyLife.Objects;
+using TinyLife.Utilities;
 
 namespace TinyLife.World
 {

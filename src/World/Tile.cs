@@ -134,7 +134,7 @@ public class Tile {
         this.RegionWeights = regionWeights;
     }
 
-    public virtual bool Draw(GameTime time, object batch, Map? map, Point pos, int floor, Vector2 drawPos, float scale, float depthOffset, ICollection<StaticSpriteBatch.Item>? items, bool hasStaticContext) {
+    public virtual bool Draw(GameTime time, object batch, Map? map, Point pos, int floor, Vector2 drawPos, float scale = 1, float depthOffset = 0, ICollection<StaticSpriteBatch.Item>? items = null, bool hasStaticContext = false) {
         var textureRegion = this.GetVariationTexture(Options.Instance.CameraRotation, pos);
         for (int i = 0; i < this.Colors.Length; i++) {
             var color = this.ColorSchemes[i][this.Colors[i]];
