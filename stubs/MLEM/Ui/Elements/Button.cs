@@ -52,7 +52,7 @@ public class Button : Element {
 
     public Button(Anchor anchor, Vector2 size, string text = null, string tooltipText = null) : base(anchor, size) {
         if (text != null) {
-            this.Text = this.AddChild(new Paragraph(Anchor.Center, 1, text) {
+            this.Text = this.AddChild(new Paragraph(Anchor.Center, 1, text, true) {
                 Alignment = TextAlignment.Center
             });
         }

@@ -27,6 +27,8 @@ public class Paragraph : Element {
     private float lastScale;
     private bool? canBeMoused;
     private bool hasLinks;
+    private TokenizedString lastSplitTokens;
+    private (float, float, bool, GenericFont) lastSplit;
 
     public TextCallback GetTextCallback;
     /// <summary>Called when a link is clicked; when null, the link target (or the link text) is opened.</summary>
@@ -132,8 +134,14 @@ public class Paragraph : Element {
             }
         }
         var textScale = this.ActualTextScale;
+        var split = (Math.Max(1, size.X - outer.Width), textScale, this.TruncateIfLong, font);
+        if (this.tokens != this.lastSplitTokens || split != this.lastSplit) {
+            // lay the text out again only when it or the space it has changed
+            this.tokens.Split(font, split.Item1, textScale, this.TruncateIfLong);
+            this.lastSplitTokens = this.tokens;
+            this.lastSplit = split;
+        }
         this.lastScale = textScale;
-        this.tokens.Split(font, Math.Max(1, size.X - outer.Width), textScale, this.TruncateIfLong);
         var textSize = this.tokens.Size * textScale;
         return new Vector2(this.AutoAdjustWidth ? textSize.X + outer.Width : size.X, textSize.Y + outer.Height);
     }
