@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using TinyLife.Audio;
 using TinyLife.Emotions;
 using TinyLife.Objects;
 using TinyLife.Skills;

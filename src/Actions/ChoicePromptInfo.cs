@@ -9,7 +9,6 @@ using TinyLife.Goals;
 using TinyLife.Objects;
 using TinyLife.Skills;
 using TinyLife.Uis;
-using TinyLife.Uis.Menus;
 using TinyLife.Utilities;
 using TinyLife.World;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using MLEM.Extensions;
 using MLEM.Misc;
-using TinyLife.Localization;
 using TinyLife.Objects;
 using TinyLife.Skills;
 

@@ -45,7 +45,7 @@ internal class PutDownAction : MultiAction {
         this.Person.SetHeldObject(null, false);
     }
 
-    protected override Action.CompletionType AndThenIsCompleted() {
+    protected override CompletionType AndThenIsCompleted() {
         // Success depends only on whether the hands end up empty.
         return this.Person.GetHeldObject<Furniture>() == null ? CompletionType.Completed : CompletionType.Failed;
     }

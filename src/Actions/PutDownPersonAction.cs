@@ -35,7 +35,7 @@ internal class PutDownPersonAction : MultiAction {
         }
     }
 
-    protected override Action.CompletionType AndThenIsCompleted() {
+    protected override CompletionType AndThenIsCompleted() {
         return CompletionType.Completed;
     }
 }

@@ -25,7 +25,7 @@ namespace TinyLife.Actions
         
         public WalkAction(ActionInfo info) : base(info) {}
 
-        protected override async Task<Stack<(Vector2 location, float floor)>> FindPath(ICollection<(Point pos, int floor)> goals)
+        protected override async Task<Stack<(Vector2, float)>> FindPath(ICollection<(Point, int)> goals)
         {
             var points = await Task.Run(() =>
             {

@@ -9,7 +9,6 @@ using MLEM.Misc;
 using MLEM.Ui;
 using MLEM.Ui.Elements;
 using MLEM.Ui.Style;
-using TinyLife.Items;
 using TinyLife.Objects;
 using TinyLife.Uis;
 using TinyLife.Utilities;

@@ -10,7 +10,6 @@ using MLEM.Textures;
 using MLEM.Ui;
 using MLEM.Ui.Elements;
 using TinyLife.Objects;
-using TinyLife.Platforms;
 using TinyLife.Uis;
 using TinyLife.Utilities;
 using TinyLife.World;
