@@ -30,6 +30,9 @@ public static class NumberExtensions
         }
     }
 
+    /// <summary>Whether the two values differ by at most <paramref name="tolerance"/>.</summary>
+    public static bool Equals(this float f, float other, float tolerance) => Math.Abs(f - other) <= tolerance;
+
     /// <summary>Whether both coordinates differ by at most <paramref name="tolerance"/>.</summary>
     public static bool Equals(this Vector2 v, Vector2 other, float tolerance) =>
         Math.Abs(v.X - other.X) <= tolerance && Math.Abs(v.Y - other.Y) <= tolerance;
