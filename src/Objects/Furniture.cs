@@ -579,7 +579,7 @@ public class Furniture : MapObject
     /// <param name="parent">Info about how this item is displayed.</param>
     /// <param name="depthOffset">An offset applied to the depth when drawing world objects.</param>
     /// <param name="items">A list of items to draw this furniture in; used to draw objects with pivot.</param>
-    public virtual void Draw(GameTime time, dynamic batch, Vector2 pos, float floor, Vector2 drawPos, Color? overrideColor, Direction2 rotation, int[] colors, float drawScale, bool pivot, ParentInfo parent, float depthOffset, List<StaticSpriteBatch.Item> items)
+    public virtual void Draw(GameTime time, dynamic batch, Vector2 pos, float floor, Vector2 drawPos, Color? overrideColor, Direction2 rotation, int[] colors, float drawScale, bool pivot, ParentInfo parent, float depthOffset, List<StaticSpriteBatch.Item> items = null)
     {
         var textures = this.Type.Textures[rotation];
 
@@ -607,7 +607,7 @@ public class Furniture : MapObject
     /// </summary>
     /// <param name="description">The list to add lines to that will be displayed in the furniture's interaction menu.</param>
     /// <param name="forHoverInfo">A flag which signals whether it's for the hover info (<see langword="true"/>) or the Furniture menu only (<see langword="false"/>).</param>
-    public virtual void GetDescription(List<string> description, bool forHoverInfo)
+    public virtual void GetDescription(List<string> description, bool forHoverInfo = false)
     {
         // Ratings, modifiers, dirt and woodworking notes appear only in the furniture menu, not in
         // the hover tooltip.

@@ -263,7 +263,7 @@ namespace TinyLife.Objects
             list.Add(memory);
         }
 
-        public static SoundEffect GetRandomSpeakSound(VoiceStyle voice, SpeakStyle style, List<SoundEffect> avoid = null, TimeSpan? maxLength = null)
+        public static SoundEffect GetRandomSpeakSound(VoiceStyle voice, SpeakStyle style = SpeakStyle.Neutral, List<SoundEffect> avoid = null, TimeSpan? maxLength = null)
         {
             var allowed = new List<SoundEffect>();
             foreach (var sp in SpeakStyles)

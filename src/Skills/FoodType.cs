@@ -235,7 +235,7 @@ public class FoodType : IEmotionSource
     }
 
     /// <summary> Constructs a finished <see cref="Food"/> object. </summary>
-    public Food Construct(Map map, Quality quality, TimeSpan expirationTime, int servingSize, Person creator = null, Guid? id = null, bool triggerGoals = true)
+    public Food Construct(Map map, Quality quality, TimeSpan expirationTime, int servingSize = 1, Person creator = null, Guid? id = null, bool triggerGoals = true)
     {
         var container = this.Container.GetFilled(servingSize);
         // The creator is set once here, without goal triggers, and then again below with the
@@ -259,7 +259,7 @@ public class FoodType : IEmotionSource
     }
 
     /// <summary> Checks if the given food can be eaten by the given person. </summary>
-    public CanExecuteResult CanEat(Person person, FoodTypedItem food, bool automatic)
+    public CanExecuteResult CanEat(Person person, FoodTypedItem food, bool automatic = false)
     {
         // Checks run in order: the type's own test, then each source's test, then age limits, then
         // diet. The first non-Valid result is returned.
@@ -505,7 +505,7 @@ public class FoodType : IEmotionSource
         /// </summary>
         public virtual FurnitureType GetFilled(int servingSize)
             => this.filled?.Invoke(servingSize);
-        public virtual FurnitureType GetEmpty(bool heldMultiple)
+        public virtual FurnitureType GetEmpty(bool heldMultiple = false)
             => this.empty?.Invoke(heldMultiple);
         public virtual TextureRegion GetDefaultTexture(FoodType type)
             => this.texture?.Invoke(type);
@@ -533,7 +533,7 @@ public class FoodType : IEmotionSource
     /// <summary>
     /// Returns a array of all unique serving type <see cref="FurnitureType"/> used in enabled <see cref="FoodType"/>s.
     /// </summary>
-    public static FurnitureType[] GetAllContainers(int servingSize)
+    public static FurnitureType[] GetAllContainers(int servingSize = 1)
     {
         if (!FoodType.AllContainers.TryGetValue(servingSize, out var list))
         {

@@ -16,7 +16,7 @@ namespace TinyLife.World {
     public partial class Map : JsonTypeSafeGenericDataHolder
     {
         /// <summary>Draws all visible map sections.</summary>
-        public void Draw(GameTime time, SpriteBatch batch, bool selectionMode, RectangleF? visibleArea = null, Matrix? visibleMatrix = null, RenderTarget2D? lightmap = null, bool ignoreObjectVisibility = false)
+        public void Draw(GameTime time, SpriteBatch batch, bool selectionMode = false, RectangleF? visibleArea = null, Matrix? visibleMatrix = null, RenderTarget2D? lightmap = null, bool ignoreObjectVisibility = false)
         {
             // Selection rendering reuses whatever render targets already exist, so only the normal
             // pass rebuilds dirty ones before anything is drawn.

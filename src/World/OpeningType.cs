@@ -79,7 +79,7 @@ public class OpeningType {
     }
 
     /// <summary>Draws this opening type</summary>
-    public void Draw(GameTime time, SpriteBatch batch, Map map, Point pos1, Point pos2, int floor, Vector2 drawPos, bool vertical, float scale, int[] colors, Color? overrideColor, float depthOffset = 0F, Point textureOffset = default) {
+    public void Draw(GameTime time, SpriteBatch batch, Map map, Point pos1, Point pos2, int floor, Vector2 drawPos, bool vertical, float scale, int[] colors, Color? overrideColor = null, float depthOffset = 0F, Point textureOffset = default) {
         // Texture blocks hold one frame per color, side by side. textureOffset counts in those
         // blocks. With a region 16 wide and 2 colors, offset (2, 0) shifts 64 pixels.
         var startPos = new Point(this.textureRegion.U, this.textureRegion.V) + textureOffset * this.textureRegion.Size * new Point(this.Colors.Length, 0);
@@ -114,7 +114,7 @@ public class OpeningType {
     }
 
     /// <summary>Constructs an <see cref="Opening"/> of this type</summary>
-    public Opening Construct(int[] colors, WallLike? wall) => this.construct?.Invoke(this, colors, wall) ?? new Opening(this, colors);
+    public Opening Construct(int[] colors, WallLike? wall = null) => this.construct?.Invoke(this, colors, wall) ?? new Opening(this, colors);
 
     /// <summary>Registers a new opening type</summary>
     public static OpeningType Register(OpeningType type) {
