@@ -354,7 +354,7 @@ namespace TinyLife.Actions
                     break;
                 case RelationshipType.Acquaintances:
                 case RelationshipType.Friends:
-                case RelationshipType.BestFriends:
+                case RelationshipType.GoodFriends:
                     Notifications.Add(p, Localization.Get(LnCategory.Ui, "GaugeRelationshipPositive", new object[] { p.FirstName, a.Person.FirstName }), NotifType.Info);
                     a.Person.AddEmotion(EmotionModifier.PositiveGauge, 3, TimeSpan.FromHours(1), a.Type, false);
                     break;

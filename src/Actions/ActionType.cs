@@ -76,6 +76,11 @@ public partial class ActionType : IEmotionSource {
     }
 
     /// <summary>
+    ///     Constructs an action instance for this type as a plain <see cref="Action" />.
+    /// </summary>
+    public Action Construct(ActionInfo info, params ActionArgument[]? chosenArguments) => this.Construct<Action>(info, chosenArguments);
+
+    /// <summary>
     ///     Gets the display name of this action type with a given info. This will include a potential icon as well.
     /// </summary>
     /// <param name="info">the info to get the string with</param>
@@ -110,7 +115,7 @@ public partial class ActionType : IEmotionSource {
     /// <param name="info">the info to include/calculate the options with</param>
     /// <param name="automatic"><c>true</c> if this action is being taken by AI, otherwise <c>false</c></param>
     /// <returns>an enumerable of the options, or <c>null</c> if no calculation function has been defined in the settings</returns>
-    public IEnumerable<ActionArgument>? GetPossibleArguments(ActionInfo info, bool automatic) {
+    public IEnumerable<ActionArgument>? GetPossibleArguments(ActionInfo info, bool automatic = false) {
         // Null means no argument function is defined, which is different from an empty result. The
         // empty result is returned when that function throws.
         if (this.Settings.PossibleArguments is null) {
