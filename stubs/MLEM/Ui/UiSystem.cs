@@ -112,7 +112,7 @@ public class UiSystem {
         }
         this.Controls.Update();
         foreach (var root in this.SortedRoots.ToArray()) {
-            if (root.System == this && this.rootElements.Contains(root))
+            if (this.rootElements.Contains(root))
                 root.Element.Update(time);
         }
         this.UpdateHoverTooltip(time);

@@ -437,8 +437,9 @@ public abstract class Element : GenericDataHolder {
 
     public virtual void Update(GameTime time) {
         this.OnUpdated?.Invoke(this, time);
+        // callbacks may remove elements or whole roots meanwhile: only what is still in this tree and a UI goes on
         foreach (var child in this.SortedChildren.ToArray()) {
-            if (child.Parent == this)
+            if (child.Parent == this && child.System != null)
                 child.Update(time);
         }
     }
