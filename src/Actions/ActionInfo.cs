@@ -61,7 +61,7 @@ public partial class ActionInfo : JsonTypeSafeGenericDataHolder {
     private readonly object accessLock = new();
 
     [JsonConstructor]
-    internal ActionInfo(Person person, string goalMap, Vector2 actionLocation, float actionFloor, Guid actionObject, int actionSpotId, Point[] actionWall, Dictionary<Guid, int> auxiliaryObjects, HashSet<(string map, Vector2 pos, float floor)> auxiliaryLocations) {
+    internal ActionInfo(Person person, string goalMap, Vector2 actionLocation, float actionFloor, Guid actionObject = default, int actionSpotId = -1, Point[] actionWall = null, Dictionary<Guid, int> auxiliaryObjects = null, HashSet<(string map, Vector2 pos, float floor)> auxiliaryLocations = null) {
         this.Person = person;
         this.goalMapName = goalMap;
         this.ActionLocation = actionLocation;

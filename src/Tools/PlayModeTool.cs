@@ -83,7 +83,7 @@ public class PlayModeTool : Tool
             else if (Tool.SelectedWall != null)
             {
                 contexts = ObjectCategory.Walls;
-                info = new ActionInfo(this.SelectedPerson, Tool.Map.Info.Name, this.MousePos, Tool.SelectedWall.Floor, positions: Tool.SelectedWall.Positions);
+                info = new ActionInfo(this.SelectedPerson, Tool.Map.Info.Name, this.MousePos, Tool.SelectedWall.Floor, actionWall: Tool.SelectedWall.Positions);
             }
             else
             {

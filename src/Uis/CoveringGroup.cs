@@ -23,6 +23,35 @@ namespace TinyLife.Uis {
 		private readonly bool hasBackground;
 		private float backgroundAlpha;
 
+		/// <param name="hasBackground">Whether the screen behind the content is darkened.</param>
+		/// <param name="exitCondition">Decides whether <see cref="TryClose"/> may close the group; <c>null</c> always allows it.</param>
+		/// <param name="autoClose">Whether pressing the background around the content, escape or the back button tries to close the group.</param>
+		/// <param name="autoScale">Whether the content opens with the scale effect that closing uses.</param>
+		/// <param name="updateActiveState">Whether the group's root becomes the active one, so the UI below stops taking input, even without selectable content.</param>
+		public CoveringGroup(bool hasBackground = false, Func<CoveringGroup, bool> exitCondition = null, bool autoClose = false, bool autoScale = false, bool updateActiveState = false) : base(Anchor.TopLeft, Vector2.One, false) {
+			this.hasBackground = hasBackground;
+			this.exitCondition = exitCondition;
+			this.backgroundAlpha = 1;
+			if (autoClose) {
+				this.OnPressed += _ => this.TryClose();
+				this.OnUpdated += (e, _) => {
+					if (e.IsActiveRoot() && e.Controls.Input.IsAnyPressed(Keys.Escape, Options.Instance.BButton))
+						this.TryClose();
+				};
+			}
+			if (autoScale && Options.Instance.UiAnimations) {
+				float timer = 0;
+				this.OnUpdated += (e, time) => {
+					if (timer >= 1)
+						return;
+					timer = Math.Min(1, timer + (float)time.ElapsedGameTime.TotalSeconds * 4);
+					e.ScaleTransform(Easings.OutBack(0.1f + timer * 0.9f));
+				};
+			}
+			if (updateActiveState)
+				this.OnAddedToUi += e => e.Root.CanBeActive = true;
+		}
+
 		public override void Draw(GameTime time, SpriteBatch batch, float alpha, SpriteBatchContext context) {
 			if (this.hasBackground && this.backgroundAlpha > 0) {
 				// The display area is mapped back through the inverse transform, so the backdrop

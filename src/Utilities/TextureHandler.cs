@@ -42,7 +42,7 @@ public static class TextureHandler
     /// <br/>
     /// Consists of 32x16 8x8 resolution tiles in total.
     /// </summary>
-    public static Dictionary<Point, TextureRegion> UiTexture { get; private set; } = null;
+    public static AtlasRegions UiTexture { get; private set; } = null;
 
     /// <summary>
     /// The texture atlas of cursors.
@@ -52,13 +52,13 @@ public static class TextureHandler
     public static UniformTextureAtlas CursorTexture { get; private set; } = null;
     public static UniformTextureAtlas OpeningTexture { get; private set; } = null;
     public static Dictionary<Point, TextureRegion> RoofTexture { get; private set; } = null;
-    public static Dictionary<Point, TextureRegion> TileTexture { get; private set; } = null;
-    public static Dictionary<Point, TextureRegion> AutoTileTexture { get; private set; } = null;
+    public static AtlasRegions TileTexture { get; private set; } = null;
+    public static AtlasRegions AutoTileTexture { get; private set; } = null;
     public static Dictionary<Point, TextureRegion> WaterTexture { get; private set; } = null;
     public static DataTextureAtlas VehicleTexture { get; private set; } = null;
     public static UniformTextureAtlas LightTexture { get; private set; } = null;
     public static UniformTextureAtlas ParticleTexture { get; private set; } = null;
-    public static Dictionary<Point, TextureRegion> EmoteTexture { get; private set; } = null;
+    public static AtlasRegions EmoteTexture { get; private set; } = null;
     public static Dictionary<Point, TextureRegion> StairsTextures { get; private set; } = null;
 
     public static readonly List<DataTextureAtlas> FurnitureTextures = new();
@@ -89,7 +89,7 @@ public static class TextureHandler
             }
         }
 
-        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Ui"), 32, 16), (r) => UiTexture = r,
+        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Ui"), 32, 16), (r) => UiTexture = new(r),
             1, true, true);
         // Whole-texture entries build their atlas in the callback from the packed region, since
         // source coordinates only exist after packing.
@@ -100,13 +100,13 @@ public static class TextureHandler
             r => OpeningTexture = new UniformTextureAtlas(r, 16, 5), 0, false);
 
         TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Roofs"), 8, 8), r => RoofTexture = r, 1, true, true);
-        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Tiles"), 16, 8), r => TileTexture = r, 1, true, true);
-        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/AutoTiles"), 16, 8), r => AutoTileTexture = r, 1, true, true);
+        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Tiles"), 16, 8), r => TileTexture = new(r), 1, true, true);
+        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/AutoTiles"), 16, 8), r => AutoTileTexture = new(r), 1, true, true);
         TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Water"), 4, 1), r => WaterTexture = r, 1, true, true);
         TexturePacker.Add(LoadGameTexture("Textures/Vehicles"), r => VehicleTexture = DataTextureAtlas.LoadAtlasData(r, GameImpl.Instance.Content, "Textures/Vehicles.atlas"), 0, false);
         TexturePacker.Add(LoadGameTexture("Textures/Lights"), r => LightTexture = new UniformTextureAtlas(r, 2, 2), 0, false);
         TexturePacker.Add(LoadGameTexture("Textures/Particles"), r => ParticleTexture = new UniformTextureAtlas(r, 8, 8), 0, false);
-        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Emotes"), 8, 8), r => EmoteTexture = r, 1, true, true);
+        TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Emotes"), 8, 8), r => EmoteTexture = new(r), 1, true, true);
         TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Stairs"), 4, 4), r => StairsTextures = r, 0, false, true);
         TexturePacker.Add(new UniformTextureAtlas(LoadGameTexture("Textures/Fences"), 12, 5), r => FenceTextures = r, 1, true, true);
 
