@@ -176,13 +176,13 @@ public class Relationship : JsonTypeSafeGenericDataHolder
     /// </summary>
     public float GetSocialEffectiveness(ActionType action)
     {
-        if (person.Age < Age.Children)
+        if (person.Age < AgeGroup.Child)
             return 1f;
 
         int count = Partner.RecentActions.Where(r => r.Memory.Info.GetInvolvedObjects<Person>()
                                             .Contains(this.person))
                            .Take(10)
-                           .Count(r => r.Action == action);
+                           .Count(r => r.Type == action);
         return Math.Max(1 - count / 5f, 0);
     }
 
@@ -241,7 +241,7 @@ public class Relationship : JsonTypeSafeGenericDataHolder
         }
     }
 
-    public void SetGenealogy(GenealogyType genealogy, bool overwriteExistingTransitive)
+    public void SetGenealogy(GenealogyType genealogy, bool overwriteExistingTransitive = false)
     {
         // Early return on an unchanged value is what stops the mutual and transitive SetGenealogy
         // calls from recursing forever.
@@ -294,7 +294,7 @@ public class Relationship : JsonTypeSafeGenericDataHolder
     /// Removes older memories of the same type first so that at most toKeep remain after the new
     /// one is added; toKeep of 0 or 1 leaves only the new memory.
     /// </summary>
-    public T AddMemory<T>(MemoryType type, bool addToBoth, int toKeep = 0, TimeSpan? timeOccured = null) where T : Memory
+    public T AddMemory<T>(MemoryType type, bool addToBoth = false, int toKeep = 0, TimeSpan? timeOccured = null) where T : Memory
     {
         this.RemoveMemory<T>(type, addToBoth, Math.Max(0, toKeep - 1));
         // The partner's copy is added without the partner-side removal that RemoveMemory does when
@@ -312,7 +312,7 @@ public class Relationship : JsonTypeSafeGenericDataHolder
     /// Own memories are matched by id, so they still count when the other person is not loaded;
     /// returnBoth needs the partner to be present.
     /// </summary>
-    public IEnumerable<T> GetMemories<T>(MemoryType type, bool returnBoth) where T : Memory
+    public IEnumerable<T> GetMemories<T>(MemoryType type, bool returnBoth = false) where T : Memory
     {
         IEnumerable<T> enumerable = this.person.GetMemories<T>(type)
                                        .Where(m => m.Info.GetInvolvedObjectIds().Contains(this.OtherPerson));

@@ -605,7 +605,7 @@ namespace TinyLife.Actions {
         /// Gets the sitting category for the given person. Younger people sit on baby sittables
         /// </summary>
         public static ObjectCategory GetSeatCategory(Person person)
-            => person.Age >= AgeStage.Teen ? ObjectCategory.Chair : ObjectCategory.BabySittable;
+            => person.Age >= AgeGroup.Child ? ObjectCategory.Chair : ObjectCategory.BabySittable;
 
         /// <summary>
         /// Finds all people that are free for a person to interact with.
@@ -703,9 +703,9 @@ namespace TinyLife.Actions {
             // area again.
             return map.GetSections(area, 0)
                 .SelectMany(s => s.GetAllTiles())
-                .Where(t => ((Rectangle) area).Contains(t.pos) && (ignoreVisibility || IsLotContentVisible(map.GetLot(t.pos), person, map, pos)) && map.IsFreeSpot(t.pos, t.floor))
-                .OrderByDescending(t => t.floor == (floor ?? person.Floor).Floor())
-                .ThenBy(t => Vector2.DistanceSquared(pos, t.pos.ToVector2() + Vector2.One / 2F));
+                .Where(t => ((Rectangle) area).Contains(t.Pos) && (ignoreVisibility || IsLotContentVisible(map.GetLot(t.Pos), person, map, pos)) && map.IsFreeSpot(t.Pos, t.Floor))
+                .OrderByDescending(t => t.Floor == (floor ?? person.Floor).Floor())
+                .ThenBy(t => Vector2.DistanceSquared(pos, t.Pos.ToVector2() + Vector2.One / 2F));
         }
 
         /// <summary>
@@ -790,7 +790,7 @@ namespace TinyLife.Actions {
         /// </summary>
         /// <param name="chair">Chair or table</param>
         /// <param name="actionSpot">Action spot for the table</param>
-        public static (Furniture, ObjectSpot) GetTableSpot(Furniture chair, ActionSpot actionSpot = null) {
+        public static (Furniture item, ObjectSpot obj) GetTableSpot(Furniture chair, ActionSpot actionSpot = null) {
             var table = chair.Type.HasCategory(ObjectCategory.Table) ? chair : chair.ParentFurniture;
             var pos = actionSpot?.GetLocation(chair) ?? chair.Position;
             // The table spot is the non-ground object spot nearest to the chair's action spot, or

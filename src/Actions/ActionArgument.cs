@@ -77,7 +77,7 @@ public class ActionArgument : GenericDataHolder {
 
         var button = group.AddChild(new Button(Anchor.AutoLeft, new(1, 13)) {
             OnPressed = onPressed,
-            IsDisabled = canExecute.Type != CanExecuteResult.Variant.Valid,
+            IsDisabled = canExecute.Type != CanExecuteResult.ResultType.Valid,
             CanSelectDisabled = true,
             Padding = new Padding(0, 0.5f),
             SetHeightBasedOnChildren = true,
@@ -95,7 +95,7 @@ public class ActionArgument : GenericDataHolder {
 
         // Disabled variants show the localized reason from the result's Name; valid ones show the
         // optional Description, which may be null.
-        var tooltip = new Tooltip(_ => canExecute.Type != CanExecuteResult.Variant.Valid ? Localization.Get(LnCategory.Actions, canExecute.Name) : this.Description?.Invoke(), button) {
+        var tooltip = new Tooltip(_ => canExecute.Type != CanExecuteResult.ResultType.Valid ? Localization.Get(LnCategory.Actions, canExecute.Name) : this.Description?.Invoke(), button) {
             DisplayInAutoNavMode = true,
             ParagraphTextScale = 0.05f,
         };
@@ -113,7 +113,7 @@ public class ActionArgument : GenericDataHolder {
     public static IEnumerable<ActionArgument> FreePeople(ActionInfo info, bool automatic, Func<(ActionInfo info, Person person, bool automatic), CanExecuteResult> canExecute = null)
         => info.GetInvolvedObject<Person>(~ObjectCategory.Self, includeIndirectly: false, allowFake: true) != null
             ? null
-            : Action.FindAllFreePeople(info.Person, goalMap: info.GoalMap, gettingIntoGroup: !automatic)
+            : Action.FindAllFreePeople(info.Person, map: info.GoalMap, ignoreNeeds: !automatic)
                 .Select(p => new ActionArgument(p.FullNamePronouns, p) {
                     CustomLayout = PortraitLayout(p),
                     PassivePriority = a => (info.Person.GetRelationship(p)?.FriendPercentage + 1 ?? 0) * 100 + 10,
@@ -132,7 +132,7 @@ public class ActionArgument : GenericDataHolder {
                 // Description lines are collected fresh each time the tooltip asks, so they follow
                 // the furniture's current state.
                 var list = new List<string>();
-                f.GetDescription(list);
+                f.GetDescription(list, false);
                 return string.Join('\n', list);
             },
             CanExecute = canExecute != null ? (i, a) => canExecute((i, f, a)) : null,

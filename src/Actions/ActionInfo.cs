@@ -73,7 +73,7 @@ public partial class ActionInfo : JsonTypeSafeGenericDataHolder {
         this.auxiliaryLocations = auxiliaryLocations;
     }
 
-    public bool AddAuxiliaryLocation(Map map, Vector2 location, float floor) {
+    public bool AddAuxiliaryLocation(Map map, Vector2 location, float floor = 0) {
         lock (this.accessLock) {
             this.auxiliaryLocations ??= new();
             return this.auxiliaryLocations.Add((map.Info.Name, location, floor));
@@ -83,7 +83,7 @@ public partial class ActionInfo : JsonTypeSafeGenericDataHolder {
     /// <summary>
     /// Grid points are moved to the tile center: (3, 4) becomes (3.5, 4.5).
     /// </summary>
-    public bool AddAuxiliaryLocation(Map map, Point location, int floor) => this.AddAuxiliaryLocation(map, location.ToVector2() + Vector2.One / 2, floor);
+    public bool AddAuxiliaryLocation(Map map, Point location, int floor = 0) => this.AddAuxiliaryLocation(map, location.ToVector2() + Vector2.One / 2, floor);
 
     /// <summary>
     /// The main location comes first, and is left out if the goal map cannot be resolved.
@@ -187,10 +187,10 @@ public partial class ActionInfo : JsonTypeSafeGenericDataHolder {
                 }
     }
 
-    public static ActionInfo FromLocation(Person person, Map map, Vector2 location, float floor)
+    public static ActionInfo FromLocation(Person person, Map map, Vector2 location, float floor = 0)
         => new(person, map.Info.Name, location, floor, Guid.Empty, -1, null, null, null);
 
-    public static ActionInfo FromLocation(Person person, Map map, Point location, float floor) => FromLocation(person, map, location.ToVector2() + Vector2.One / 2, floor);
+    public static ActionInfo FromLocation(Person person, Map map, Point location, float floor = 0) => FromLocation(person, map, location.ToVector2() + Vector2.One / 2, floor);
 
     public static ActionInfo FromObjectGeneric(Person person, Map map, Guid objectId, Vector2 objectPosition, float objectFloor) => new(person, map.Info.Name, objectPosition, objectFloor, objectId, -1, null, null, null);
 

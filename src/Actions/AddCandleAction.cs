@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using TinyLife.Objects;
+using TinyLife.Utilities;
 
 namespace TinyLife.Actions;
 

@@ -54,7 +54,7 @@ internal class AdoptChildAction : MultiAction
     /// employed players.
     /// </summary>
     internal static void OnBecameParent(Person person, Person child) {
-        person.GetRelationship(child).SetGenealogy(GenealogyType.Parent);
+        person.GetRelationship(child, true).SetGenealogy(GenealogyType.Parent);
         person.AddMemory<Memory>(MemoryType.HadChild);
 
         if (person.IsCurrentHousehold && person.Jobs.Count > 0)

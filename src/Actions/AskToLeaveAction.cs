@@ -14,8 +14,7 @@ internal class AskToLeaveAction : SocialAction
         this.FacePartner(this.Partner);
 
         if (this.IsMain) {
-            this.SpeakInConversation(this.Partner, time, speedMultiplier, EmoteCategory.Travel, SpeakStyle.Annoyed | SpeakStyle.Disagreeing, postStyle: SpeakStyle.Confused,
-                volumeFactor: 2, spinnyness: 1, speedMul: 3, slideUpAmount: -0.5F);
+            this.SpeakInConversation(this.Partner, time, speedMultiplier, EmoteCategory.Travel, SpeakStyle.Annoyed | SpeakStyle.Disagreeing, partnerSpeakStyles: SpeakStyle.Confused);
         }
     }
 

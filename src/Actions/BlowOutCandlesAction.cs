@@ -22,7 +22,7 @@ internal class BlowOutCandlesAction : MultiAction
         // Only free people who are friends or better, or related by genealogy, are asked to
         // celebrate.
         foreach (var relationship in Action.FindAllFreePeople(this.Person, null, null, null, null, null, false, false, true))
-            if (relationship.GetRelationship(this.Person, false) is { } rel && (rel.Type >= RelationshipType.Friend || rel.Genealogy != GenealogyType.None))
+            if (relationship.GetRelationship(this.Person, false) is { } rel && (rel.Type >= RelationshipType.Friends || rel.Genealogy != GenealogyType.Unrelated))
                 relationship.EnqueueAction<Action>(ActionType.CelebrateBirthday, ActionInfo.FromObjectGeneric(relationship, this.Person), true, true, false);
     }
 
@@ -60,7 +60,7 @@ internal class BlowOutCandlesAction : MultiAction
             return new CanExecuteResult("NotYourBirthday");
 
         // Children cannot reach food placed higher than 0.6 units on furniture.
-        if (info.Person.Age < AgeGroup.YoungAdult && food.ParentFurniture != null && (food.ParentObjectSpot?.YOffset ?? 0) < -0.6f)
+        if (info.Person.Age < AgeGroup.Adult && food.ParentFurniture != null && (food.ParentObjectSpot?.YOffset ?? 0) < -0.6f)
             return new CanExecuteResult("TooHighToBlowOutCandles");
 
         return CanExecuteResult.Valid;

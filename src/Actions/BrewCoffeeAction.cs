@@ -60,7 +60,7 @@ internal class BrewCoffeeAction : MultiAction
             return;
 
         // Fresh coffee expires 12 in-game hours after it is brewed.
-        var food = this.foodType.Construct(this.Person.Map, SkillType.Cooking.GetRandomQuality(this.Person, Action.Random, type: this.Type), this.Person.Map.Time + TimeSpan.FromHours(12), creator: this.Person);
+        var food = this.foodType.Construct(this.Person.Map, SkillType.Cooking.GetRandomQuality(this.Person, Action.Random, source: this.Type), this.Person.Map.Time + TimeSpan.FromHours(12), creator: this.Person);
         this.Person.Map.AddObject(food);
         this.Person.SetHeldObject(food);
 

@@ -4,6 +4,7 @@ using TinyLife.Actions.Behaviors;
 using TinyLife.Emotions;
 using TinyLife.Objects;
 using TinyLife.Skills;
+using TinyLife.Utilities;
 
 namespace TinyLife.Actions;
 
@@ -22,7 +23,7 @@ class ColoringBookAction : BehaviorAction<WorkAtDeskObjectBehavior> {
             book.Completion = 0f;
         }
         // One random colour index is picked per colour scheme of the pen.
-        this.Person.SetHeldObject(FurnitureType.Pen, FurnitureType.Pen.Settings.ColorSchemes.Select(s => Random.Next(s.Count)).ToArray(), colorizer: true);
+        this.Person.SetHeldObject<Furniture>(FurnitureType.Pen, FurnitureType.Pen.Settings.ColorSchemes.Select(s => Random.Next(s.Count)).ToArray(), fake: true);
     }
 
     protected override void AndThenUpdate(GameTime time, TimeSpan passedInGame, float speedMultiplier) {
@@ -33,7 +34,7 @@ class ColoringBookAction : BehaviorAction<WorkAtDeskObjectBehavior> {
         }
         // With a 0.1 floor on efficiency, progress per update never falls below 0.00003 at a
         // multiplier of 1.
-        book.Completion += 0.0003f * this.Person.GetEfficiencyModifier(speedMultiplier, this.Info, SkillType.Painting, minimumEfficiency: 0.1f);
+        book.Completion += 0.0003f * Math.Max(0.1f, this.Person.GetEfficiencyModifier(speedMultiplier, this.Info, SkillType.Painting));
         // Children get three times the entertainment, 30 against 10.
         this.Person.RestoreNeed(NeedType.Entertainment, this.Person.Age > AgeGroup.Child ? 10 : 30, this.Info, speedMultiplier);
         this.Person.LowerEmotion(EmotionType.Bored, 0.0002f, speedMultiplier);

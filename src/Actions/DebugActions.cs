@@ -40,7 +40,7 @@ public abstract class DebugAction : Action {
             },
             IgnoreObjectConditions = i => i.Item5 == CanExecuteResult.ObjectBroken,
             IconName = _ => "Debug",
-            RequiredAges = AgeGroup.AllAges,
+            RequiredAges = AgeGroup.All,
         };
     }
 

@@ -94,7 +94,7 @@ public class DieAction : Action
 
         if (this.ElapsedTime.TotalMinutes >= 5)
         {
-            this.Person.WornLayers &= ~ClothesLayer.Top;
+            this.Person.WornLayers &= ~ClothesLayer.Shirt;
         }
 
         if (this.ElapsedTime.TotalMinutes >= 8)

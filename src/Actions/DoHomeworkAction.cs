@@ -61,7 +61,7 @@ internal class DoHomeworkAction : BehaviorAction<GetAndSitDownBehavior>
 
     protected override void PreInitialize()
     {
-        this.Person.SetHeldObject<Furniture>(FurnitureType.HomeworkBook, reactToMissingPosition: true);
+        this.Person.SetHeldObject<Furniture>(FurnitureType.HomeworkBook);
     }
 
     protected override void AndThenInitialize()

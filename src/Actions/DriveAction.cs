@@ -96,7 +96,7 @@ public class DriveAction : PathfindAction
             if (this.Info.GetInvolvedObject<Vehicle>() is not {})
             {
                 var type = Vehicle.VehicleType.EScooter;
-                if (this.Person.Age >= Age.OldYoungAdult)
+                if (this.Person.Age >= AgeGroup.Adult)
                 {
                     type = Vehicle.VehicleType.Car;
                 }

@@ -132,7 +132,7 @@ class EatAction : BehaviorAction<GetAndSitDownBehavior>
             else
             {
                 food.Map.RemoveObject(food);
-                food.ParentFurniture?.SetChild(food.ParentObjectSpot, emptyType, this.Person.Rotation.Opposite(), null, food.Id);
+                food.ParentFurniture?.SetChild<Furniture>(food.ParentObjectSpot, emptyType, this.Person.Rotation.Opposite(), null, food.Id);
             }
         }
     }

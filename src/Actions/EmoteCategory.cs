@@ -7,6 +7,10 @@ namespace TinyLife.Actions;
 public enum EmoteCategory
 {
 	/// <summary>
+	/// No emote category.
+	/// </summary>
+	None = 0,
+	/// <summary>
 	/// A few general-purpose emotes like waving.
 	/// </summary>
 	General = 1 << 0,

@@ -49,7 +49,7 @@ class FoolAroundAction : SocialAction
             case Phase.Talk:
                 if(this.IsMain)
                 {
-                    if(this.SpeakInConversation(this.Partner, time, speedMultiplier, EmoteCategory.Flirty, SpeakStyle.Affirmative | SpeakStyle.Childish, speechStrength: -0.5f))
+                    if(this.SpeakInConversation(this.Partner, time, speedMultiplier, EmoteCategory.Flirty, SpeakStyle.Affirmative | SpeakStyle.Childish))
                     {
                         if(this.Partner.HasPersonality(PersonalityType.Asexual))
                         {
@@ -66,7 +66,7 @@ class FoolAroundAction : SocialAction
                         else
                         {
                             // The partner declines 15 percent of the time, or 60 percent when sad.
-                            if(Action.Random.NextSingle() <= 0.15f * (this.Partner.Emotion.Category == Emotion.Category.Sad ? 4 : 1))
+                            if(Action.Random.NextSingle() <= 0.15f * (this.Partner.Emotion.Category == EmotionType.TypeCategory.Negative ? 4 : 1))
                             {
                                 this.Person.AddEmotion(EmotionModifier.FoolingDeclined, 4, TimeSpan.FromHours(1), this.Type, true);
                                 this.ForceResult = CompletionType.Canceled;
@@ -77,7 +77,7 @@ class FoolAroundAction : SocialAction
                         // Only a bed with exactly two free spots is used; if none is found the
                         // phase still advances, and the bed walk is left to the underlying
                         // handler.
-                        foreach(Furniture bed in Action.FindAllFreeFurniture(this.Person, ObjectCategory.DoubleBed, checkReachability: true))
+                        foreach(Furniture bed in Action.FindAllFreeFurniture(this.Person, ObjectCategory.DoubleBed))
                         {
                             var spots = bed.GetFreeActionSpots(this.Person, ObjectCategory.DoubleBed).ToArray();
                             if(spots.Length == 2)
@@ -204,7 +204,7 @@ class FoolAroundAction : SocialAction
                     p.AddEmotion(EmotionModifier.FunFoolingAround, 8, TimeSpan.FromHours(2), this.Type);
                     // The romance change is deferred to the next update rather than made inside
                     // this completion.
-                    CoroutineHandler.InvokeLater(CoroutineEvents.Update, () => p.ChangeRomance(o));
+                    CoroutineHandler.InvokeLater(CoroutineEvents.Update, () => p.ChangeRomance(o, 2000));
                 }
                 else
                     p.AddEmotion(EmotionModifier.FoolAroundFail, 6, TimeSpan.FromHours(2), this.Type);
@@ -218,7 +218,7 @@ class FoolAroundAction : SocialAction
                     // pregnant.
                     if(rel.TryingForBaby && !p.IsPregnant && p.Household != null && p.Household.TotalMemberAmount < 8)
                     {
-                        p.AddMemory(MemoryType.MayBePregnant, this.Info);
+                        p.AddMemory<Memory>(MemoryType.MayBePregnant, this.Info);
                         // Conception happens 35 percent of the time, after which both relationship
                         // sides stop trying for a baby.
                         if(Action.Random.NextSingle() <= 0.35f)

@@ -197,7 +197,7 @@ internal class GetIngredientsAction : MultiAction
             {
                 // Checks for a free counter before starting, so ingredients are not fetched and
                 // paid for with nowhere to prepare them.
-                if (Action.FindFreeFurniture(i.Person, ObjectCategory.Counter, FurnitureType.UnpreparedFood, i.GoalMap, i.ActionLocation, checkInUseByOthers: true) == null)
+                if (Action.FindFreeFurniture(i.Person, ObjectCategory.Counter, FurnitureType.UnpreparedFood, i.GoalMap, i.ActionLocation) == null)
                     return new CanExecuteResult("NoCounterAround", CanExecuteResult.ResultType.Invalid);
                 // For automatic execution, hides the action after recent failures at preparing,
                 // cooking or baking, so the AI does not keep retrying.
@@ -373,7 +373,7 @@ internal class GetLeftoversAction : MultiAction
 
             // The served portion inherits quality, defaulting to normal, along with expiry and
             // creator, so eating it behaves like the stored dish.
-            var stack = food.FoodType.Construct(this.Person.Map, food.Quality ?? Quality.Normal, food.ExpirationTime, 1, food.Creator, null, false);
+            var stack = food.FoodType.Construct(this.Person.Map, food.Quality ?? Quality.Average, food.ExpirationTime, 1, food.Creator, null, false);
             this.Person.Map.AddObject(stack);
             this.Person.SetHeldObject(stack);
         }

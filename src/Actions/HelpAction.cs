@@ -230,8 +230,7 @@ public abstract class HelpAction : SocialAction
 			{
 				if (this.SpeakInConversation(parent.Partner, time, speedMultiplier,
 					    EmoteCategory.General | EmoteCategory.Travel,
-					    SpeakStyle.Confused | SpeakStyle.Excited | SpeakStyle.Neutral | SpeakStyle.Questioning,
-					    blacklistStyles: SpeakStyle.Annoyed | SpeakStyle.Bored | SpeakStyle.Happy))
+					    SpeakStyle.Confused | SpeakStyle.Excited | SpeakStyle.Neutral | SpeakStyle.Questioning))
 					this.ForceResult = CompletionType.Completed;
 			}
 		}

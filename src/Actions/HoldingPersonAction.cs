@@ -82,7 +82,7 @@ public abstract class HoldingPersonAction : SocialAction
 			{
 				// we don't have friendship change settings here, so it's just a neutral interaction
 				if (this.SpeakInConversation(parent.Partner, time, speedMultiplier,
-					    EmoteCategory.General | EmoteCategory.Travel, SpeakStyle.Neutral | SpeakStyle.Questioning, blacklistStyles: SpeakStyle.Affirmative | SpeakStyle.Angry | SpeakStyle.Annoyed | SpeakStyle.Bored | SpeakStyle.Happy))
+					    EmoteCategory.General | EmoteCategory.Travel, SpeakStyle.Neutral | SpeakStyle.Questioning))
 					this.ForceResult = CompletionType.Completed;
 			}
 		}

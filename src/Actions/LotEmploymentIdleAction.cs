@@ -14,7 +14,7 @@ class LotEmploymentIdleAction : MultiAction {
         if( this.Person.LotEmployment == null )
             yield break;
 
-        List<Furniture> all = FindAllFreeFurniture( this.Person, this.Person.LotEmployment.Type.IdleObjects, ignoreNotification: true,
+        List<Furniture> all = FindAllFreeFurniture( this.Person, this.Person.LotEmployment.Type.IdleObjects,
                                                     map: this.Person.LotEmployment.Map ).ToList();
         while( all.Count > 0 ) {
             // Weighted by list position: with 3 candidates the first gets weight 3, the last 1, so

@@ -59,7 +59,7 @@ class MakeDrinksAction : MultiAction {
         this.Person.RemoveHeldObject<Furniture>();
         this.playingSound?.Stop();
         if( type == CompletionType.Completed ) {
-            Food food = this.foodType.Construct( this.Person.Map, SkillType.DrinkMixing.GetRandomQuality( this.Person, Random, type: this.Type ),
+            Food food = this.foodType.Construct( this.Person.Map, SkillType.DrinkMixing.GetRandomQuality( this.Person, Random, source: this.Type ),
                                                  this.Person.Map.Time + TimeSpan.FromHours( 24 ), 1, this.Person );
             this.Person.Map.AddObject( food );
             this.Person.SetHeldObject( food );

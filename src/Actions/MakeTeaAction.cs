@@ -53,7 +53,7 @@ class MakeTeaAction : MultiAction {
         if( type != CompletionType.Completed )
             return;
         // Tea spoils after 12 hours, half the shelf life of mixed drinks and shakes.
-        Food food = this.foodType.Construct( this.Person.Map, SkillType.Cooking.GetRandomQuality( this.Person, Random, type: this.Type ),
+        Food food = this.foodType.Construct( this.Person.Map, SkillType.Cooking.GetRandomQuality( this.Person, Random, source: this.Type ),
                                              this.Person.Map.Time + TimeSpan.FromHours( 12 ), 1, this.Person );
         this.Person.Map.AddObject( food );
         this.Person.SetHeldObject( food );

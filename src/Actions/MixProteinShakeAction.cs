@@ -45,7 +45,7 @@ class MixProteinShakeAction : MultiAction {
         this.sound?.Stop();
         if( type != CompletionType.Completed )
             return;
-        Food food = this.foodType.Construct( this.Person.Map, SkillType.DrinkMixing.GetRandomQuality( this.Person, Random, type: this.Type ),
+        Food food = this.foodType.Construct( this.Person.Map, SkillType.DrinkMixing.GetRandomQuality( this.Person, Random, source: this.Type ),
                                              this.Person.Map.Time + TimeSpan.FromHours( 24 ), 1, this.Person );
         this.Person.Map.AddObject( food );
         this.Person.SetHeldObject( food );

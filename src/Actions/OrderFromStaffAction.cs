@@ -87,8 +87,8 @@ public abstract class OrderFromStaffAction : SocialAction
             // Only the ordering person speaks, which keeps the exchange one-sided and avoids both
             // characters emoting at once.
             this.SpeakInConversation(this.Partner, time, speedMultiplier,
-                emoteCategory: EmoteCategory.General | EmoteCategory.Travel,
-                speakStyle: SpeakStyle.Affirmative | SpeakStyle.Disagreeing | SpeakStyle.Happy | SpeakStyle.Questioning
+                emoteCategories: EmoteCategory.General | EmoteCategory.Travel,
+                speakStyles: SpeakStyle.Affirmative | SpeakStyle.Disagreeing | SpeakStyle.Happy | SpeakStyle.Questioning
             );
         }
     }

@@ -76,7 +76,7 @@ internal class PaintAction : MultiAction
             if (painting.Progress >= 1)
             {
                 // Quality is rolled only once, on the update where progress first reaches 1.
-                painting.Quality = SkillType.Painting.GetRandomQuality(this.Person, Action.Random, type: this.Type);
+                painting.Quality = SkillType.Painting.GetRandomQuality(this.Person, Action.Random, source: this.Type);
                 if (this.Person.HasPersonality(PersonalityType.PerfectPainter))
                 {
                     painting.EmitsCreativeEmotion = true;

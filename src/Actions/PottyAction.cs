@@ -52,7 +52,7 @@ class PottyAction : SitAction
         base.AndThenUpdate(time, passedInGame, speedMultiplier);
 
         // undress
-        this.Person.WornLayers &= ~ClothesLayer.LowerOuter;
+        this.Person.WornLayers &= ~ClothesLayer.Pants;
 
         var pottyLevel = this.Person.GetSkillLevel(SkillType.Potty);
 

@@ -60,7 +60,7 @@ internal class PublishBookAction : WritingAction
     protected override CompletionType AndThenIsCompleted()
     {
         // Ends after 30 minutes of occupied work time if the base has not already ended it.
-        return base.AndThenIsCompleted().AnyInactive(() => this.CompleteIfTimeUp(TimeSpan.FromMinutes(30), requireOccupied: true));
+        return base.AndThenIsCompleted().AnyInactive(() => this.CompleteIfTimeUp(TimeSpan.FromMinutes(30)));
     }
 
     public static ActionType.TypeSettings Create(string name, bool selfPublished)

@@ -23,7 +23,7 @@ public class PutAwayAction : MultiAction {
 
         foreach (var book in FurnitureType.SkillBooks.Keys.Concat([FurnitureType.Book, FurnitureType.StudyBook, FurnitureType.HomeworkBook])) {
             // Regular books can be shelved only by people aged Child or older.
-            Items.Add(book, (p, f) => p.Age >= Age.Child && f.HasCategory(ObjectCategory.Bookshelf));
+            Items.Add(book, (p, f) => p.Age >= AgeGroup.Child && f.HasCategory(ObjectCategory.Bookshelf));
         }
 
         Items.Add(FurnitureType.ToyCar, (_, f) => f.HasCategory(ObjectCategory.ToyBox));

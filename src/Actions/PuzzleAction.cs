@@ -31,7 +31,7 @@ internal class PuzzleAction : BehaviorAction<WorkAtDeskObjectBehavior> {
         puzzle.Completion += .0001f * this.Person.GetEfficiencyModifier(speedMultiplier, this.Info, SkillType.Reasoning);
 
         // Older people get more entertainment from it: 25 against 10 for children and younger.
-        this.Person.RestoreNeed(NeedType.Entertainment, this.Person.Age > Age.Child ? 25 : 10, this.Info, speedMultiplier);
+        this.Person.RestoreNeed(NeedType.Entertainment, this.Person.Age > AgeGroup.Child ? 25 : 10, this.Info, speedMultiplier);
         this.Person.LowerEmotion(EmotionType.Bored, .0002f, speedMultiplier);
         this.Person.GainSkill(SkillType.Reasoning, 20, this.Info, speedMultiplier);
         this.Person.AnimationSpeed = .35f;
@@ -55,7 +55,7 @@ internal class PuzzleAction : BehaviorAction<WorkAtDeskObjectBehavior> {
             if (Random.NextSingle() <= .8F)
                 this.Person.AddEmotion(EmotionModifier.PuzzlePositive, 3, TimeSpan.FromHours(2), this.Type);
         } else if (this.InProgressTime.TotalMinutes >= 10 && Random.NextSingle() <= .4F) {
-            var emo = this.Person.Age <= Age.Child ? EmotionModifier.PuzzleNegativeChild : EmotionModifier.PuzzleNegative;
+            var emo = this.Person.Age <= AgeGroup.Child ? EmotionModifier.PuzzleNegativeChild : EmotionModifier.PuzzleNegative;
             this.Person.AddEmotion(emo, 3, TimeSpan.FromHours(2), this.Type);
         }
     }

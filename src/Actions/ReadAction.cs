@@ -30,7 +30,7 @@ internal class ReadAction : BehaviorAction<ReadBehavior>
         if (this.FullyInProgress)
         {
             // Characters younger than Adult restore entertainment at 15 instead of 25.
-            this.Person.RestoreNeed(NeedType.Entertainment, this.Person.Age < Age.Adult ? 15 : 25, this.Info, speedMultiplier);
+            this.Person.RestoreNeed(NeedType.Entertainment, this.Person.Age < AgeGroup.Adult ? 15 : 25, this.Info, speedMultiplier);
             this.Person.LowerEmotion(EmotionType.Bored, 0.00006f, speedMultiplier);
             this.Person.LowerEmotionModifier(EmotionModifier.WritersBlock, 0.0002f, speedMultiplier);
             this.ThinkAlone(time, speedMultiplier, EmoteCategory.Travel | EmoteCategory.Food | EmoteCategory.Object | EmoteCategory.Emotion);

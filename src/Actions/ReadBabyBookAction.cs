@@ -40,7 +40,7 @@ internal class ReadBabyBookAction : BehaviorAction<ReadBehavior>
         // InProgressTime.Minutes is the minutes component, not the total, so this relies on the
         // fifteen-minute limit keeping the session under one hour.
         if (this.InProgressTime.Minutes >= 10)
-            if (Random.NextSingle() <= 0.3f || this.Person.Emotion.Category == EmotionCategory.Negative)
+            if (Random.NextSingle() <= 0.3f || this.Person.Emotion.Category == EmotionType.TypeCategory.Negative)
                 this.Person.AddEmotion(EmotionModifier.BabyBookNegative, 2, TimeSpan.FromHours(1), this.Type);
             else
                 this.Person.AddEmotion(EmotionModifier.BabyBookPositive, 3, TimeSpan.FromHours(1), this.Type);

@@ -38,7 +38,7 @@ internal class ReadNewspaperAction : BehaviorAction<GetAndSitDownBehavior>
         {
             // Characters up to and including Child get their own modifier and skip the news roll,
             // which has an 85% chance.
-            if (this.Person.Age <= Age.Child)
+            if (this.Person.Age <= AgeGroup.Child)
                 this.Person.AddEmotion(EmotionModifier.ReadNewspaperChild, 3, TimeSpan.FromHours(1), this.Type);
             else if (Random.NextSingle() <= 0.85f)
                 // same as in WatchTvAction

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using MLEM.Extensions;
 using TinyLife.Actions.Handlers;
+using TinyLife.Emotions;
 using TinyLife.Objects;
 using TinyLife.Skills;
 

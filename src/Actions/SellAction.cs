@@ -114,7 +114,7 @@ public class SellAction : MultiAction
 				info,
 				ObjectCategory.Mailbox,
 				f => f.Type == obj.Type,
-				unholdableResult: new CanExecuteResult("NoMailboxAround", CanExecuteResult.ResultType.Invalid)).BothValid(
+				parentNotFoundResult: new CanExecuteResult("NoMailboxAround", CanExecuteResult.ResultType.Invalid)).BothValid(
 			() => canExecute(info, automatic));
 	}
 }

@@ -47,7 +47,8 @@ internal class SetPhoneColorAction : BehaviorAction<PhoneBehavior>
 			OpenPlayerPrompt(
 				Localization.Get(LnCategory.Ui, "PhoneColorSelection", this.Person.FirstName),
 				_ => true,
-				content: _ => new Element[] { colorSelection, previewGroup });
+				null, false,
+				_ => new Element[] { colorSelection, previewGroup });
 
 			// Charged when the prompt opens, regardless of what the player picks.
 			this.Person.Money -= Price;

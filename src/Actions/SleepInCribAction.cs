@@ -52,7 +52,7 @@ internal class SleepInCribAction : Action
 			this.particleTime = TimeSpan.Zero;
 		}
 
-		this.ThinkAlone(time, speedMultiplier, ~EmoteCategory.Happy, 5, 10, 0, 20, int.MaxValue);
+		this.ThinkAlone(time, speedMultiplier, ~default(EmoteCategory), 5, 10, 0, 20, int.MaxValue);
 
 		// the child will occasionally wake up
 		this.wakeUpTimer += passedInGame;

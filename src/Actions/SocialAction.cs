@@ -72,7 +72,7 @@ public abstract class SocialAction : MultiAction
     /// minutes otherwise.
     /// </summary>
     protected virtual TimeSpan GetMaxWaitTime() => TimeSpan.FromMinutes(30) * (this.StartedAutomatically ? 1 : 4);
-    protected virtual Action EnqueuePartnerAction(ActionInfo info) => this.Partner.EnqueueAction<Action>(this.Type, info, argument: this.GetPartnerArguments(info).ToArray());
+    protected virtual Action EnqueuePartnerAction(ActionInfo info) => this.Partner.EnqueueAction<Action>(this.Type, info, chosenArguments: this.GetPartnerArguments(info).ToArray());
     protected virtual IEnumerable<ActionArgument> GetPartnerArguments(ActionInfo info) { yield break; }
     protected virtual void OnBothCompleted(CompletionType type) { }
 
@@ -95,7 +95,7 @@ public abstract class SocialAction : MultiAction
         {
             // The main side stays active until the passive side leaves its first stage, instead of
             // timing out early.
-            if (this.PartnerAction.CurrentStage is Stage.Before)
+            if (this.PartnerAction.CurrentStage is Stage.First)
                 return CompletionType.Active; // don't start until partner is ready
 
             return this.IsConversationCompleted();
@@ -126,7 +126,7 @@ public abstract class SocialAction : MultiAction
     {
         // Completion is mirrored once: the partner's hooks run and its result is forced so it ends
         // together with this side.
-        if (this.PartnerAction?.CurrentStage is Stage.Before or Stage.Main)
+        if (this.PartnerAction?.CurrentStage is Stage.First or Stage.Main)
         {
             this.OnBothCompleted(type);
             this.PartnerAction.OnBothCompleted(type);
@@ -149,7 +149,7 @@ public abstract class SocialAction : MultiAction
     /// Can start when there is no partner, when free and not on an object spot, when holding the
     /// partner, or when already close enough to talk.
     /// </summary>
-    public override bool CanStartNow() => this.Partner is null || (this.Person.HoldingPerson is null && !this.Person.VisuallyOccupiedSpot.IsFromObject) || this.Person.HoldingPerson == this.Partner || this.Person.IsCloseForTalking(this.Partner.Position, this.Partner.Floor);
+    public override bool CanStartNow() => this.Partner is null || (this.Person.HoldingPerson is null && this.Person.VisuallyOccupiedSpot.furniture == null) || this.Person.HoldingPerson == this.Partner || this.Person.IsCloseForTalking(this.Partner.Position, this.Partner.Floor);
 
     /// <summary>
     /// The passive side uses the localization key with a "Passive" suffix.
@@ -189,7 +189,7 @@ public abstract class SocialAction : MultiAction
             {
                 ConstructorArguments = (t, i) => new object[] { t, i, false },
                 CanExecute = (i, a) => (i.GetInvolvedObject<Person>(~ObjectCategory.Self) is { } p ? canHelperExecute(ActionInfo.FromActionInfo(p, i, false), a) : CanExecuteResult.Valid).BothValid(canRecipientExecute(i, a)),
-                PossibleArguments = (i, a) => ActionArgument.FreePeople(i, a, kv => canHelperExecute(ActionInfo.FromActionInfo(kv.Person, i, false), kv.advertiseNeeded)),
+                PossibleArguments = (i, a) => ActionArgument.FreePeople(i, a, kv => canHelperExecute(ActionInfo.FromActionInfo(kv.person, i, false), kv.automatic)),
                 NoValidArgumentsResult = noValidArgumentsResult ?? CanExecuteResult.Hidden,
                 Ai = askAi ?? new ActionType.AiSettings(),
                 RequiredAges = ~AgeGroup.None,
@@ -198,7 +198,7 @@ public abstract class SocialAction : MultiAction
             {
                 ConstructorArguments = (t, i) => new object[] { t, i, true },
                 CanExecute = (i, a) => canHelperExecute(i, a).BothValid(() => i.GetInvolvedObject<Person>(~ObjectCategory.Self) is { } p ? canRecipientExecute(ActionInfo.FromActionInfo(p, i, false), a) : CanExecuteResult.Valid),
-                PossibleArguments = (i, a) => ActionArgument.FreePeople(i, a, kv => canRecipientExecute(ActionInfo.FromActionInfo(kv.Person, i, false), kv.advertiseNeeded)),
+                PossibleArguments = (i, a) => ActionArgument.FreePeople(i, a, kv => canRecipientExecute(ActionInfo.FromActionInfo(kv.person, i, false), kv.automatic)),
                 Ai = offerAi ?? new ActionType.AiSettings(),
                 RequiredAges = ~AgeGroup.None,
             },

@@ -26,7 +26,7 @@ class StudyBookAction : BehaviorAction<ReadBehavior>
     protected override CompletionType AndThenIsCompleted()
     {
         // Ends after one hour, earlier through boredom tied to Reasoning.
-        return this.CompleteIfTimeUp(TimeSpan.FromHours(1), shouldGetBored: true, SkillType.Reasoning);
+        return this.CompleteIfTimeUp(TimeSpan.FromHours(1), efficiencyMatters: true, SkillType.Reasoning);
     }
 
     protected override void AndThenOnCompleted(CompletionType type)
@@ -34,7 +34,7 @@ class StudyBookAction : BehaviorAction<ReadBehavior>
         base.AndThenOnCompleted(type);
 
         // A sad mood raises the chance of the bad-book emotion from 25% to 75%.
-        if (Random.NextSingle() <= (this.Person.Emotion.Category is EmotionCategory.Sad ? 0.75f /* likelihood for bad book if going in with bad mood */ : 0.25f))
+        if (Random.NextSingle() <= (this.Person.Emotion.Category is EmotionType.TypeCategory.Negative ? 0.75f /* likelihood for bad book if going in with bad mood */ : 0.25f))
             this.Person.AddEmotion(EmotionModifier.BadStudyBook, 2, TimeSpan.FromHours(2), this.Type);
         else
             this.Person.AddEmotion(EmotionModifier.GoodStudyBook, 3, TimeSpan.FromHours(3), this.Type);

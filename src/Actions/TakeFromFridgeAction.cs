@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
 using TinyLife.Objects;
+using TinyLife.Utilities;
 using TinyLife.World;
 
 namespace TinyLife.Actions;

@@ -118,7 +118,7 @@ namespace TinyLife.Actions
 					return;
 				// Effectiveness is read from the partner's relationship toward the speaker,
 				// because it describes how the partner receives this type of talk.
-				var effectiveness = action.Partner.GetRelationship( action.Person ).GetSocialEffectiveness( action.Type );
+				var effectiveness = action.Partner.GetRelationship( action.Person, true ).GetSocialEffectiveness( action.Type );
 				this.EvaluateSimple( action, action.Partner, completion, effectiveness );
 			}
 
@@ -221,7 +221,7 @@ namespace TinyLife.Actions
 				// one would have given, before modifiers.
 				var friendshipLoss = friendshipGain;
 
-				var relat = partner.GetRelationship( info.Person );
+				var relat = partner.GetRelationship( info.Person, true );
 				// The stronger of friendship and romance reduces the chance of a bad result by up
 				// to 75%. At rel 1, a 0.4 chance becomes 0.1.
 				var rel = Math.Max( relat.FriendPercentage, relat.RomancePercentage );

@@ -24,7 +24,7 @@ internal class ToggleLightAction : MultiAction
         // A light outside any room also counts as a mismatch, so the person is walked toward it.
         if (room == null || room != this.Person.CurrentRoom)
         {
-            var (p, f, tile) = FindAllFreeGround(this.Person, this.Info.GoalMap, pos, light.Floor, 10, true).FirstOrDefault(p => this.Person.Map.GetRoom(p.Pos, p.Floor) == room);
+            var (p, f, tile) = FindAllFreeGround(this.Person, this.Info.GoalMap, pos, light.Floor, 10, true).FirstOrDefault(p => this.Person.Map.GetRoom(p.pos, p.floor) == room);
             // A default tuple means no free ground within range matched the room, so no walk is
             // queued.
             if (p != default || f != 0 || tile != null)

@@ -70,9 +70,9 @@ internal class TravelToMapAction : OutOfTownAction
             {
                 // If no static map matches the name, Texture is read from a default entry, so the
                 // image is skipped only when that value is null.
-                var texture = maps.FirstOrDefault(s => Path.GetFileNameWithoutExtension(s.Name) == m.Info.Name).Texture;
+                var texture = maps.FirstOrDefault(s => Path.GetFileNameWithoutExtension(s.file) == m.Info.Name).texture;
                 if (texture != null)
-                    l.Button.AddChild(new Image(Anchor.AutoLeft, new Vector2(1, -0.25f), new TextureRegion(texture)) { Padding = new Padding(1) });
+                    l.button.AddChild(new Image(Anchor.AutoLeft, new Vector2(1, -0.25f), new TextureRegion(texture)) { Padding = new Padding(1) });
             }
         });
     }

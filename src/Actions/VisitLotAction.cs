@@ -107,7 +107,7 @@ internal class VisitLotAction : MultiAction
 
             // Anyone at Friend level or above counts as a friend; everyone else counts as a
             // stranger for the household's visit settings.
-            var isFriendOrRelative = lot.Household.Members.Any(m => this.Person.GetRelationship(m, false) is { Type: >= RelationshipType.Friend });
+            var isFriendOrRelative = lot.Household.Members.Any(m => this.Person.GetRelationship(m, false) is { Type: >= RelationshipType.Friends });
             if ((lot.Household.DisallowFriendsVisiting && isFriendOrRelative) || (lot.Household.DisallowStrangersVisiting && !isFriendOrRelative))
                 return false;
         }

@@ -77,7 +77,7 @@ namespace TinyLife.Actions
             // computed.
             if (this.PathReady)
             {
-                this.Person.CurrentPose = Debug.ZombieMode ? Pose.Flight : Pose.Walk;
+                this.Person.CurrentPose = Debug.ZombieMode ? Pose.Running : Pose.Walking;
 
                 if (this.DrainEnergy)
                     this.Person.DepleteNeed(NeedType.Energy, 3, speedMultiplier);

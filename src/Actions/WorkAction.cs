@@ -104,7 +104,7 @@ public class WorkAction : OutOfTownAction
                         FailEmotion = (EmotionModifier.EmbarrassingWorkConversation, 2, TimeSpan.FromHours(2))
                     };
 
-                    if (settings.CheckCanExecute(this.Info).Type == CanExecuteResult.ResultType.Valid)
+                    if (settings.CheckCanExecute(this.Info, true).Type == CanExecuteResult.ResultType.Valid)
                     {
                         var people = Action.Random.GetRandomEntry(coworkers);
                         Action.InvokeForBoth(this.Person, people, (p, o) =>
@@ -114,7 +114,7 @@ public class WorkAction : OutOfTownAction
                             // GetRelationship(o) below creates the relationship.
                             if (p.IsCurrentHousehold && p.GetRelationship(o, false) == null)
                                 Notifications.Add(o, Localization.Get(LnCategory.Ui, this.Job.Type.GetLocalizationKey("MetSomeoneAtWork"), p.FirstName, o.FullNamePronouns));
-                            p.GetRelationship(o).KnownJobType = this.Job.Type.Name;
+                            p.GetRelationship(o, true).KnownJobType = this.Job.Type.Name;
                         });
                         settings.EvaluateSimple(this, people);
                     }

@@ -281,7 +281,7 @@ public class CharacterCreator
                                             // This is checked on every update, so changing the
                                             // age, genealogy or personality elsewhere in the
                                             // creator takes effect immediately.
-                                            var invalid = this.person.Age < AgeGroup.Teenager || other.Age < AgeGroup.Teenager || thisRel.Genealogy != GenealogyType.None || this.person.HasPersonality(PersonalityType.Aromantic);
+                                            var invalid = this.person.Age < AgeGroup.Teenager || other.Age < AgeGroup.Teenager || thisRel.Genealogy != GenealogyType.Unrelated || this.person.HasPersonality(PersonalityType.Aromantic);
 
                                             e.IsHidden = invalid;
                                         }

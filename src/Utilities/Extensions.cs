@@ -205,7 +205,7 @@ namespace TinyLife.Utilities {
         /// end.
         /// </summary>
         public static GenealogyType? GetTransitive(this GenealogyType aToB, GenealogyType bToC) {
-            if (aToB == GenealogyType.None || bToC == GenealogyType.None || aToB == GenealogyType.DistantlyRelated || bToC == GenealogyType.DistantlyRelated)
+            if (aToB == GenealogyType.Unrelated || bToC == GenealogyType.Unrelated || aToB == GenealogyType.DistantlyRelated || bToC == GenealogyType.DistantlyRelated)
                 return null;
             switch (aToB) {
                 case GenealogyType.Parent:

@@ -44,7 +44,7 @@ namespace TinyLife.Actions.Behaviors
                     // Only start the sound once; the instance loops, so starting it every frame
                     // would stack copies.
                     if (this.playingSound == null)
-                        this.playingSound = this.Action.Person.Map.PlaySound("Sounds/Typing", screen.Position, screen.Floor, volume: 1, pan: 0, loop: true);
+                        this.playingSound = this.Action.Person.Map.PlaySound("Sounds/Typing", screen.Position, screen.Floor, volume: 1, pitch: 0, loop: true);
                 }
                 else
                 {

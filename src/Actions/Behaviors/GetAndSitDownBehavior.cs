@@ -26,7 +26,7 @@ namespace TinyLife.Actions.Behaviors
             this.forceTable = forceTable;
             // Standing desks are allowed only for teens and older; with no person known, the flag
             // is kept as passed.
-            this.allowStandingDesk = allowStandingDesk && (action?.Person == null || action.Person.Age >= AgeGroup.Teen);
+            this.allowStandingDesk = allowStandingDesk && (action?.Person == null || action.Person.Age >= AgeGroup.Adult);
         }
 
         public override IEnumerable<Action> CreateFirstActions()
@@ -84,7 +84,7 @@ namespace TinyLife.Actions.Behaviors
                             yield break;
                         }
                     }
-                    else if (Actions.Action.GetFreeChair(this.Action.Person, item) is {item: { } chair, spot: var spot, direction: var dir})
+                    else if (Actions.Action.GetFreeChair(this.Action.Person, item) is {furniture: { } chair, spot: var spot, direction: var dir})
                     {
                         // The chair is stored as an auxiliary object so Initialize, Update and
                         // GetNextAction can find it via GetInvolvedObject.
@@ -198,7 +198,7 @@ namespace TinyLife.Actions.Behaviors
 
             // go anywhere with a table that's free and prefer ones close to the item
             var tables = Actions.Action.FindAllFreeFurniture(this.Action.Person, category, map: map, position: position)
-                .SelectMany(c => c.GetFreeActionSpots(this.Action.Person, category), (c, s) => (item: c, spot: s.spot, direction: s.dir));
+                .SelectMany(c => c.GetFreeActionSpots(this.Action.Person, category), (c, s) => (item: c, spot: s.spot, direction: s.rotation));
             // forceTable keeps only seats with an empty table spot; otherwise such seats are
             // merely sorted first. OrderByDescending is stable, so nearness order is kept among
             // equals.
