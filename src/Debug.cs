@@ -30,6 +30,7 @@ using TinyLife.Tools;
 using TinyLife.Uis;
 using TinyLife.Utilities;
 using TinyLife.World;
+using Group = MLEM.Ui.Elements.Group;
 
 namespace TinyLife;
 
@@ -113,7 +114,7 @@ public class Debug {
 		} );
 		Cheats.Add( new Regex( @"^EditPerson$" ), ( _, p, _ ) => {
 			if ( p != null )
-				Menus.Transition( () => CharacterCreator.Open( p ) );
+				Menus.Transition( () => CharacterCreator.Open( p, true ) );
 		} );
 		Cheats.Add( new Regex( @"^Gib$" ), ( g, _, _ ) => {
 			if ( g.CurrentHousehold != null )
@@ -224,7 +225,7 @@ public class Debug {
 			if ( g.CurrentMaps == null )
 				return;
 			var needTypes = NeedType.Types.Where( t => t.NeedLowAction != null ).ToArray();
-			var completionTypes = DynamicEnums.EnumHelper.GetValues<TinyLife.Actions.CompletionType>().Where( t => t != TinyLife.Actions.CompletionType.None ).ToArray();
+			var completionTypes = DynamicEnums.EnumHelper.GetValues<TinyLife.Actions.CompletionType>().Where( t => t != TinyLife.Actions.CompletionType.Active ).ToArray();
 			var stats = CreatePeopleTable( g.CurrentMaps.Values, 15,
 			                               new[]{ "TotalActions" }.Concat( needTypes.Select( t => t.Name + "Low" ) ).Concat( completionTypes.Select( t => t.ToString() ) ).Append( "RecentlyFailed" ).ToArray(),
 			                               p => {
@@ -758,7 +759,7 @@ public class Debug {
 	}
 
 	private static string CreatePrioritiesTable( Func<ActionType, float> originalPriority, Func<ActionType, float> finalPriority )
-		=> CreateTable( ActionType.Types.Values, t => t.Settings.Name, i => i == 0 ? 50 : i == 3 ? 25 : 10, new object[]{ "Actions", "Original", "Final", "Needs", "Random" },
+		=> CreateTable( ActionType.Types.Values.ToArray(), t => t.Settings.Name, i => i == 0 ? 50 : i == 3 ? 25 : 10, new object[]{ "Actions", "Original", "Final", "Needs", "Random" },
 		                t => new object[]{ originalPriority( t ), finalPriority( t ), string.Join( ", ", t.Settings.Ai.SolvedNeeds?.Select( n => n.Name ) ?? Array.Empty<string>() ), t.Settings.Ai.CanDoRandomly, },
 		                t => new object[]{ t.Sum( originalPriority ), t.Sum( finalPriority ), string.Empty, string.Empty },
 		                t => originalPriority( t ) );

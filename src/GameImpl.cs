@@ -1225,7 +1225,7 @@ public class GameImpl : MlemGame {
 		yield return ("ValidatingContent", null);
 
 		// mod loading done, validate localizations
-		if (ProgramConfig.Logger.MinimumLevel <= Level.Debug) {
+		if (ProgramConfig.Logger.MinimumLevel <= LogLevel.Debug) {
 			Localization.ValidateLanguages();
 
 			Localization.Validate(LnCategory.Actions, ActionType.Types.Values.Select(a => a.Settings.NameWithoutCategory));

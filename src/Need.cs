@@ -48,7 +48,7 @@ namespace TinyLife {
 			ProgramConfig.Logger.Trace(
 				$"Enqueueing {this.Type.Name} low action {type.Settings.Name} for {person.FullName} while they're doing {(person.CurrentActions.Count <= 0 ? "nothing" : string.Join(", ", person.CurrentActions.Select(a => a.Type.Settings.NameWithoutCategory)))}");
 			person.NeedLowActionsInfo[this.Type] = person.NeedLowActionsInfo.GetValueOrDefault(this.Type) + 1;
-			var action = person.EnqueueAction(type, ActionInfo.FromSelf(person));
+			var action = person.EnqueueAction<Actions.Action>(type, ActionInfo.FromSelf(person));
 
 			// Every other action except out-of-town ones is cancelled, so the low action runs
 			// next. The array copy keeps the collection from changing during iteration.

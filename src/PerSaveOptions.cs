@@ -71,7 +71,7 @@ public static PerSaveOptions Instance { get; internal set; }
 	/// <summary>
 	/// Loads the per-save options for the given save.
 	/// </summary>
-	public static PerSaveOptions Load(string save, bool create)
+	public static PerSaveOptions Load(string save, bool create = false)
 	{
 		PerSaveOptions ret = null;
 		var file = GetFile(save);

@@ -281,9 +281,8 @@ public class PersonalityType : IEmotionSource {
         // count toward the cap, so Minor ones added here do not end the loop. If no eligible type
         // remains, GetRandomEntry is handed an empty array.
         while (person.PersonalityTypes.Count(t => t.Category == TypeCategory.Major) < MaxMajorsPerPerson[person.Age]) {
-            person.PersonalityTypes.Add(
-                Types.Values.Where(t => t.Category != TypeCategory.Hidden && person.CanApplyPersonality(t)).ToArray()
-                    .GetRandomEntry(random));
+            person.PersonalityTypes.Add(random.GetRandomEntry(
+                Types.Values.Where(t => t.Category != TypeCategory.Hidden && person.CanApplyPersonality(t)).ToArray()));
         }
     }
 

@@ -34,7 +34,7 @@ internal static class ProgramConfig {
             Logger?.Fatal("There was an unhandled exception", a.ExceptionObject as Exception);
         };
 
-        Sinks = new List<Sink> {
+        Sinks = [
             ConsoleSink = new ConsoleSink(false, false) {
                 ConsoleColors = {
                     { LogLevel.Debug, ConsoleColor.DarkMagenta },
@@ -42,7 +42,7 @@ internal static class ProgramConfig {
             },
             DirectorySink = new DirectorySink(System.IO.Path.Combine(SaveHandler.GetGameDir().FullName, "Logs"), 10, false, "yy-MM-dd_HH-mm-ss"),
             StringSink = new StringSink(),
-        };
+        ];
 
         if (args.Contains("--ansi")) {
             // With --ansi, file log lines are wrapped in the console color codes for their level;

@@ -319,7 +319,7 @@ public static class SaveHandler
 
     internal static void AddErrorNotification(string type, params object[] additionalArgs) => Notifications.Add("Error", Localization.Get(LnCategory.Ui, type, additionalArgs.Prepend(GetFeedbackLink(true)).ToArray()), NotifType.VeryImportant);
 
-    internal static string GetFeedbackLink(bool bugReport, string logText = null)
+    internal static string GetFeedbackLink(bool bugReport = false, string logText = null)
     {
         string encodedLog = System.Web.HttpUtility.UrlEncode(logText ?? ProgramConfig.StringSink.Value);
         if (encodedLog.Length > 5000)

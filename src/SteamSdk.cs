@@ -267,14 +267,14 @@ namespace TinyLife
                             {
                                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp);
                                 spriteBatch.GraphicsDevice.Clear(new Color(49, 101, 43));
-                                Menus.CreateHouseholdPreview(file.FullName, append: false)((spriteBatch, new Vector2(0f, 64f), 256f, 5f));
+                                Menus.CreateHouseholdPreview(file.FullName, async: false)((spriteBatch, new Vector2(0f, 64f), 256f, 5f));
                                 spriteBatch.End();
                             }
                             return renderTarget;
                         });
                         break;
                     case ExportedLot lot:
-                        b = CreateUploadMenuButton(Anchor.AutoCenter, name, "Lot", lot.ExportedVersion, () => files, Menus.CreateLotPreview(GameImpl.Instance.CurrentMap, file.FullName, new Point(256), 1f, Color.Transparent, stretch: false));
+                        b = CreateUploadMenuButton(Anchor.AutoCenter, name, "Lot", lot.ExportedVersion, () => files, Menus.CreateLotPreview(GameImpl.Instance.CurrentMap, file.FullName, new Point(256), 1f, Color.Transparent, async: false));
                         break;
                     default:
                         // Only households and lots can be exported to the workshop; any other

@@ -743,7 +743,7 @@ namespace TinyLife.Actions {
             });
         }
 
-        public static IEnumerable<ActionInfo> FindValidActionObjects(Person person, ActionType type, bool automatic, Map map = null, Vector2? position = null, bool allowInappropriate = false, bool allowInvalid = false) {
+        public static IEnumerable<ActionInfo> FindValidActionObjects(Person person, ActionType type, bool automatic = false, Map map = null, Vector2? position = null, bool allowInappropriate = false, bool allowInvalid = false) {
             foreach (ActionInfo info in FindAllActionObjects(person, type, map, position))
                 if (allowInappropriate || !IsInappropriate(type, info))
                     if (allowInvalid || person.CanExecuteAction(type, info, automatic).Type == CanExecuteResult.ResultType.Valid)

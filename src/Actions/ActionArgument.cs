@@ -51,7 +51,7 @@ public class ActionArgument : GenericDataHolder {
         return Localization.Get(LnCategory.Actions, this.Name);
     }
 
-    public CanExecuteResult CanBeExecuted(ActionInfo info, bool automatic) {
+    public CanExecuteResult CanBeExecuted(ActionInfo info, bool automatic = false) {
         if (this.CanExecute == null)
             return CanExecuteResult.Valid;
 

@@ -84,8 +84,8 @@ class FoolAroundAction : SocialAction
                             {
                                 // The main person gets the first spot and the partner the second,
                                 // and each stores the bed so DoIt can find it later.
-                                this.underlying.Initialize(ActionType.GoHere, bed.GetActionSpotInfo(this.Person, spots[0].Item1, spots[0].Item2), true);
-                                ((FoolAroundAction)this.PartnerAction).underlying.Initialize(ActionType.GoHere, bed.GetActionSpotInfo(this.Partner, spots[1].Item1, spots[1].Item2), true);
+                                this.underlying.Initialize<Action>(ActionType.GoHere, bed.GetActionSpotInfo(this.Person, spots[0].Item1, spots[0].Item2), true);
+                                ((FoolAroundAction)this.PartnerAction).underlying.Initialize<Action>(ActionType.GoHere, bed.GetActionSpotInfo(this.Partner, spots[1].Item1, spots[1].Item2), true);
 
                                 this.Info.AddAuxiliaryObject(bed, spots[0].Item1);
                                 this.PartnerAction.Info.AddAuxiliaryObject(bed, spots[1].Item1);

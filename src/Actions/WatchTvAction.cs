@@ -54,7 +54,7 @@ public class WatchTvAction : MultiAction
         var free = GetSeating(this.Person, tv)?.GetFreeActionSpotInfo(this.Person);
         if (free != null)
         {
-            this.Person.EnqueueAction(ActionType.Sit, free);
+            this.Person.EnqueueAction<Action>(ActionType.Sit, free);
             // Sitting is queued as a separate action, so nothing is yielded here.
             yield return null;
         }

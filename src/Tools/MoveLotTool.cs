@@ -85,7 +85,7 @@ namespace TinyLife.Tools {
                         this.movingLot = null;
                         // The lot was cleared and refilled outside the undo system, so earlier
                         // entries no longer match its contents.
-                        this.UndoRedoStack.Clear();
+                        UndoRedoStack.Clear();
 
                         MlemGame.LoadContent<SoundEffect>("Sounds/PlaceGeneric").Play(0.5f, 0, 0);
                         GameImpl.Instance.CurrentTool = MoveTool;

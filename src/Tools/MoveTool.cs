@@ -90,8 +90,8 @@ public class MoveTool : Tool {
 				// Furniture holding other furniture cannot be picked up, since its children would
 				// be left behind.
 				if (Input.IsAnyPressedAvailable(MouseButton.Left, Options.Instance.AButton) && !furniture.GetChildren<Furniture>().Any()) {
-					this.placer.SelectFurniture(furniture.Type, furniture, rotation: furniture.Rotation, colors: furniture.Colors);
-					MlemGame.LoadContent<SoundEffect>("Sounds/MenuClick").Play(.5f);
+					this.placer.SelectFurniture(furniture.Type, furniture, null, rotation: furniture.Rotation, colors: furniture.Colors, exact: true);
+					MlemGame.LoadContent<SoundEffect>("Sounds/MenuClick").Play(.5f, 0, 0);
 					return;
 				} else if (Input.IsPressed(Buttons.LeftStick) || Options.Instance.StoreInHouseholdKeybind.IsPressed(Input)) {
 					if (GameImpl.Instance.CurrentHousehold != null) {
@@ -194,7 +194,7 @@ public class MoveTool : Tool {
 
 				var elem = tool.content.AddChild(
 					BuildModeButton(furniture.DisplayName, _ => {
-						tool.placer.SelectFurniture(furniture.Type, furniture, rotation: furniture.Rotation, colors: furniture.Colors);
+						tool.placer.SelectFurniture(furniture.Type, furniture, null, rotation: furniture.Rotation, colors: furniture.Colors, exact: true);
 					}, (e, time, batch, _) => {
 						furniture.DrawUi(time, batch, e, .8f, furniture.Colors);
 					}, 0, furniture.Type.Settings.Icon, description)

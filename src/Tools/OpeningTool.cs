@@ -58,7 +58,7 @@ public class OpeningTool : Tool {
 				Money -= last?.GetPrice() ?? 0;
 			});
 			UndoRedoStack.AddAndExecute(action);
-			MlemGame.LoadContent<SoundEffect>("Sounds/PlaceGeneric").Play(.5f);
+			MlemGame.LoadContent<SoundEffect>("Sounds/PlaceGeneric").Play(.5f, 0, 0);
 		}
 	}
 

@@ -502,7 +502,8 @@ public class PlayModeTool : Tool
             this.playingSting?.Stop();
             if (EmotionStings.TryGetValue(person.Emotion, out var sting) && Options.Instance.StingVolume > 0f)
             {
-                this.playingSting = sting.CreateInstance(Options.Instance.StingVolume * 0.4f);
+                this.playingSting = sting.CreateInstance();
+                this.playingSting.Volume = Options.Instance.StingVolume * 0.4f;
                 Music.Duck(sting.Duration, 0.1f);
                 this.playingSting.Play();
             }
@@ -728,7 +729,7 @@ public class PlayModeTool : Tool
                 var bar = this.stats.AddChild(new ProgressBar(Anchor.AutoLeft, new Vector2(1f, 8f), Direction2.Right, 1f, 0f) { Color = new Color(Color.Green, 127) });
                 bar.OnUpdated += (_, _) =>
                                  {
-                                     if (person.Age < AgeGroup.Elderly)
+                                     if (person.Age < AgeGroup.Adult)
                                      {
                                          // The bar shows how far the person is through the current
                                          // age group. Example: 6 of 12 days gives 0.5. The elderly
@@ -745,7 +746,7 @@ public class PlayModeTool : Tool
 
                 var timeGroup = this.stats.AddChild(new Group(Anchor.AutoLeft, Vector2.One, true));
                 timeGroup.AddChild(new Paragraph(Anchor.TopLeft, 0.5f, _ => Localization.Get(LnCategory.Ui, $"{person.Age}Age"), true));
-                timeGroup.AddChild(new Paragraph(Anchor.TopRight, 0.5f, _ => person.Age >= AgeGroup.Elderly ? Localization.Get(LnCategory.Ui, "DaysLived", person.DaysLived) : Localization.Get(LnCategory.Ui, "Days", $"{person.CurrentAgeDays} / {person.Age.GetDaysBeforeAging(person.LifeSpan)}"), true));
+                timeGroup.AddChild(new Paragraph(Anchor.TopRight, 0.5f, _ => person.Age >= AgeGroup.Adult ? Localization.Get(LnCategory.Ui, "DaysLived", person.DaysLived) : Localization.Get(LnCategory.Ui, "Days", $"{person.CurrentAgeDays} / {person.Age.GetDaysBeforeAging(person.LifeSpan)}"), true));
                 
                 this.stats.AddChild(new VerticalSpace(3f));
                 this.stats.AddChild(new Paragraph(Anchor.AutoLeft, 1f, "<b>" + Localization.Get(LnCategory.Ui, "Personality"), true));
@@ -791,7 +792,7 @@ public class PlayModeTool : Tool
                                                                             }));
                         var bu = new Button(Anchor.TopRight, new(40f, 10f), text: ActionType.Work.GetDisplayName(ActionInfo.FromSelf(person), false))
                                  {
-                                     OnPressed = _ => person.EnqueueAction(ActionType.Work, ActionInfo.FromSelf(person)),
+                                     OnPressed = _ => person.EnqueueAction<Actions.Action>(ActionType.Work, ActionInfo.FromSelf(person)),
                                      PositionOffset = new(0f, 4f),
                                      TruncateTextIfLong = true,
                                      CanBeSelected = false,
@@ -1419,7 +1420,7 @@ public class PlayModeTool : Tool
     {
         if(possibleArguments == null)
         {
-            this.SelectedPerson.EnqueueAction(type, info);
+            this.SelectedPerson.EnqueueAction<Actions.Action>(type, info);
             this.CloseInteraction(false, true);
             return;
         }
@@ -1445,7 +1446,7 @@ public class PlayModeTool : Tool
 
                                                                                      if (type.Settings.MaximumArguments <= 1)
                                                                                      {
-                                                                                         this.SelectedPerson.EnqueueAction(type, info, arguments: argument);
+                                                                                         this.SelectedPerson.EnqueueAction<Actions.Action>(type, info, chosenArguments: argument);
                                                                                          this.CloseInteraction(defer: true);
                                                                                          group.Close();
                                                                                      }
@@ -1470,7 +1471,7 @@ public class PlayModeTool : Tool
                                           {
                                               OnPressed = _ =>
                                                           {
-                                                              this.SelectedPerson.EnqueueAction(type, info, arguments: selected.ToArray());
+                                                              this.SelectedPerson.EnqueueAction<Actions.Action>(type, info, chosenArguments: selected.ToArray());
                                                               this.CloseInteraction(defer: true);
                                                               group.Close();
                                                           },

@@ -113,7 +113,7 @@ public class RoofTool : Tool
                     // roofs in its way are taken down instead and refunded.
                     foreach (var obj in Map.GetObjects<Furniture>((RectangleF)area).ToArray())
                     {
-                        var roofs = obj.GetRoofingInTheWay(obj.Position, obj.Floor.Floor(), obj.Rotation, obj.Type.Settings.DistanceFromObstructions, added).ToArray();
+                        var roofs = obj.GetRoofingInTheWay(obj.Position, obj.Floor.Floor(), obj.Rotation, obj.Type.Settings.DistanceFromObstructions, new[] { added }).ToArray();
                         if (roofs.Length > 0 && !RemoveTool.StoreOrRemoveFurniture(obj, action))
                         {
                             // The same roof can be reported more than once, so duplicates are

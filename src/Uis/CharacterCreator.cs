@@ -281,7 +281,7 @@ public class CharacterCreator
                                             // This is checked on every update, so changing the
                                             // age, genealogy or personality elsewhere in the
                                             // creator takes effect immediately.
-                                            var invalid = this.person.Age < AgeGroup.Teenager || other.Age < AgeGroup.Teenager || thisRel.Genealogy != GenealogyType.Unrelated || this.person.HasPersonality(PersonalityType.Aromantic);
+                                            var invalid = this.person.Age < AgeGroup.Adult || other.Age < AgeGroup.Adult || thisRel.Genealogy != GenealogyType.Unrelated || this.person.HasPersonality(PersonalityType.Aromantic);
 
                                             e.IsHidden = invalid;
                                         }
@@ -1034,7 +1034,7 @@ public class CharacterCreator
 
             foreach (var (c, i) in drawStack)
             {
-                var animationFrame = c.Type.Layer.GetAnimationInfo(animation.Item2, animation.Item3, animation.Item4, animation.Item5, animation.Item8, animation.Item9, animation.Item10).Item1;
+                var animationFrame = c.Type.Layer.GetAnimationInfo(animation.Item2, animation.Item3, animation.Item4, animation.Item5, animation.Item8.Item1, animation.Item8.Item2, animation.Item8.Item3).Item1;
                 // Each color slot is a separate sprite 4 columns to the right, drawn in depth
                 // order.
                 batch.Draw(c.Type.Textures[c.Type.TextureRegion + new Point(i * 4, animationFrame)], new Vector2(0, yOffset * tex.Height), c.GetColor(i));

@@ -46,27 +46,27 @@ namespace TinyLife.Uis {
 			Register(new ControlsHint(
 				"MoveCamera",
 				(_, gamepad) => gamepad ? Buttons.LeftThumbstickUp : MouseButton.Right,
-				g => g.Mode > GameImpl.GameMode.Loading && g.Mode != GameImpl.GameMode.CharacterCreation
+				g => g.Mode > GameImpl.GameMode.MainMenu && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
 				"RotateCamera",
 				(o, gamepad) => gamepad ? new Keybind(Buttons.LeftThumbstickUp, o.RightTrigger) : o.RotateCameraKeybind,
-				g => g.Mode > GameImpl.GameMode.Loading && g.Mode != GameImpl.GameMode.CharacterCreation
+				g => g.Mode > GameImpl.GameMode.MainMenu && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
 				"ZoomCamera",
 				(o, gamepad) => gamepad ? new Keybind(Buttons.LeftThumbstickUp, o.RightTrigger) : "<i MouseWheel>",
-				g => g.Mode > GameImpl.GameMode.House && g.Mode != GameImpl.GameMode.CharacterCreation
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
 				"FloorUp",
 				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadUp, o.RightTrigger) : null,
-				g => g.Mode > GameImpl.GameMode.House && g.Mode != GameImpl.GameMode.CharacterCreation
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
 				"FloorDown",
 				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadDown, o.RightTrigger) : null,
-				g => g.Mode > GameImpl.GameMode.House && g.Mode != GameImpl.GameMode.CharacterCreation
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
 				"FillArea",
@@ -86,12 +86,12 @@ namespace TinyLife.Uis {
 			Register(new ControlsHint(
 				"QuickRemove",
 				(o, gamepad) => gamepad ? o.LeftTrigger : ModifierKey.Alt,
-				g => g.Mode > GameImpl.GameMode.House && g.CurrentTool is not PlayModeTool
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.CurrentTool is not PlayModeTool
 			));
 			Register(new ControlsHint(
 				"ToggleGrid",
 				(o, gamepad) => gamepad ? Buttons.DPadUp : o.GridKeybind,
-				g => g.Mode > GameImpl.GameMode.House && g.CurrentTool is not PlayModeTool
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.CurrentTool is not PlayModeTool
 			));
 			Register(new ControlsHint(
 				"Undo",
@@ -111,7 +111,7 @@ namespace TinyLife.Uis {
 			Register(new ControlsHint(
 				"BackToBuildContent",
 				(o, gamepad) => gamepad ? o.BButton : null,
-				g => g.Mode > GameImpl.GameMode.House && g.CurrentTool is not PlayModeTool && g.UiSystem.Controls.SelectedElement == null
+				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.CurrentTool is not PlayModeTool && g.UiSystem.Controls.SelectedElement == null
 			));
 			Register(new ControlsHint(
 				"BackToToolSelection",

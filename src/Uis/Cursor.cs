@@ -22,7 +22,7 @@ internal static class Cursor {
     
     private static float lastScale;
 
-    internal static void SetCursor(CursorType type, bool force) {
+    internal static void SetCursor(CursorType type, bool force = false) {
         if (type != currentCursor || force) {
             Mouse.SetCursor(Cursors[type].cursor);
             currentCursor = type;

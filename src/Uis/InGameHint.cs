@@ -1,3 +1,4 @@
+using DynamicEnums;
 using Microsoft.Xna.Framework;
 using MLEM.Extensions;
 using MLEM.Misc;
@@ -80,11 +81,11 @@ public class InGameHint {
         Register(new("MoveLotTool", TextureHandler.UiTexture[12, 1], g => g.CurrentTool is MoveLotTool));
         // The pattern binds as Mode is (BuildMode or Live), and that whole test is combined with
         // the tool check.
-        Register(new("RemoveTool", TextureHandler.UiTexture[9, 1], g => g.CurrentTool is RemoveTool && g.Mode is GameImpl.GameMode.BuildMode or GameImpl.GameMode.Live));
+        Register(new("RemoveTool", TextureHandler.UiTexture[9, 1], g => g.CurrentTool is RemoveTool && g.Mode is GameImpl.GameMode.BuildOnly or GameImpl.GameMode.InGameHousehold));
         Register(new("OpeningHours", TextureHandler.UiTexture[16, 2], g => g.CurrentMap.GetLots().Any(l => l.Type.Employments is { Length: > 0 } && g.IsLotVisible(l))));
         // Like the remove tool hint, the mode test is one pattern, and it must hold alongside the
         // floor and tool checks.
-        Register(new("MultipleFloorsBuildMode", TextureHandler.UiTexture[2, 6], g => Options.Instance.CurrentFloor > 0 && g.Mode is GameImpl.GameMode.BuildMode or GameImpl.GameMode.Live && g.CurrentTool is not PlayModeTool));
+        Register(new("MultipleFloorsBuildMode", TextureHandler.UiTexture[2, 6], g => Options.Instance.CurrentFloor > 0 && g.Mode is GameImpl.GameMode.BuildOnly or GameImpl.GameMode.InGameHousehold && g.CurrentTool is not PlayModeTool));
     }
 
     public readonly string Name;

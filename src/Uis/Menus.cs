@@ -163,7 +163,7 @@ namespace TinyLife.Uis {
         /// With a 16x16 cell, quarterSize is 8, so x=1, y=0, width=1 gives the 8x8 region at offset
         /// (8,0).
         /// </summary>
-        public static NinePatch MenuBackground(int x, int y, int width = 1, int height = 1) {
+        public static NinePatch MenuBackground(int x = 0, int y = 0, int width = 1, int height = 1) {
             var regular = TextureHandler.UiTexture[0, 0];
             var quarterSize = regular.Size.Divide(2f);
             return new NinePatch(new TextureRegion(regular.Texture, regular.Position + new Point(x, y) * quarterSize, new Point(width, height) * quarterSize), 0.375f);
@@ -595,7 +595,8 @@ namespace TinyLife.Uis {
             // find preview images.
             var maps = Map.GetStaticMaps().ToArray();
 
-            var btn = new Button(Anchor.AutoInlineIgnoreOverflow, new Vector2(14), null, null) {
+            Button btn = null;
+            btn = new Button(Anchor.AutoInlineIgnoreOverflow, new Vector2(14), null, null) {
                 OnPressed = _ => Open(),
                 ChildPadding = new Padding(2),
                 CanBeSelected = false,
@@ -1221,7 +1222,8 @@ namespace TinyLife.Uis {
                 foreach (var sdk in GameImpl.Instance.Sdks)
                     sdk.OnSaveDisplayed(settings, dir.Name, perSave);
                 
-                var load = settings.AddChild(new Button(Anchor.TopRight, new Vector2(40, 12), Localization.Get(LnCategory.Ui, "Load")) {
+                Button load = null;
+                load = settings.AddChild(new Button(Anchor.TopRight, new Vector2(40, 12), Localization.Get(LnCategory.Ui, "Load")) {
                     OnPressed = e => {
                         // Keys are mod ids and values are display names. Mods that can't be found
                         // are listed by name, and a save with no mod record counts as missing

@@ -215,7 +215,7 @@ namespace TinyLife.Uis {
 				this.Type = type;
 				// A notification raised while still in the intro gets TimeSpan.MinValue instead of
 				// a game time; SaveHistory drops it and CreatePanel shows no day or time for it.
-				this.Timestamp = GameImpl.Instance.Mode > Mode.Intro ? GameImpl.Instance.CurrentGlobalTime : System.TimeSpan.MinValue;
+				this.Timestamp = GameImpl.Instance.Mode > GameImpl.GameMode.MainMenu ? GameImpl.Instance.CurrentGlobalTime : System.TimeSpan.MinValue;
 				this.Icon = icon;
 				this.IconObject = iconObject;
 				this.Content = content;

@@ -34,7 +34,7 @@ namespace TinyLife.Utilities {
         /// world (2, 1) on floor 0 gives X = (2 - 1) * Tile.Width / 2 and Y = (2 + 1) * Tile.Height
         /// / 2. Each floor moves the result up by 2 * Tile.Height.
         /// </summary>
-        public static Vector2 ToScreenPos(this Vector2 position, float floor, bool center = false, bool applyCameraRotation = true, bool borderOffset = false) {
+        public static Vector2 ToScreenPos(this Vector2 position, float floor = 0, bool center = false, bool applyCameraRotation = true, bool borderOffset = false) {
             if (applyCameraRotation && GameImpl.Instance.CurrentMap != null)
                 position = GameImpl.Instance.CurrentMap.ApplyCameraRotation(position, borderOffset);
             // Screen X grows with X - Y and screen Y with X + Y, so the axes of a tile run
@@ -52,7 +52,7 @@ namespace TinyLife.Utilities {
         /// be removed before the diamond transform is undone, then the camera rotation is undone
         /// last: the reverse of ToScreenPos's order.
         /// </summary>
-        public static Vector2 ToWorldPos(this Vector2 position, float floor, bool applyCameraRotation = true) {
+        public static Vector2 ToWorldPos(this Vector2 position, float floor = 0, bool applyCameraRotation = true) {
             position += new Vector2(0, Tile.Height * 2 * floor);
             // Solves sx = (x - y) * W / 2 and sy = (x + y) * H / 2 for x and y. The result can be
             // fractional; rounding to a tile is left to callers.
@@ -151,7 +151,7 @@ namespace TinyLife.Utilities {
         /// Valid, so it can hold costly work or work that depends on this one passing.
         /// </summary>
         public static CanExecuteResult BothValid(this CanExecuteResult result, Func<CanExecuteResult> other) {
-            if (result.Type != ExecuteResultType.Valid)
+            if (result.Type != CanExecuteResult.ResultType.Valid)
                 return result;
             return other();
         }
@@ -160,7 +160,7 @@ namespace TinyLife.Utilities {
         /// Same as the Func overload, except the other result has already been evaluated.
         /// </summary>
         public static CanExecuteResult BothValid(this CanExecuteResult result, CanExecuteResult other) {
-            if (result.Type != ExecuteResultType.Valid)
+            if (result.Type != CanExecuteResult.ResultType.Valid)
                 return result;
             return other;
         }
@@ -480,7 +480,7 @@ namespace TinyLife.Utilities {
                 tab |= FurnitureTool.Tab.Bathroom | FurnitureTool.Tab.KidsRoom;
             if (categories.HasAnyFlags(ObjectCategory.Crib))
                 tab |= FurnitureTool.Tab.KidsRoom;
-            return tab == FurnitureTool.Tab.None ? FurnitureTool.Tab.Other : tab;
+            return tab == FurnitureTool.Tab.All ? FurnitureTool.Tab.Other : tab;
         }
 
         /// <summary>

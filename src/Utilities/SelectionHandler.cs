@@ -91,7 +91,7 @@ internal class SelectionHandler
             // Clearing to transparent means a pixel with no object keeps alpha 0, which never
             // equals an object color since those always have alpha 255.
             this.game.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer | ClearOptions.Stencil, Color.Transparent, 0, 0);
-            this.game.CurrentMap.Draw(time, batch, true, Map.GetVisibleWorldArea(camRect), renderDebug: false);
+            this.game.CurrentMap.Draw(time, batch, true, Map.GetVisibleWorldArea(camRect));
         }
 
         // Reads back just the single pixel under the cursor into pixelColor, which MatchesPixel
