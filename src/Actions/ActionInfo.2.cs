@@ -24,7 +24,7 @@ public partial class ActionInfo {
     /// </summary>
     public void ForEachInvolvedObject<T>(Func<T, bool> action, ObjectCategory category = default, bool includeIndirectly = true, bool allowFake = true) where T : MapObject {
         var objects = this.GetInvolvedObjectIds().Select(id => this.GoalMap?.GetObject<T>(id)).Where(o => o != null && (allowFake || !IsFake(o))).ToList();
-        if (includeIndirectly && this.Person.GetHeldObject<MapObject>(allowFake) is T held)
+        if (includeIndirectly && this.Person?.GetHeldObject<MapObject>(allowFake) is T held)
             objects.Add(held);
         foreach (var obj in objects.Distinct()) {
             if ((category == null || obj.HasCategory(this.Person, category)) && action(obj))

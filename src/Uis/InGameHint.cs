@@ -79,7 +79,7 @@ public class InGameHint {
         Register(new("RoofTool", TextureHandler.UiTexture[7, 1], g => g.CurrentTool is RoofTool));
         Register(new("StairsTool", TextureHandler.UiTexture[2, 6], g => g.CurrentTool is StairsTool));
         Register(new("MoveLotTool", TextureHandler.UiTexture[12, 1], g => g.CurrentTool is MoveLotTool));
-        // The pattern binds as Mode is (BuildMode or Live), and that whole test is combined with
+        // The pattern binds as Mode is (BuildOnly or InGameHousehold), and that whole test is combined with
         // the tool check.
         Register(new("RemoveTool", TextureHandler.UiTexture[9, 1], g => g.CurrentTool is RemoveTool && g.Mode is GameImpl.GameMode.BuildOnly or GameImpl.GameMode.InGameHousehold));
         Register(new("OpeningHours", TextureHandler.UiTexture[16, 2], g => g.CurrentMap.GetLots().Any(l => l.Type.Employments is { Length: > 0 } && g.IsLotVisible(l))));
