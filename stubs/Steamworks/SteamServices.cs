@@ -43,6 +43,13 @@ public static class SteamUtils {
 
 }
 
+/// <summary>A Steam user.</summary>
+public readonly struct Friend {
+
+    public string Name { get; init; }
+
+}
+
 public static class SteamFriends {
 
     /// <summary>There is no overlay: does nothing.</summary>

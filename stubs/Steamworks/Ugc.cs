@@ -10,6 +10,15 @@ public struct Item {
     public PublishedFileId Id { get; init; }
     public string Title { get; init; }
     public string Url { get; init; }
+    public string[] Tags { get; init; }
+    public Friend Owner { get; init; }
+    public DateTime Updated { get; init; }
+    /// <summary>The folder Steam installed the item's files in; null while it isn't installed.</summary>
+    public string Directory { get; init; }
+    public bool IsInstalled => this.Directory != null;
+
+    /// <summary>Nothing can be downloaded here: returns false.</summary>
+    public Task<bool> DownloadAsync() => Task.FromResult(false);
 
 }
 
@@ -55,6 +64,7 @@ public class Query {
     public static Query Items => new();
 
     public Query WhereUserPublished() => this;
+    public Query WhereUserSubscribed() => this;
     public Query WithTag(string tag) => this;
     public Query SortByUpdateDate() => this;
 
