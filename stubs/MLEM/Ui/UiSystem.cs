@@ -165,7 +165,7 @@ public class UiSystem {
             return;
         if (tooltip.System == null) {
             this.hoverTime += time.ElapsedGameTime;
-            if (this.hoverTime < tooltip.Delay)
+            if (this.hoverTime < tooltip.GetDelay(this.Style))
                 return;
             tooltip.Display(this, "Tooltip" + RuntimeHelpers.GetHashCode(tooltip));
             tooltip.Update(time);

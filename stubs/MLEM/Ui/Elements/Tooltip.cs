@@ -25,8 +25,9 @@ public class Tooltip : Element {
     public List<Paragraph> Paragraphs { get; } = new();
     public bool DisplayInAutoNavMode { get; set; }
 
+    /// <summary>How long the element has to be hovered before this shows; defaults to <see cref="UiStyle.TooltipDelay"/>.</summary>
     public TimeSpan Delay {
-        get => this.delay ?? this.System?.Style.TooltipDelay ?? TimeSpan.Zero;
+        get => this.GetDelay(this.System?.Style);
         set => this.delay = value;
     }
 
@@ -121,6 +122,8 @@ public class Tooltip : Element {
         if (this.System != null && this.Root != null && this.Root.Element == this)
             this.System.Remove(this.Root.Name);
     }
+
+    internal TimeSpan GetDelay(UiStyle style) => this.delay ?? style?.TooltipDelay ?? TimeSpan.Zero;
 
     internal void SnapPositionToElement(Element element) {
         var area = element.DisplayArea;
