@@ -153,7 +153,7 @@ public class UiSystem {
             }
         }
         var tooltip = owner?.AttachedTooltip;
-        if (tooltip != null && autoNav && !tooltip.DisplayInAutoNavMode)
+        if (tooltip != null && (autoNav && !tooltip.DisplayInAutoNavMode || owner.System == null))
             tooltip = null;
         if (tooltip != this.hoverTooltip || owner != this.hoverOwner) {
             this.hoverTooltip?.Remove();
