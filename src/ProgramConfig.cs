@@ -118,7 +118,7 @@ internal static class ProgramConfig {
                     found = true;
                 }
             } else {
-                if (arg.StartsWith('-') && (arg.Length == 2 || arg[1] == '-')) {
+                if (arg.StartsWith('-') && (arg.Length == 2 || arg.Length > 1 && arg[1] == '-')) {
                     break;
                 }
     
