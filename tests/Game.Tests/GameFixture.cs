@@ -1,0 +1,83 @@
+using Coroutine;
+using MLEM.Startup;
+using TinyLife;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests;
+
+[CollectionDefinition("Game")]
+public class GameCollection : ICollectionFixture<GameFixture> {
+}
+
+/// <summary>
+/// Starts the game once, the way its users start it (<see cref="Program.Main"/> with a data folder of its own),
+/// on a thread of its own, and runs test code on the game's thread between two updates.
+/// </summary>
+public sealed class GameFixture : IDisposable {
+
+    public readonly string GameDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+    private readonly Thread thread;
+    private Exception crash;
+
+    public GameFixture() {
+        this.thread = new Thread(() => {
+            try {
+                Program.Main(["--game-dir", this.GameDir, "--skip-splash"]);
+            } catch (Exception e) {
+                this.crash = e;
+            }
+        });
+        this.thread.Start();
+        this.WaitUntil(() => GameImpl.Instance?.Mode == GameImpl.GameMode.MainMenu, 300);
+    }
+
+    /// <summary>Runs the function on the game's thread and returns its result.</summary>
+    public T Run<T>(Func<T> function) {
+        var result = new TaskCompletionSource<T>();
+        CoroutineHandler.InvokeLater(CoroutineEvents.Update, () => {
+            try {
+                result.SetResult(function());
+            } catch (Exception e) {
+                result.SetException(e);
+            }
+        });
+        while (!result.Task.Wait(100)) {
+            if (this.crash != null || !this.thread.IsAlive)
+                throw new InvalidOperationException("The game stopped", this.crash);
+        }
+        return result.Task.GetAwaiter().GetResult();
+    }
+
+    public void Run(Action action) => this.Run(() => {
+        action();
+        return true;
+    });
+
+    /// <summary>Lets the game run until the condition, checked on the game's thread, holds.</summary>
+    public void WaitUntil(Func<bool> condition, double seconds = 60) {
+        var end = DateTime.Now.AddSeconds(seconds);
+        while (true) {
+            if (this.crash != null || this.thread.ThreadState == ThreadState.Stopped)
+                throw new InvalidOperationException("The game stopped", this.crash);
+            if (GameImpl.Instance != null && this.Run(condition))
+                return;
+            if (DateTime.Now > end)
+                throw new TimeoutException("The game didn't reach the expected state in time");
+            Thread.Sleep(100);
+        }
+    }
+
+    public void Dispose() {
+        if (this.thread.IsAlive) {
+            CoroutineHandler.InvokeLater(CoroutineEvents.Update, () => GameImpl.Instance.Exit());
+            this.thread.Join(TimeSpan.FromSeconds(30));
+        }
+        try {
+            Directory.Delete(this.GameDir, true);
+        } catch (IOException) {
+        }
+    }
+
+}
