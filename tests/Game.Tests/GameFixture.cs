@@ -1,5 +1,6 @@
 using Coroutine;
 using MLEM.Startup;
+using MLEM.Ui.Elements;
 using TinyLife;
 using Xunit;
 
@@ -67,6 +68,35 @@ public sealed class GameFixture : IDisposable {
                 throw new TimeoutException("The game didn't reach the expected state in time");
             Thread.Sleep(100);
         }
+    }
+
+    /// <summary>Presses the button with the given text in the named root, as a click on it does.</summary>
+    public void Press(string root, string text) {
+        // a player waits for the screen's fade to end before clicking
+        this.WaitUntil(() => GameImpl.Instance.UiSystem.Get("Transition") == null && GameImpl.Instance.UiSystem.Get(root) != null);
+        this.Run(() => {
+            var button = GameImpl.Instance.UiSystem.Get(root).Element.GetChildren<Button>(regardGrandchildren: true).First(b => b.Text?.Text == text);
+            Assert.False(button.IsDisabled, $"{text} is disabled");
+            button.OnPressed(button);
+        });
+    }
+
+    /// <summary>Leaves a running game through the in-game menu's "quit to main menu", as a player does.</summary>
+    public void ReturnToMainMenu() {
+        if (this.Run(() => GameImpl.Instance.Mode) == GameImpl.GameMode.MainMenu)
+            return;
+        this.Run(() => TinyLife.Uis.Menus.OpenInGameMenu(GameImpl.Instance.UiSystem.GetRootElements().First().Element));
+        this.Press("InGameMenu", Localization.Get(LnCategory.Ui, "QuitToMainMenu"));
+        this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.MainMenu && GameImpl.Instance.UiSystem.Get("MainMenu") != null, 120);
+    }
+
+    /// <summary>Starts a new game on the first map from the main menu, as a player does, and waits for the household selection.</summary>
+    public void StartNewGame(string saveName) {
+        this.ReturnToMainMenu();
+        this.Press("MainMenu", Localization.Get(LnCategory.Ui, "NewGame"));
+        this.Run(() => GameImpl.Instance.UiSystem.Get("NameSave").Element.GetChildren<TextField>(regardGrandchildren: true).First().SetText(saveName));
+        this.Press("NameSave", Localization.Get(LnCategory.Ui, "Done"));
+        this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold && GameImpl.Instance.CurrentMap != null, 300);
     }
 
     public void Dispose() {

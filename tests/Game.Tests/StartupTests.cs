@@ -9,6 +9,7 @@ public class StartupTests(GameFixture game) {
 
     [Fact]
     public void ProgramStartsAndReachesMainMenu() {
+        game.ReturnToMainMenu();
         var buttons = game.Run(() => GameImpl.Instance.UiSystem.Get("MainMenu").Element
             .GetChildren<Button>(regardGrandchildren: true).Where(b => b.Text != null).ToDictionary(b => b.Text.Text, b => b));
         Assert.Equal(GameImpl.GameMode.MainMenu, game.Run(() => GameImpl.Instance.Mode));
