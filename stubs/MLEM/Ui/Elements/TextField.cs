@@ -1,5 +1,4 @@
 // Part of the replacement for the MLEM.Ui library, written from the game's calls: a text input field.
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -10,6 +9,7 @@ using MLEM.Input;
 using MLEM.Misc;
 using MLEM.Textures;
 using MLEM.Ui.Style;
+using TextCopy;
 
 namespace MLEM.Ui.Elements;
 
@@ -144,11 +144,14 @@ public class TextField : Element {
                 this.CaretPos = this.text.Length;
             if (input.IsModifierKeyDown(ModifierKey.Control)) {
                 if (input.IsPressed(Keys.V)) {
-                    var pasted = Clipboard("GetText", null) as string;
+                    var pasted = Clipboard(ClipboardService.GetText);
                     if (pasted != null)
                         this.InsertText(pasted);
                 } else if (input.IsPressed(Keys.C)) {
-                    Clipboard("SetText", this.text);
+                    Clipboard(() => {
+                        ClipboardService.SetText(this.text);
+                        return null;
+                    });
                 }
             }
             if (this.IsMouseOver && input.IsPressed(MouseButton.Left) && !this.Multiline && this.Font != null) {
@@ -245,15 +248,12 @@ public class TextField : Element {
         return (line, col);
     }
 
-    private static readonly Type ClipboardService = Type.GetType("TextCopy.ClipboardService, TextCopy");
-
-    /// <summary>Calls TextCopy's ClipboardService (the library the game itself uses for the clipboard) when it is loaded.</summary>
-    private static object Clipboard(string method, string arg) {
+    /// <summary>Uses the clipboard through TextCopy (the library the game itself uses for it), reporting failures.</summary>
+    private static string Clipboard(Func<string> action) {
         try {
-            var m = ClipboardService?.GetMethod(method, arg == null ? Type.EmptyTypes : new[] {typeof(string)});
-            return m?.Invoke(null, arg == null ? null : new object[] {arg});
+            return action();
         } catch (Exception e) {
-            OnCopyPasteException?.Invoke(e is TargetInvocationException {InnerException: not null} t ? t.InnerException : e);
+            OnCopyPasteException?.Invoke(e);
             return null;
         }
     }
