@@ -10,8 +10,9 @@ namespace MLEM.Startup;
 
 /// <summary>
 /// A <see cref="Game"/> that sets up a graphics device manager, a sprite batch, input, a UI system and a raw content
-/// manager rooted at "Content". Each update runs <see cref="PreUpdate"/>, <see cref="DoUpdate"/> (input, UI,
-/// coroutines) and <see cref="OnUpdate"/>; each draw runs <see cref="PreDraw"/>, <see cref="DoDraw"/>, the UI's draw
+/// manager rooted at "Content". Each update runs <see cref="PreUpdate"/>, <see cref="DoUpdate"/> (input, UI),
+/// <see cref="OnUpdate"/> and then the coroutines, so work deferred to <see cref="CoroutineEvents.Update"/> runs after
+/// all of an override's update; each draw runs <see cref="PreDraw"/>, <see cref="DoDraw"/>, the UI's draw
 /// (after DoDraw, so the UI is drawn on top of what an override draws after calling the base) and <see cref="OnDraw"/>.
 /// </summary>
 public class MlemGame : Game {
@@ -56,6 +57,8 @@ public class MlemGame : Game {
         this.PreUpdate?.Invoke(this, gameTime);
         this.DoUpdate(gameTime);
         this.OnUpdate?.Invoke(this, gameTime);
+        CoroutineHandler.Tick(gameTime.ElapsedGameTime);
+        CoroutineHandler.RaiseEvent(CoroutineEvents.Update);
     }
 
     protected override void Draw(GameTime gameTime) {
@@ -65,13 +68,11 @@ public class MlemGame : Game {
         this.OnDraw?.Invoke(this, gameTime);
     }
 
-    /// <summary>Updates input, game components, the UI, and coroutines (time-based waits, then <see cref="CoroutineEvents.Update"/>).</summary>
+    /// <summary>Updates input, game components and the UI.</summary>
     protected virtual void DoUpdate(GameTime gameTime) {
         this.InputHandler.Update();
         base.Update(gameTime);
         this.UiSystem.Update(gameTime);
-        CoroutineHandler.Tick(gameTime.ElapsedGameTime);
-        CoroutineHandler.RaiseEvent(CoroutineEvents.Update);
     }
 
     /// <summary>Draws the game components. The UI is drawn after this returns.</summary>
