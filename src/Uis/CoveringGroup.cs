@@ -28,7 +28,7 @@ namespace TinyLife.Uis {
 		/// <param name="autoClose">Whether pressing the background around the content, escape or the back button tries to close the group.</param>
 		/// <param name="autoScale">Whether the content opens with the scale effect that closing uses.</param>
 		/// <param name="updateActiveState">Whether the group's root becomes the active one, so the UI below stops taking input, even without selectable content.</param>
-		public CoveringGroup(bool hasBackground = false, Func<CoveringGroup, bool> exitCondition = null, bool autoClose = false, bool autoScale = false, bool updateActiveState = false) : base(Anchor.TopLeft, Vector2.One, false) {
+		public CoveringGroup(bool hasBackground = true, Func<CoveringGroup, bool> exitCondition = null, bool autoClose = true, bool autoScale = true, bool updateActiveState = false) : base(Anchor.TopLeft, Vector2.One, false) {
 			this.hasBackground = hasBackground;
 			this.exitCondition = exitCondition;
 			this.backgroundAlpha = 1;

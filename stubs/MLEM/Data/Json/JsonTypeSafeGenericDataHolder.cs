@@ -9,8 +9,8 @@ namespace MLEM.Data.Json;
 /// A data holder whose values survive a JSON round trip with their types: they are stored as a
 /// <c>Dictionary&lt;string, JsonTypeSafeWrapper&gt;</c> in the JSON property "Data", each value with its "$type",
 /// whatever the serializer's own type name handling. Setting a key to its type's default value removes it.
+/// The class itself is no data contract, so the members of a derived class without one are written as usual.
 /// </summary>
-[DataContract]
 public class JsonTypeSafeGenericDataHolder : IGenericDataHolder {
 
     [DataMember]
