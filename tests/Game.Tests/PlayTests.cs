@@ -1,0 +1,109 @@
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using MLEM.Misc;
+using MLEM.Ui.Elements;
+using TinyLife;
+using TinyLife.Actions;
+using TinyLife.Objects;
+using TinyLife.Tools;
+using TinyLife.Uis;
+using TinyLife.World;
+using Xunit;
+
+namespace Game.Tests;
+
+[Collection("Game")]
+public class PlayTests(GameFixture game) {
+
+    [Fact]
+    public void CreateHouseholdOnEmptyLot() {
+        var lot = this.CreateHousehold("PlayHousehold");
+        game.Run(() => {
+            Assert.Equal(GameImpl.GameMode.InGameHousehold, GameImpl.Instance.Mode);
+            var household = GameImpl.Instance.CurrentHousehold;
+            Assert.Same(lot, household.Lot);
+            Assert.Same(lot, GameImpl.Instance.CurrentLot);
+            var person = Assert.Single(household.Members);
+            Assert.Equal("Anna Tester", person.FullName);
+            Assert.Equal(PersonalityType.MaxMajorsPerPerson[person.Age], person.PersonalityTypes.Count(t => t.Category == PersonalityType.TypeCategory.Major));
+            Assert.Same(lot, person.HomeLot);
+            // a new household arrives at the edge of its lot
+            var area = lot.Area;
+            area.Inflate(3, 3);
+            Assert.True(area.Contains(person.Position.ToPoint()), $"{person.Position} is not at {lot.Area}");
+            Assert.Same(person, Tool.PlayModeTool.SelectedPerson);
+        });
+    }
+
+    [Fact]
+    public void PersonUsesToiletFromActionMenu() {
+        var lot = this.CreateHousehold("PlayToilet");
+        var (person, toilet) = game.Run(() => {
+            var p = GameImpl.Instance.CurrentHousehold.Members.Single();
+            // a toilet bought for the lot, placed as the furniture placer places it
+            var type = FurnitureType.Types["SimpleToilet"];
+            var t = type.Construct<Furniture>(type.Settings.DefaultColors, p.Map, lot.Area.Location.ToVector2() + new Vector2(6, 6), 0);
+            t.Rotation = Direction2.Down;
+            p.Map.AddObject(t);
+            p.Needs[NeedType.Toilet.Name].Value = Need.Max * 0.3f;
+            return (p, t);
+        });
+
+        // a click on the toilet opens its action menu: the actions whose context fits it
+        game.Run(() => {
+            var info = new ActionInfo(person, person.Map.Info.Name, toilet.Position, toilet.Floor, toilet.Id);
+            var contexts = toilet.GetCategories(person);
+            var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(contexts) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
+            typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+        });
+        game.Run(() => {
+            var use = GameImpl.Instance.UiSystem.Get("Interaction").Element.GetChildren<Button>(regardGrandchildren: true)
+                .Single(b => b.GetChildren<Paragraph>().Any(p => p.Text.EndsWith(ActionType.SitToilet.GetDisplayName(null, false))));
+            Assert.False(use.IsDisabled);
+            use.OnPressed(use);
+        });
+        game.WaitUntil(() => GameImpl.Instance.UiSystem.Get("Interaction") == null);
+        game.Run(() => Assert.Contains(person.AllActions, a => a.Type == ActionType.SitToilet));
+
+        // the person walks to the toilet and uses it, which fills the need
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+        game.WaitUntil(() => person.CurrentActions.Any(a => a.Type == ActionType.SitToilet) && Vector2.Distance(person.Position, toilet.Position) < 1.5f, 120);
+        game.WaitUntil(() => !person.AllActions.Any(a => a.Type == ActionType.SitToilet), 120);
+        game.Run(() => Assert.True(person.GetNeedPercentage(NeedType.Toilet) > 0.9f, $"toilet need is {person.GetNeedPercentage(NeedType.Toilet)}"));
+    }
+
+    /// <summary>Starts a new game and creates a household of one adult on an empty residential lot, as a player does.</summary>
+    private Lot CreateHousehold(string saveName) {
+        game.StartNewGame(saveName);
+        // the first hint offers to skip all further ones
+        game.WaitUntil(() => GameImpl.Instance.UiSystem.Get("Hint") != null);
+        game.Run(() => GameImpl.Instance.UiSystem.Get("Hint").Element.GetChildren<Checkbox>(regardGrandchildren: true).Single().Checked = true);
+        game.Press("Hint", Localization.Get(LnCategory.Ui, "Okay"));
+
+        var lot = game.Run(() => GameImpl.Instance.CurrentMap.GetLots().First(l => l.Type == LotType.Residential && l.Household == null));
+        // a click on the lot selects it and opens its panel
+        game.Run(() => typeof(MapSelectUi).GetMethod("SelectLot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [lot]));
+        game.Press("MapSelection", Localization.Get(LnCategory.Ui, "CreateHousehold"));
+        game.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.CharacterCreation && GameImpl.Instance.UiSystem.Get("CharacterCreator") != null);
+
+        // name the person and pick as many main traits as an adult has
+        game.Run(() => {
+            var root = GameImpl.Instance.UiSystem.Get("CharacterCreator").Element;
+            var fields = root.GetChildren<TextField>(regardGrandchildren: true).ToArray();
+            fields[0].SetText("Anna");
+            fields[1].SetText("Tester");
+            var person = GameImpl.Instance.CurrentHousehold.Members.Single();
+            var majors = PersonalityType.Types.Values.Where(t => t.Category == PersonalityType.TypeCategory.Major).ToArray();
+            foreach (var button in root.GetChildren<Button>(regardGrandchildren: true).ToArray()) {
+                var type = majors.FirstOrDefault(t => button.GetChildren<Image>().Any(i => i.Texture == t.Texture));
+                if (type != null && person.CanApplyPersonality(type) && person.PersonalityTypes.Count(t => t.Category == PersonalityType.TypeCategory.Major) < PersonalityType.MaxMajorsPerPerson[person.Age])
+                    button.OnPressed(button);
+            }
+        });
+        game.Press("CharacterCreator", Localization.Get(LnCategory.Ui, "Done"));
+        game.Press("AreYouSure", Localization.Get(LnCategory.Ui, "Yes"));
+        game.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.InGameHousehold && GameImpl.Instance.UiSystem.Get("Transition") == null);
+        return lot;
+    }
+
+}
