@@ -154,8 +154,8 @@ public partial class WallpaperTool : Tool {
         // Allowed only when affordable and on the lot, checking the hovered wall's first position
         // or else the mouse tile.
         if (this.selectedWallpaper != null && Money >= this.selectedWallpaper.Price && IsOnLot(SelectedWall?.Positions[0] ?? this.hoveredPos)) {
-            // Holding Control or the right trigger shows the range cursor.
-            return !Input.IsModifierKeyDown(ModifierKey.Control) && !Input.IsDown(Options.Instance.RightTrigger) ? CursorType.Default : CursorType.Range;
+            // Holding Shift or the right trigger shows the range cursor.
+            return !Input.IsModifierKeyDown(ModifierKey.Shift) && !Input.IsDown(Options.Instance.RightTrigger) ? CursorType.Default : CursorType.Range;
         }
         return CursorType.Disallowed;
     }

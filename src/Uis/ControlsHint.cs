@@ -70,7 +70,7 @@ namespace TinyLife.Uis {
 			));
 			Register(new ControlsHint(
 				"FillArea",
-				(o, gamepad) => gamepad ? o.RightTrigger : ModifierKey.Control,
+				(o, gamepad) => gamepad ? o.RightTrigger : ModifierKey.Shift,
 				g => g.CurrentTool is WallpaperTool or TileTool
 			));
 			Register(new ControlsHint(
@@ -85,7 +85,7 @@ namespace TinyLife.Uis {
 			));
 			Register(new ControlsHint(
 				"QuickRemove",
-				(o, gamepad) => gamepad ? o.LeftTrigger : ModifierKey.Alt,
+				(o, gamepad) => gamepad ? o.LeftTrigger : ModifierKey.Control,
 				g => g.Mode > GameImpl.GameMode.SelectHousehold && g.CurrentTool is not PlayModeTool
 			));
 			Register(new ControlsHint(
@@ -95,12 +95,12 @@ namespace TinyLife.Uis {
 			));
 			Register(new ControlsHint(
 				"Undo",
-				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadLeft, o.LeftTrigger) : "Alt Z",
+				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadLeft, o.LeftTrigger) : "Ctrl Z",
 				g => g.CurrentTool?.CanUndoRedo() ?? false
 			));
 			Register(new ControlsHint(
 				"Redo",
-				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadRight, o.LeftTrigger) : "Alt Y",
+				(o, gamepad) => gamepad ? new Keybind(Buttons.DPadRight, o.LeftTrigger) : "Ctrl Y",
 				g => g.CurrentTool?.CanUndoRedo() ?? false
 			));
 			Register(new ControlsHint(
