@@ -22,7 +22,16 @@ public class ModTests {
             public override string TestedVersionRange => "[0.0.1,1000.0.0]";
             public override bool RequiresHarmony => true;
             public override void Initialize(Logger logger, RawContentManager content, RuntimeTexturePacker texturePacker, ModInfo info) => logger.Info("Probe initialized");
-            public override void AddGameContent(GameImpl game, ModInfo info) => Debug.Cheats.Add(new Regex("^Probe$"), (g, p, m) => info.SaveOptions("cheat ran"));
+            public override void AddGameContent(GameImpl game, ModInfo info) {
+                Debug.Cheats.Add(new Regex("^Probe$"), (g, p, m) => info.SaveOptions("cheat ran"));
+                // what a mod registers has to carry its name
+                TinyLife.Uis.Notifications.RegisterIcon("ProbeIcon", null);
+                try {
+                    TinyLife.Uis.Notifications.RegisterIcon("Icon", null);
+                } catch (ArgumentException e) {
+                    info.Logger.Info(e.Message);
+                }
+            }
         }
 
         [HarmonyPatch(typeof(GameImpl), nameof(GameImpl.SwitchGameMode))]
@@ -61,6 +70,8 @@ public class ModTests {
             Assert.Contains("Loaded mod Probe with id ProbeMod", log);
             Assert.Contains("[Probe] [Info] Probe initialized", log);
             Assert.Contains("Patches: GameImpl.SwitchGameMode", log);
+            Assert.Contains("[Probe] [Info] The mod Probe tried to register something with name Icon", log);
+            Assert.DoesNotContain("Unable to add game content", log);
             // the broken file is reported, the others still load
             Assert.Contains("Unable to load mod from file Broken.dll", log);
             // the cheat the mod added ran at launch and stored the mod's options
