@@ -13,6 +13,8 @@ public class ModTests {
         using HarmonyLib;
         using MLEM.Data;
         using MLEM.Data.Content;
+        using MLEM.Textures;
+        using Microsoft.Xna.Framework.Graphics;
         using TinyLife;
         using TinyLife.Mods;
 
@@ -21,11 +23,17 @@ public class ModTests {
             public override string Description => "A mod made by a test";
             public override string TestedVersionRange => "[0.0.1,1000.0.0]";
             public override bool RequiresHarmony => true;
-            public override void Initialize(Logger logger, RawContentManager content, RuntimeTexturePacker texturePacker, ModInfo info) => logger.Info("Probe initialized");
+            private TextureRegion icon;
+            public override void Initialize(Logger logger, RawContentManager content, RuntimeTexturePacker texturePacker, ModInfo info) {
+                // content comes from Content/<mod type> beside the mod's dll
+                logger.Info(content.LoadJson<string>("Probe"));
+                texturePacker.Add(content.Load<Texture2D>("Icon"), r => this.icon = r);
+            }
             public override void AddGameContent(GameImpl game, ModInfo info) {
                 Debug.Cheats.Add(new Regex("^Probe$"), (g, p, m) => info.SaveOptions("cheat ran"));
                 // what a mod registers has to carry its name
-                TinyLife.Uis.Notifications.RegisterIcon("ProbeIcon", null);
+                TinyLife.Uis.Notifications.RegisterIcon("ProbeIcon", this.icon);
+                info.Logger.Info($"Icon packed: {this.icon.Width}x{this.icon.Height}");
                 try {
                     TinyLife.Uis.Notifications.RegisterIcon("Icon", null);
                 } catch (ArgumentException e) {
@@ -46,8 +54,13 @@ public class ModTests {
         try {
             var dll = BuildMod(Path.Combine(dir, "build"));
             var mods = Directory.CreateDirectory(Path.Combine(dir, "data", "Mods", "Sub")).Parent!.FullName;
-            using (var zip = ZipFile.Open(Path.Combine(mods, "Sub", "probe.zip"), ZipArchiveMode.Create))
+            using (var zip = ZipFile.Open(Path.Combine(mods, "Sub", "probe.zip"), ZipArchiveMode.Create)) {
                 zip.CreateEntryFromFile(dll, "ProbeMod.dll");
+                using (var json = new StreamWriter(zip.CreateEntry("Content/ProbeMod/Probe.json").Open()))
+                    json.Write("\"Probe initialized with its content\"");
+                using (var png = zip.CreateEntry("Content/ProbeMod/Icon.png").Open())
+                    png.Write(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+            }
             File.WriteAllText(Path.Combine(mods, "Broken.dll"), "not an assembly");
 
             // with mods off (the default), nothing is loaded
@@ -68,7 +81,8 @@ public class ModTests {
             }
             var log = GameProcess.Log(gameDir);
             Assert.Contains("Loaded mod Probe with id ProbeMod", log);
-            Assert.Contains("[Probe] [Info] Probe initialized", log);
+            Assert.Contains("[Probe] [Info] Probe initialized with its content", log);
+            Assert.Contains("[Probe] [Info] Icon packed: 1x1", log);
             Assert.Contains("Patches: GameImpl.SwitchGameMode", log);
             Assert.Contains("[Probe] [Info] The mod Probe tried to register something with name Icon", log);
             Assert.DoesNotContain("Unable to add game content", log);
@@ -84,7 +98,7 @@ public class ModTests {
     /// <summary>Builds the mod's source against the game beside the tests, as a modder's project does.</summary>
     private static string BuildMod(string dir) {
         Directory.CreateDirectory(dir);
-        var refs = string.Concat(new[] {"TinyLife", "Stubs", "0Harmony", "MonoGame.Framework"}.Select(r =>
+        var refs = string.Concat(new[] {"TinyLife", "Stubs", "0Harmony", "MonoGame.Framework", "Newtonsoft.Json"}.Select(r =>
             $"<Reference Include=\"{Path.Combine(AppContext.BaseDirectory, r + ".dll")}\" Private=\"false\" />"));
         File.WriteAllText(Path.Combine(dir, "ProbeMod.csproj"), $"""
             <Project Sdk="Microsoft.NET.Sdk">
