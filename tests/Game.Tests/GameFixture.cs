@@ -1,7 +1,11 @@
+using System.Reflection;
 using Coroutine;
 using MLEM.Startup;
 using MLEM.Ui.Elements;
 using TinyLife;
+using TinyLife.Objects;
+using TinyLife.Uis;
+using TinyLife.World;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -97,6 +101,40 @@ public sealed class GameFixture : IDisposable {
         this.Run(() => GameImpl.Instance.UiSystem.Get("NameSave").Element.GetChildren<TextField>(regardGrandchildren: true).First().SetText(saveName));
         this.Press("NameSave", Localization.Get(LnCategory.Ui, "Done"));
         this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.SelectHousehold && GameImpl.Instance.CurrentMap != null, 300);
+    }
+
+    /// <summary>
+    /// Starts a new game and creates a household of one adult on the first empty residential lot, as a player does
+    /// (skip further hints, select the lot, create a household, name the person, pick the main traits, done), and waits for play mode.
+    /// </summary>
+    public Lot CreateHousehold(string saveName) {
+        this.StartNewGame(saveName);
+        this.WaitUntil(() => GameImpl.Instance.UiSystem.Get("Hint") != null);
+        this.Run(() => GameImpl.Instance.UiSystem.Get("Hint").Element.GetChildren<Checkbox>(regardGrandchildren: true).Single().Checked = true);
+        this.Press("Hint", Localization.Get(LnCategory.Ui, "Okay"));
+
+        var lot = this.Run(() => GameImpl.Instance.CurrentMap.GetLots().First(l => l.Type == LotType.Residential && l.Household == null));
+        // a click on the lot selects it and opens its panel
+        this.Run(() => typeof(MapSelectUi).GetMethod("SelectLot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [lot]));
+        this.Press("MapSelection", Localization.Get(LnCategory.Ui, "CreateHousehold"));
+        this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.CharacterCreation && GameImpl.Instance.UiSystem.Get("CharacterCreator") != null);
+        this.Run(() => {
+            var root = GameImpl.Instance.UiSystem.Get("CharacterCreator").Element;
+            var fields = root.GetChildren<TextField>(regardGrandchildren: true).ToArray();
+            fields[0].SetText("Anna");
+            fields[1].SetText("Tester");
+            var person = GameImpl.Instance.CurrentHousehold.Members.Single();
+            var majors = PersonalityType.Types.Values.Where(t => t.Category == PersonalityType.TypeCategory.Major).ToArray();
+            foreach (var button in root.GetChildren<Button>(regardGrandchildren: true).ToArray()) {
+                var type = majors.FirstOrDefault(t => button.GetChildren<Image>().Any(i => i.Texture == t.Texture));
+                if (type != null && person.CanApplyPersonality(type) && person.PersonalityTypes.Count(t => t.Category == PersonalityType.TypeCategory.Major) < PersonalityType.MaxMajorsPerPerson[person.Age])
+                    button.OnPressed(button);
+            }
+        });
+        this.Press("CharacterCreator", Localization.Get(LnCategory.Ui, "Done"));
+        this.Press("AreYouSure", Localization.Get(LnCategory.Ui, "Yes"));
+        this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.InGameHousehold && GameImpl.Instance.UiSystem.Get("Transition") == null);
+        return lot;
     }
 
     public void Dispose() {
