@@ -324,6 +324,8 @@ public class MenuTests(GameFixture game) {
         game.Run(() => {
             var paragraph = FindText("MainMenu", "<l https://feedback.example/bugreport?");
             Assert.StartsWith(Text("SaveException", "x")[..10], paragraph.Text);
+            // beside the text, the notification's icon
+            Assert.True(paragraph.Parent.GetChildren<Group>().First().DisplayArea.Height > 0);
         });
 
         // an error dialog with a log file offers to report it

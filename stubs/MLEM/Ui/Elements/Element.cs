@@ -300,9 +300,11 @@ public abstract class Element : GenericDataHolder {
             var inner = this.ChildPaddedArea;
             var outerW = this.area.Width - inner.Width;
             var outerH = this.area.Height - inner.Height;
-            if (this.SetWidthBasedOnChildren)
+            // without children, a size given in units is kept (an icon drawn in OnDrawn); a share of the parent collapses
+            var empty = this.Children.Count == 0;
+            if (this.SetWidthBasedOnChildren && !(empty && this.Size.X > 1))
                 autoSize.X = this.GetChildrenExtent(inner, true) + outerW;
-            if (this.SetHeightBasedOnChildren)
+            if (this.SetHeightBasedOnChildren && !(empty && this.Size.Y > 1))
                 autoSize.Y = this.GetChildrenExtent(inner, false) + outerH;
             if (this.TreatSizeAsMinimum)
                 autoSize = Vector2.Max(autoSize, actualSize);
