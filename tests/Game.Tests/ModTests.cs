@@ -34,6 +34,7 @@ public class ModTests {
                 // what a mod registers has to carry its name
                 TinyLife.Uis.Notifications.RegisterIcon("ProbeIcon", this.icon);
                 info.Logger.Info($"Icon packed: {this.icon.Width}x{this.icon.Height}");
+                info.Logger.Info(Localization.Get(LnCategory.Ui, "ProbeGreeting"));
                 try {
                     TinyLife.Uis.Notifications.RegisterIcon("Icon", null);
                 } catch (ArgumentException e) {
@@ -58,6 +59,8 @@ public class ModTests {
                 zip.CreateEntryFromFile(dll, "ProbeMod.dll");
                 using (var json = new StreamWriter(zip.CreateEntry("Content/ProbeMod/Probe.json").Open()))
                     json.Write("\"Probe initialized with its content\"");
+                using (var localization = new StreamWriter(zip.CreateEntry("Content/ProbeMod/Localization/en.json").Open()))
+                    localization.Write("""{"Ui": {"ProbeGreeting": "Hello from the probe's translations"}}""");
                 using (var png = zip.CreateEntry("Content/ProbeMod/Icon.png").Open())
                     png.Write(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
             }
@@ -83,6 +86,7 @@ public class ModTests {
             Assert.Contains("Loaded mod Probe with id ProbeMod", log);
             Assert.Contains("[Probe] [Info] Probe initialized with its content", log);
             Assert.Contains("[Probe] [Info] Icon packed: 1x1", log);
+            Assert.Contains("[Probe] [Info] Hello from the probe's translations", log);
             Assert.Contains("Patches: GameImpl.SwitchGameMode", log);
             Assert.Contains("[Probe] [Info] The mod Probe tried to register something with name Icon", log);
             Assert.DoesNotContain("Unable to add game content", log);
