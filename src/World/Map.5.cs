@@ -332,7 +332,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder
                 Person p = householdPeople.Count <= 0 ? Person.Create(map, Random, AgeGroup.Child | AgeGroup.Adult) : Random.GetRandomEntry(householdPeople);
 
                 p.ImportAtExitRoad(map);
-                p.EnqueueAction<TinyLife.Actions.Action>(ActionType.VisitorGoHome, ActionInfo.FromSelf(p));
+                p.EnqueueAction<TinyLife.Actions.Action>(ActionType.VisitorGoHome, ActionInfo.FromSelf(p), true);
 
                 regularVisitors.Add(p);
                 // Removing the chosen person from the pool stops them from being picked twice.

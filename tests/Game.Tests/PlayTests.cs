@@ -6,7 +6,6 @@ using TinyLife;
 using TinyLife.Actions;
 using TinyLife.Objects;
 using TinyLife.Tools;
-using TinyLife.Uis;
 using TinyLife.World;
 using Xunit;
 
@@ -17,7 +16,7 @@ public class PlayTests(GameFixture game) {
 
     [Fact]
     public void CreateHouseholdOnEmptyLot() {
-        var lot = this.CreateHousehold("PlayHousehold");
+        var lot = game.CreateHousehold("PlayHousehold");
         game.Run(() => {
             Assert.Equal(GameImpl.GameMode.InGameHousehold, GameImpl.Instance.Mode);
             var household = GameImpl.Instance.CurrentHousehold;
@@ -37,7 +36,7 @@ public class PlayTests(GameFixture game) {
 
     [Fact]
     public void PersonUsesToiletFromActionMenu() {
-        var lot = this.CreateHousehold("PlayToilet");
+        var lot = game.CreateHousehold("PlayToilet");
         var (person, toilet) = game.Run(() => {
             var p = GameImpl.Instance.CurrentHousehold.Members.Single();
             // a toilet bought for the lot, placed as the furniture placer places it
@@ -70,40 +69,6 @@ public class PlayTests(GameFixture game) {
         game.WaitUntil(() => person.CurrentActions.Any(a => a.Type == ActionType.SitToilet) && Vector2.Distance(person.Position, toilet.Position) < 1.5f, 120);
         game.WaitUntil(() => !person.AllActions.Any(a => a.Type == ActionType.SitToilet), 120);
         game.Run(() => Assert.True(person.GetNeedPercentage(NeedType.Toilet) > 0.9f, $"toilet need is {person.GetNeedPercentage(NeedType.Toilet)}"));
-    }
-
-    /// <summary>Starts a new game and creates a household of one adult on an empty residential lot, as a player does.</summary>
-    private Lot CreateHousehold(string saveName) {
-        game.StartNewGame(saveName);
-        // the first hint offers to skip all further ones
-        game.WaitUntil(() => GameImpl.Instance.UiSystem.Get("Hint") != null);
-        game.Run(() => GameImpl.Instance.UiSystem.Get("Hint").Element.GetChildren<Checkbox>(regardGrandchildren: true).Single().Checked = true);
-        game.Press("Hint", Localization.Get(LnCategory.Ui, "Okay"));
-
-        var lot = game.Run(() => GameImpl.Instance.CurrentMap.GetLots().First(l => l.Type == LotType.Residential && l.Household == null));
-        // a click on the lot selects it and opens its panel
-        game.Run(() => typeof(MapSelectUi).GetMethod("SelectLot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, [lot]));
-        game.Press("MapSelection", Localization.Get(LnCategory.Ui, "CreateHousehold"));
-        game.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.CharacterCreation && GameImpl.Instance.UiSystem.Get("CharacterCreator") != null);
-
-        // name the person and pick as many main traits as an adult has
-        game.Run(() => {
-            var root = GameImpl.Instance.UiSystem.Get("CharacterCreator").Element;
-            var fields = root.GetChildren<TextField>(regardGrandchildren: true).ToArray();
-            fields[0].SetText("Anna");
-            fields[1].SetText("Tester");
-            var person = GameImpl.Instance.CurrentHousehold.Members.Single();
-            var majors = PersonalityType.Types.Values.Where(t => t.Category == PersonalityType.TypeCategory.Major).ToArray();
-            foreach (var button in root.GetChildren<Button>(regardGrandchildren: true).ToArray()) {
-                var type = majors.FirstOrDefault(t => button.GetChildren<Image>().Any(i => i.Texture == t.Texture));
-                if (type != null && person.CanApplyPersonality(type) && person.PersonalityTypes.Count(t => t.Category == PersonalityType.TypeCategory.Major) < PersonalityType.MaxMajorsPerPerson[person.Age])
-                    button.OnPressed(button);
-            }
-        });
-        game.Press("CharacterCreator", Localization.Get(LnCategory.Ui, "Done"));
-        game.Press("AreYouSure", Localization.Get(LnCategory.Ui, "Yes"));
-        game.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.InGameHousehold && GameImpl.Instance.UiSystem.Get("Transition") == null);
-        return lot;
     }
 
 }
