@@ -2,6 +2,7 @@ using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MLEM.Formatting.Codes;
+using MLEM.Startup;
 using MLEM.Ui;
 using MLEM.Ui.Elements;
 using Newtonsoft.Json.Linq;
@@ -80,12 +81,11 @@ public class MenuTests(GameFixture game) {
         };
         var down = new SdlKeyboardEvent {Type = 0x300, State = 1, Scancode = scancode, Sym = sym};
         Assert.Equal(1, SDL_PushEvent(ref down));
-        // the key stays down for a few frames, as a finger does
-        for (var i = 0; i < 3; i++)
-            game.Run(() => { });
+        // the key stays down until the game has seen it, as a finger does
+        game.WaitUntil(() => MlemGame.Input.IsDown(key));
         var up = new SdlKeyboardEvent {Type = 0x301, Scancode = scancode, Sym = sym};
         Assert.Equal(1, SDL_PushEvent(ref up));
-        game.Run(() => { });
+        game.WaitUntil(() => !MlemGame.Input.IsDown(key));
     }
 
     [Fact]
