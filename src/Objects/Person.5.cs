@@ -158,7 +158,7 @@ public partial class Person : MapObject, IUpdatingObject
         var rnd = new SeedSource().Add(this.Id).Random();
         var pos = this.HomeLot.GetHomeLocation(this);
         // first try to get a free spot that isn't inside a building
-        var spots = this.Map.GetTilesAround(pos, 0, 2, valid: p => p != pos.ToPoint() && this.Map.GetRoom(p) == null).ToList();
+        var spots = this.Map.GetTilesAround(pos, 0, 2, valid: p => p != pos.ToPoint() && this.Map.GetLot(p) == this.HomeLot && this.Map.GetRoom(p) == null).ToList();
         Point choice;
         // The spot list must hold at least one tile, or indexing it fails. Each try removes the
         // chosen spot. If none of the spots is free, the last one drawn is used anyway.

@@ -26,10 +26,7 @@ public class PlayTests(GameFixture game) {
             Assert.Equal("Anna Tester", person.FullName);
             Assert.Equal(PersonalityType.MaxMajorsPerPerson[person.Age], person.PersonalityTypes.Count(t => t.Category == PersonalityType.TypeCategory.Major));
             Assert.Same(lot, person.HomeLot);
-            // a new household arrives at the edge of its lot
-            var area = lot.Area;
-            area.Inflate(3, 3);
-            Assert.True(area.Contains(person.Position.ToPoint()), $"{person.Position} is not at {lot.Area}");
+            Assert.Same(lot, person.CurrentLot);
             Assert.Same(person, Tool.PlayModeTool.SelectedPerson);
         });
     }
