@@ -41,7 +41,7 @@ class HaveBabyAction : OutOfTownAction
             // The popup cannot be closed by clicking outside it, so the naming dialog must be
             // finished.
             var popup = new CoveringGroup(true, _ => false);
-            var panel = popup.AddChild(new Panel(Anchor.Center, new(130, 150)));
+            var panel = popup.AddChild(new Panel(Anchor.Center, new(130, 150), Vector2.Zero, false, true));
             panel.AddChild(new Paragraph(Anchor.AutoCenter, 1, Localization.Get(LnCategory.Ui, "HadBaby"), true)
             {
                 TextScale = 0.075f
