@@ -133,13 +133,14 @@ public class MenuTests(GameFixture game) {
             options.Save("MenuSave");
         });
         game.Press("MainMenu", Text("LoadGame"));
-        game.WaitUntil(() => FindText("Load", "MenuSave") != null && FindText("Load", Localization.Get(LnCategory.Names, "Town")) != null);
+        ShowSave("MenuSave");
+        Assert.True(game.Run(() => Entry("MenuSave").GetChildren<Paragraph>(p => p.Text == Localization.Get(LnCategory.Names, "Town"), true).Any()));
 
-        Panel Entry(string name) => Find<Panel>("Load", p => p.GetChildren<Paragraph>(t => t.Text == name).Any() || p.GetChildren<Group>().Any(g => g.GetChildren<Paragraph>(t => t.Text == name).Any()));
         Press<Button>("Load", b => TooltipOf(b) == Text("Rename") && b.Parent.Parent == Entry("MenuSave"));
         game.Run(() => Find<TextField>("NameSave", _ => true).SetText("MenuSave Renamed"));
         game.Press("NameSave", Text("Done"));
-        game.WaitUntil(() => Entry("MenuSave Renamed") != null);
+        game.WaitUntil(() => Ui.Get("NameSave") == null);
+        ShowSave("MenuSave Renamed");
         Assert.True(Directory.Exists(Path.Combine(game.GameDir, "Saves", "MenuSave Renamed")));
         Assert.False(Directory.Exists(Path.Combine(game.GameDir, "Saves", "MenuSave")));
 
@@ -147,6 +148,16 @@ public class MenuTests(GameFixture game) {
         game.Press("Delete", Text("Yes"));
         game.WaitUntil(() => !Directory.Exists(Path.Combine(game.GameDir, "Saves", "MenuSave Renamed")) && Entry("MenuSave Renamed") == null);
         game.Run(() => Ui.Remove("Load"));
+
+        static Panel Entry(string name) => Find<Panel>("Load", p => p.GetChildren<Paragraph>(t => t.Text == name).Any() || p.GetChildren<Group>().Any(g => g.GetChildren<Paragraph>(t => t.Text == name).Any()));
+
+        // saves without a game in them yet come last: the player asks for ten more until it shows
+        void ShowSave(string name) {
+            game.WaitUntil(() => Ui.Get("Load") != null);
+            while (game.Run(() => Entry(name) == null && Find<Button>("Load", b => b.Text?.Text == Text("ShowMoreSaves")) != null))
+                Press<Button>("Load", b => b.Text?.Text == Text("ShowMoreSaves"));
+            game.WaitUntil(() => Entry(name) != null);
+        }
     }
 
     [Fact]
