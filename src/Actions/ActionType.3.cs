@@ -224,7 +224,6 @@ public partial class ActionType : IEmotionSource
 		Ai = { SolvedNeeds = new[] { NeedType.Hunger }, PassivePriority = p => p.GetNeedPercentage(NeedType.Hunger) <= (p.CurrentLot != null && p.CurrentLot == p.HomeLot ? 0.75f : NeedType.Hunger.SolvePercentage) ? 10 : 0.01f },
 		CanExecute = (i, a) => i.GetActionObject<FoodTypedItem>(true) is { } food ? food.FoodType.CanEat(i.Person, food, a) : CanExecuteResult.Hidden,
 		GetDisplayName = (n, i) => string.Format(n, i?.GetActionObject<FoodTypedItem>(true)?.FoodType.DisplayName),
-		IconName = i => i?.GetActionObject<FoodTypedItem>(true) is { } food ? "Food_" + food.FoodType.Name : null,
 		RequiredAges = AgeGroup.All
 	});
 	public static readonly ActionType GrabServing = ActionType.Register(new TypeSettings("GrabServing", ObjectCategory.SmallObject, typeof(GrabServingAction))
@@ -1165,7 +1164,7 @@ public partial class ActionType : IEmotionSource
 		SpeakStyle = SpeakStyle.Excited | SpeakStyle.Happy | SpeakStyle.Neutral | SpeakStyle.Questioning,
 		CanExecute = (i, _) => ActionType.Partner(i) is { } p2 && !i.Person.HasHouseholdMember(p2) && p2.CurrentActions.Any(c => c is WaitForInviteInAction) ? CanExecuteResult.Valid : CanExecuteResult.Hidden,
 		OnSuccess = (_, p) => p.WasInvitedIn = true
-	}) with { IconName = a => "Say_WelcomeIn" });
+	}) with { IconName = a => "House" });
 	public static readonly ActionType BribeForFriendship = ActionType.Register(TalkAction.Create("BribeForFriendship", p => p.GetNeedPercentage(NeedType.Social) <= 0.3f ? 42 : 0, new()
 	{
 		FriendshipGain = a => 2500,
@@ -1398,7 +1397,7 @@ public partial class ActionType : IEmotionSource
 	public static readonly ActionType InviteToHousehold = ActionType.Register(new ActionType.TypeSettings("Friendly/InviteToHousehold", ObjectCategory.People, typeof(InviteToHouseholdAction))
 	{
 		CanExecute = (i, a) => ActionType.Partner(i) is { } p2 && !i.Person.HasHouseholdMember(p2) ? ActionType.HasSpaceInHousehold(i, a) : CanExecuteResult.Hidden,
-		IconName = _ => "Action_Delight",
+		IconName = _ => "Happy",
 		RequiredAges = AgeGroup.Adult
 	});
 
