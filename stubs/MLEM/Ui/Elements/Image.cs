@@ -45,7 +45,7 @@ public class Image : Element {
     }
 
     protected override Vector2 CalcActualSize(RectangleF parentArea) {
-        var tex = this.Texture ?? this.GetTextureCallback?.Invoke(this);
+        var tex = this.Texture;
         if (!this.scaleToImage || tex == null)
             return base.CalcActualSize(parentArea);
         return tex.Size.ToVector2() * this.Scale + new Vector2(this.Padding.Width, this.Padding.Height) * this.Scale;
@@ -58,9 +58,8 @@ public class Image : Element {
     }
 
     public override void Draw(GameTime time, SpriteBatch batch, float alpha, SpriteBatchContext context) {
+        // the texture callback runs in Update only: callers render into textures there (the lot import preview), which can't happen inside a draw
         var tex = this.Texture;
-        if (tex == null && this.GetTextureCallback != null)
-            tex = this.Texture = this.GetTextureCallback(this);
         if (tex != null && tex.Width > 0 && tex.Height > 0) {
             var area = this.DisplayArea;
             var scale = new Vector2(area.Width / tex.Width, area.Height / tex.Height);
