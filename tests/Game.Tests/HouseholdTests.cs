@@ -297,6 +297,29 @@ public class HouseholdTests(GameFixture game) : IDisposable {
     }
 
     [Fact]
+    public void EditOutfitsAtWardrobe() {
+        var lot = game.CreateHousehold("HouseholdWardrobe");
+        var (person, closet) = game.Run(() => {
+            var type = FurnitureType.Types["WoodworkingCloset"];
+            var c = type.Construct<Furniture>(type.Settings.DefaultColors, lot.Map, lot.Area.Location.ToVector2() + new Vector2(5, 5));
+            lot.Map.AddObject(c);
+            return (GameImpl.Instance.CurrentHousehold.Members.Single(), c);
+        });
+        // the wardrobe's action walks there and opens the creator for outfits only: no person tab, done without asking
+        game.Run(() => {
+            var info = new ActionInfo(person, person.Map.Info.Name, closet.Position, closet.Floor, closet.Id);
+            var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(closet.GetCategories(person)) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
+            typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+        });
+        this.PressButton("Interaction", b => b.GetChildren<Paragraph>().Any(p => p.Text.EndsWith(ActionType.EditOutfits.GetDisplayName(null, false))));
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+        game.WaitUntil(() => CharacterCreator.Active != null && GameImpl.Instance.UiSystem.Get("Transition") == null, 120);
+        game.Run(() => Assert.DoesNotContain(this.Creator.GetChildren<Button>(regardGrandchildren: true), b => TooltipText(b) == Localization.Get(LnCategory.Clothes, "Person")));
+        game.Press("CharacterCreator", Ui("Done"));
+        game.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.InGameHousehold && CharacterCreator.Active == null && GameImpl.Instance.UiSystem.Get("Transition") == null);
+    }
+
+    [Fact]
     public void ManageMembersAndDescriptions() {
         var first = this.OpenCreator("HouseholdMembers");
         var household = game.Run(() => first.Household);
