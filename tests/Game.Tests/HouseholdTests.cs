@@ -439,6 +439,15 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         game.Run(() => {
             Assert.Equal(count + 1, GameImpl.Instance.CurrentMap.GetLots().Count());
             Assert.Contains(GameImpl.Instance.CurrentMap.GetLots(), l => l.Area == new Rectangle(3, 42, 6, 4));
+            this.PlaceRequirements(lot);
+        });
+        // back on the map, the new lot is an empty residential lot like the others
+        this.GoToMap();
+        this.ClickOnMap(new Vector2(6, 44));
+        game.Run(() => {
+            Assert.Equal(new Rectangle(3, 42, 6, 4), MapSelectUi.SelectedLot.Area);
+            Assert.Contains($"{LotType.Types["Residential"].DisplayName} (6x4)", this.Texts("MapSelection"));
+            Assert.Equal(new[] { Ui("CreateHousehold"), Ui("ImportHousehold"), Ui("Build") }, this.PanelButtons());
         });
     }
 
