@@ -301,7 +301,7 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         var lot = game.CreateHousehold("HouseholdWardrobe");
         var (person, closet) = game.Run(() => {
             var type = FurnitureType.Types["WoodworkingCloset"];
-            var c = type.Construct<Furniture>(type.Settings.DefaultColors, lot.Map, lot.Area.Location.ToVector2() + new Vector2(5, 5));
+            var c = type.Construct<Furniture>(type.Settings.DefaultColors, lot.Map, lot.Area.Location.ToVector2() + new Vector2(5.5f));
             lot.Map.AddObject(c);
             return (GameImpl.Instance.CurrentHousehold.Members.Single(), c);
         });
@@ -403,7 +403,7 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         game.Run(() => {
             this.PlaceRequirements(lot, new Point(6, 8), new Point(1, 1));
             // the requirements are replaced, not added to
-            GameImpl.Instance.CurrentMap.AddObject(FurnitureType.Types["SimpleToilet"].Construct<Furniture>(FurnitureType.Types["SimpleToilet"].Settings.DefaultColors, lot.Map, lot.Area.Location.ToVector2() + new Vector2(8, 8)));
+            GameImpl.Instance.CurrentMap.AddObject(FurnitureType.Types["SimpleToilet"].Construct<Furniture>(FurnitureType.Types["SimpleToilet"].Settings.DefaultColors, lot.Map, lot.Area.Location.ToVector2() + new Vector2(8.5f)));
         });
         game.Press("InGameUi", Ui("Import"));
         // the menu lists the design with its size, price and a preview drawn of it
@@ -435,7 +435,7 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         // the lot tool appears; dragging over free ground makes a lot there
         this.PressButton("InGameUi", b => b == this.ToolButton(nameof(LotTool)));
         var count = game.Run(() => GameImpl.Instance.CurrentMap.GetLots().Count());
-        this.Frames((new Vector2(3, 42), false), (new Vector2(3, 42), true), (new Vector2(6, 44), true), (new Vector2(9, 46), true), (new Vector2(9, 46), false));
+        this.Frames(F(new Vector2(3, 42), false), F(new Vector2(3, 42), true), F(new Vector2(6, 44), true), F(new Vector2(9, 46), true), F(new Vector2(9, 46), false));
         game.Run(() => {
             Assert.Equal(count + 1, GameImpl.Instance.CurrentMap.GetLots().Count());
             Assert.Contains(GameImpl.Instance.CurrentMap.GetLots(), l => l.Area == new Rectangle(3, 42, 6, 4));
@@ -457,25 +457,35 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         this.PressBuildButton();
         game.Run(() => this.PlaceRequirements(lot));
         var center = lot.Area.Location.ToVector2() + lot.Area.Size.ToVector2() / 2 + new Vector2(0.5f);
+        Vector2 At(float x, float y) => lot.Area.Location.ToVector2() + new Vector2(x, y);
         this.PressButton("InGameUi", b => b == this.ToolButton(nameof(MoveLotTool)));
 
         // the contents lift off the lot when the cursor is over it, follow the cursor and are placed with a click
-        this.Frames((center, false));
+        this.Frames(F(center, false));
         game.Run(() => Assert.Empty(this.FurnitureOn(lot)));
-        this.Frames((center + new Vector2(2, 1), false), (center + new Vector2(2, 1), true), (center + new Vector2(2, 1), false));
+        this.Frames(F(center + new Vector2(2, 1), false), F(center + new Vector2(2, 1), true), F(center + new Vector2(2, 1), false));
         game.Run(() => {
             Assert.Same(Tool.MoveTool, GameImpl.Instance.CurrentTool);
-            Assert.Equal(lot.Area.Location.ToVector2() + new Vector2(6, 4), this.Find(lot, "Mailbox").Position);
-            Assert.Equal(lot.Area.Location.ToVector2() + new Vector2(8, 4), this.Find(lot, "TrashBin").Position);
+            Assert.Equal(At(6.5f, 4.5f), this.Find(lot, "Mailbox").Position);
+            Assert.Equal(At(8.5f, 4.5f), this.Find(lot, "TrashBin").Position);
         });
 
-        // lifted again and the tool closed: everything goes back
+        // R turns them a quarter clockwise within the lot's area: what was a row is now a column, on the same tiles as the floor turned with it
         this.PressButton("InGameUi", b => b == this.ToolButton(nameof(MoveLotTool)));
-        this.Frames((center, false), (center + new Vector2(3, 3), false));
+        this.Frames(F(center, false), F(center, false, Keys.R), F(center, true), F(center, false));
+        game.Run(() => {
+            Assert.Equal(At(8.5f, 6.5f), this.Find(lot, "Mailbox").Position);
+            Assert.Equal(At(8.5f, 8.5f), this.Find(lot, "TrashBin").Position);
+        });
+
+        // lifted, moved and turned, then the tool closed: everything goes back where it was
+        this.PressButton("InGameUi", b => b == this.ToolButton(nameof(MoveLotTool)));
+        this.Frames(F(center, false), F(center + new Vector2(1, 2), false, Keys.R));
         game.Run(() => Assert.False(GameImpl.Instance.CanSwitchGameModes()));
         this.PressButton("InGameUi", b => b == this.ToolButton(nameof(MoveTool)));
         game.Run(() => {
-            Assert.Equal(lot.Area.Location.ToVector2() + new Vector2(6, 4), this.Find(lot, "Mailbox").Position);
+            Assert.Equal(At(8.5f, 6.5f), this.Find(lot, "Mailbox").Position);
+            Assert.Equal(At(8.5f, 8.5f), this.Find(lot, "TrashBin").Position);
             Assert.True(GameImpl.Instance.CanSwitchGameModes());
         });
     }
@@ -626,11 +636,11 @@ public class HouseholdTests(GameFixture game) : IDisposable {
     /// <summary>Presses the top bar's build button (the one showing the hammer icon), which opens and closes build mode.</summary>
     private void PressBuildButton() => this.PressButton("InGameUi", b => b.GetChildren<Image>().Any(i => i.Texture?.Texture == TextureHandler.UiTexture[5, 2].Texture && i.Texture.Area == TextureHandler.UiTexture[5, 2].Area));
 
-    /// <summary>Places what a residential lot needs (a mailbox and a trash can), as the furniture tool places them.</summary>
+    /// <summary>Places what a residential lot needs (a mailbox and a trash can) on tiles of the lot, as the furniture tool places them (in the middle of the tile).</summary>
     private void PlaceRequirements(Lot lot, Point? mailbox = null, Point? bin = null) {
         foreach (var (name, pos) in new[] { ("Mailbox", mailbox ?? new Point(4, 3)), ("TrashBin", bin ?? new Point(6, 3)) }) {
             var type = FurnitureType.Types[name];
-            lot.Map.AddObject(type.Construct<Furniture>(type.Settings.DefaultColors, lot.Map, (lot.Area.Location + pos).ToVector2()));
+            lot.Map.AddObject(type.Construct<Furniture>(type.Settings.DefaultColors, lot.Map, (lot.Area.Location + pos).ToVector2() + new Vector2(0.5f)));
         }
         Assert.True(lot.AreRequirementsMet());
     }
@@ -645,6 +655,7 @@ public class HouseholdTests(GameFixture game) : IDisposable {
     private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));
     private static readonly PropertyInfo LastMouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastMouseState));
     private static readonly PropertyInfo KeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.KeyboardState));
+    private static readonly PropertyInfo LastKeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastKeyboardState));
 
     private static void SetMouse(Vector2 world, bool down) {
         var input = GameImpl.Instance.InputHandler;
@@ -667,12 +678,17 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
     });
 
-    /// <summary>Frames of mouse input at world positions, each followed by the current tool's update.</summary>
-    private void Frames(params (Vector2 world, bool down)[] frames) => game.Run(() => {
-        foreach (var (world, down) in frames) {
+    /// <summary>Frames of mouse input at world positions (and keys held), each followed by the current tool's update.</summary>
+    private void Frames(params (Vector2 world, bool down, Keys[] keys)[] frames) => game.Run(() => {
+        foreach (var (world, down, keys) in frames) {
             SetMouse(world, down);
+            LastKeyboardState.SetValue(GameImpl.Instance.InputHandler, GameImpl.Instance.InputHandler.KeyboardState);
+            KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState(keys ?? []));
             GameImpl.Instance.CurrentTool.Update(new GameTime());
         }
+        KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState());
     });
+
+    private static (Vector2, bool, Keys[]) F(Vector2 world, bool down, params Keys[] keys) => (world, down, keys);
 
 }
