@@ -191,8 +191,9 @@ static class MapSelectUi {
                     newHousehold.Description = household.Description;
 
                 // Without a new lot, the split-off household is exported. This happens before its
-                // members are removed from the old household and from the map.
-                if(newLot == null) CharacterCreator.ExportHousehold(newHousehold, false, true, "ExportHouseholdSplit");
+                // members are removed from the old household and from the map, so the naming dialog
+                // can't be dismissed: the file is the only place they are kept.
+                if(newLot == null) CharacterCreator.ExportHousehold(newHousehold, false, true, "ExportHouseholdSplit", false);
 
                 // Members are only removed from the old household after they were added to the new
                 // one. Without a new lot they leave the map, otherwise they walk to a spot on

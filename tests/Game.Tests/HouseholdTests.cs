@@ -95,6 +95,13 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         this.PressButton("SplitMenu", b => HasText(b, "Kim Parker"));
         this.PressButton("SplitMenu", b => b.Text?.Text == ">");
         game.Press("SplitMenu", Ui("Done"));
+        // they leave the map either way, so the file is where they are kept: a click beside the naming doesn't close it
+        game.WaitUntil(() => GameImpl.Instance.UiSystem.Get("ExportMenu") != null);
+        game.Run(() => {
+            var group = GameImpl.Instance.UiSystem.Get("ExportMenu").Element;
+            group.OnPressed?.Invoke(group);
+        });
+        game.Run(() => Assert.NotNull(GameImpl.Instance.UiSystem.Get("ExportMenu")));
         this.Export("RobinAndKim");
         game.Run(() => {
             Assert.Equal(new[] { sam }, lot.Household.Members);
