@@ -195,6 +195,26 @@ public class LifeTests(GameFixture game) {
         game.WaitUntil(() => !work.IsDisabled);
         game.Run(() => work.OnPressed(work));
         game.WaitUntil(() => Selected().CurrentActions.Any(a => a is WorkAction));
+
+        // the shift lasts until the end of work hours and pays for the hours worked
+        var money = game.Run(() => GameImpl.Instance.CurrentHousehold.Money);
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+        Cheat("ExtremelyFast");
+        try {
+            // choices that come up at work are answered as a player does
+            game.WaitUntil(() => {
+                if (Ui.Get("ActionPrompt") is { } prompt) {
+                    Assert.DoesNotContain(prompt.Element.GetChildren<Paragraph>(regardGrandchildren: true), p => p.Text.Contains("??"));
+                    var choice = prompt.Element.GetChildren<Button>(b => !b.IsDisabled, true).First();
+                    choice.OnPressed(choice);
+                }
+                return !Selected().AllActions.Any(a => a is WorkAction);
+            }, 120);
+        } finally {
+            Cheat("ExtremelyFast");
+            game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
+        }
+        Assert.True(game.Run(() => GameImpl.Instance.CurrentHousehold.Money) > money);
         Cheat("RemoveJob Businessperson");
         Assert.Contains(Text("NoJob"), StatsTexts());
     }
@@ -225,6 +245,22 @@ public class LifeTests(GameFixture game) {
         game.Press("AbandonLifeGoal", Text("Yes"));
         game.WaitUntil(() => Selected().LifeGoal == null);
         Assert.Contains(Text("NoLifeGoal"), StatsTexts());
+
+        // going through every stage grants the reward trait, and the goal is then shown as done
+        game.Run(() => Selected().LifeGoal = new LifeGoal.Instance(Selected(), goal));
+        for (var i = 0; i < goal.Stages.Length; i++)
+            Cheat("LifeGoal Advance");
+        game.Run(() => {
+            Assert.Null(Selected().LifeGoal);
+            Assert.Contains(goal.RewardPersonality, Selected().PersonalityTypes);
+        });
+        Assert.Contains(Text("LifeGoalCompleted", Selected().FullName, Localization.Get(LnCategory.Goals, "Chef"), Localization.Get(LnCategory.Personalities, goal.RewardPersonality.Name)), game.Run(NotificationTexts));
+        game.Press("InGameUi", Text("SelectLifeGoal"));
+        game.WaitUntil(() => Ui.Get("SelectLifeGoal") != null);
+        game.Run(() => {
+            Assert.True(Ui.Get("SelectLifeGoal").Element.GetChildren<Button>(b => b.GetChildren<Paragraph>().Any(p => p.Text == "<b>" + Localization.Get(LnCategory.Goals, "Chef")), true).Single().IsDisabled);
+            Ui.Remove("SelectLifeGoal");
+        });
     }
 
     [Fact]
@@ -379,14 +415,23 @@ public class LifeTests(GameFixture game) {
                 Assert.Contains(baby, GameImpl.Instance.CurrentHousehold.Members);
             });
 
-            // growing up: the baby becomes a child and picks a trait in a popup
-            game.Run(() => Tool.PlayModeTool.SetSelectedPerson(baby));
-            Cheat("AgeUp");
+            // growing up: a birthday on the last day of the age, and the next day the baby becomes a child
+            game.Run(() => {
+                Tool.PlayModeTool.SetSelectedPerson(baby);
+                GameImpl.Instance.Speed = GameSpeed.Regular;
+            });
+            var days = game.Run(() => baby.Age.GetDaysBeforeAging(baby.LifeSpan));
+            Cheat($"AgeDays {days - 1 - game.Run(() => baby.CurrentAgeDays)}");
+            JustBeforeMidnight();
+            game.WaitUntil(() => baby.CurrentAgeDays == days);
+            Assert.Contains(Text("Birthday", baby.FirstName), game.Run(NotificationTexts));
+            JustBeforeMidnight();
             game.WaitUntil(() => Ui.Get("AgeUpInfo") != null, 60);
             Assert.Equal(AgeGroup.Child, game.Run(() => baby.Age));
             game.Run(() => PickMajorTraits(Ui.Get("AgeUpInfo").Element, baby));
             game.Press("AgeUpInfo", Text("Okay"));
             game.WaitUntil(() => Ui.Get("AgeUpInfo") == null);
+            game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
 
             // a death leaves a gravestone and a notification; the household goes on with the mother
             game.Run(() => Tool.PlayModeTool.SetSelectedPerson(father));
@@ -698,6 +743,13 @@ public class LifeTests(GameFixture game) {
             entry.OnPressed(entry);
         });
     }
+
+
+    /// <summary>Moves the clock to two minutes before midnight, as the Time cheat does.</summary>
+    private void JustBeforeMidnight() => game.Run(() => {
+        var g = GameImpl.Instance;
+        g.CurrentGlobalTime = TimeSpan.FromDays(g.CurrentGlobalTime.Days + 1) - TimeSpan.FromMinutes(2);
+    });
 
     /// <summary>Someone joins the household on its lot, as a newborn or a revived person does (the game's own calls).</summary>
     private static Person AddMember() {
