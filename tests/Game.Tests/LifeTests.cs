@@ -184,8 +184,11 @@ public class LifeTests(GameFixture game) {
         OpenTab(StatType.Job);
         Assert.Contains(Text("NoJob"), StatsTexts());
 
-        // a new game starts on a Sunday morning, a day off for office work
-        Cheat("AddJob Businessperson");
+        // a job found by phone; a new game starts on a Sunday morning, a day off for office work
+        var person = game.Run(() => Selected());
+        UseFromMenu(person, ActionType.GetJobPhone, argument: "<b>" + JobType.Businessperson.GetDisplayName(0) + "</b>");
+        game.WaitUntil(() => person.Jobs.Any(), 60);
+        Assert.Contains(Text("GotJob", person.FirstName, JobType.Businessperson.GetDisplayName()), game.Run(NotificationTexts));
         var work = game.Run(() => FindAll<Button>(b => b.Text?.Text == ActionType.Work.GetDisplayName(ActionInfo.FromSelf(Selected()), false)).Single());
         Assert.Contains(StatsTexts(), t => t.Contains(JobType.Businessperson.GetDisplayName(0)));
         game.Run(() => Assert.True(work.IsDisabled));
@@ -212,11 +215,17 @@ public class LifeTests(GameFixture game) {
             }, 120);
         } finally {
             Cheat("ExtremelyFast");
-            game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
         }
         Assert.True(game.Run(() => GameImpl.Instance.CurrentHousehold.Money) > money);
-        Cheat("RemoveJob Businessperson");
+
+        // quitting by phone asks first
+        UseFromMenu(person, ActionType.QuitJobPhone);
+        game.WaitUntil(() => Ui.Get("ActionPrompt") != null, 60);
+        game.Run(() => Assert.Contains(Ui.Get("ActionPrompt").Element.GetChildren<Paragraph>(regardGrandchildren: true), p => p.Text == Text("QuitJobAreYouSure", person.FirstName, JobType.Businessperson.GetDisplayName())));
+        game.Press("ActionPrompt", Text("Yes"));
+        game.WaitUntil(() => !person.Jobs.Any());
         Assert.Contains(Text("NoJob"), StatsTexts());
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
     }
 
     [Fact]
@@ -703,6 +712,12 @@ public class LifeTests(GameFixture game) {
             typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
             return type.GetDisplayName(info, false);
         });
+        // the action sits in the menu's category buttons named by its path, as Phone/Job/GetJobPhone
+        foreach (var category in type.Settings.Name.Split('/').SkipLast(1))
+            game.Run(() => {
+                var button = Ui.Get("Interaction").Element.GetChildren<Button>(b => b.GetData<string>("Category") == category, true).Single();
+                button.OnPressed(button);
+            });
         game.Run(() => {
             var button = Ui.Get("Interaction").Element.GetChildren<Button>(regardGrandchildren: true).First(b => b.GetChildren<Paragraph>().Any(p => p.Text.EndsWith(name)));
             Assert.False(button.IsDisabled, name + " is disabled");
@@ -711,7 +726,7 @@ public class LifeTests(GameFixture game) {
         if (argument != null) {
             game.WaitUntil(() => Ui.Get("ActionArguments") != null);
             game.Run(() => {
-                var choice = Ui.Get("ActionArguments").Element.GetChildren<Button>(b => b.GetChildren<Paragraph>(regardGrandchildren: true).Any(p => p.Text == argument), true).Single();
+                var choice = Ui.Get("ActionArguments").Element.GetChildren<Button>(b => b.GetChildren<Paragraph>(regardGrandchildren: true).Any(p => p.Text.Contains(argument)), true).Single();
                 Assert.False(choice.IsDisabled, argument + " is disabled");
                 choice.OnPressed(choice);
             });
