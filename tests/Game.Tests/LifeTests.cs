@@ -377,6 +377,17 @@ public class LifeTests(GameFixture game) {
         UseFromMenu(mailbox, ActionType.PayBills);
         game.WaitUntil(() => !household.UnopenedMail.OfType<BillsMail>().Any(), 120);
         Assert.Equal(money - total, game.Run(() => household.Money), 0.01f);
+
+        // a household short of money with no food gets a food parcel by mail, collected at the mailbox
+        Cheat("Money 50");
+        JustBeforeMidnight();
+        game.WaitUntil(() => map.MailToSend.Any(m => m.GetType().Name == "EmergencyFoodMail"), 60);
+        Cheat("Time 5");
+        game.WaitUntil(() => household.UnopenedMail.OfType<FurnitureMail>().Any(), 240);
+        Assert.Contains(Text("EmergencyFoodMail", household.Name), game.Run(NotificationTexts));
+        var food = game.Run(() => household.UnopenedMail.OfType<FurnitureMail>().Single().Item);
+        UseFromMenu(mailbox, ActionType.GetFurnitureMail, argument: game.Run(() => food.DisplayName));
+        game.WaitUntil(() => !household.UnopenedMail.Any() && food.Map != null, 120);
         game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
     }
 
