@@ -513,41 +513,47 @@ public class LifeTests(GameFixture game) {
         });
 
         // the town saved as a custom map (the export cheat) is added to the save in the gameplay options
-        Cheat("ExportCustomMap");
         var custom = Path.Combine(game.GameDir, "Custom Maps", "LifeMaps");
-        Assert.True(File.Exists(custom + ".json"));
-        // a map's maker puts a description and a preview beside it
-        File.WriteAllText(custom + ".txt", "The town again.");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "Content", "Maps", "Town.png"), custom + ".png");
-        OpenInGameMenu();
-        game.Press("InGameMenu", Text("Options"));
-        game.WaitUntil(() => Ui.Get("Options") != null);
-        PressButtonWithTooltip(Text("Gameplay"));
-        game.Run(() => {
-            var row = Ui.Get("Options").Element.GetChildren<Panel>(p => p.GetChildren<Paragraph>().Any(t => t.Text == "LifeMaps"), true).Single();
-            var add = row.GetChildren<Button>(b => TooltipOf(b) == Text("AddMapToSave"), true).Single();
-            add.OnPressed(add);
-        });
-        game.WaitUntil(() => GameImpl.Instance.CurrentMaps.Count == 2 && Ui.Get("LoadingScreen") == null && Ui.Get("Transition") == null, 120);
-        var other = game.Run(() => GameImpl.Instance.CurrentMaps["LifeMaps"]);
-        game.Run(() => Ui.Get("Options").Element.OnPressed(Ui.Get("Options").Element));
-        game.WaitUntil(() => Ui.Get("Options") == null);
-        game.Run(() => Ui.Remove("InGameMenu"));
+        try {
+            Cheat("ExportCustomMap");
+            Assert.True(File.Exists(custom + ".json"));
+            // a map's maker puts a description and a preview beside it
+            File.WriteAllText(custom + ".txt", "The town again.");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Content", "Maps", "Town.png"), custom + ".png");
+            OpenInGameMenu();
+            game.Press("InGameMenu", Text("Options"));
+            game.WaitUntil(() => Ui.Get("Options") != null);
+            PressButtonWithTooltip(Text("Gameplay"));
+            game.Run(() => {
+                var row = Ui.Get("Options").Element.GetChildren<Panel>(p => p.GetChildren<Paragraph>().Any(t => t.Text == "LifeMaps"), true).Single();
+                var add = row.GetChildren<Button>(b => TooltipOf(b) == Text("AddMapToSave"), true).Single();
+                add.OnPressed(add);
+            });
+            game.WaitUntil(() => GameImpl.Instance.CurrentMaps.Count == 2 && Ui.Get("LoadingScreen") == null && Ui.Get("Transition") == null, 120);
+            var other = game.Run(() => GameImpl.Instance.CurrentMaps["LifeMaps"]);
+            game.Run(() => Ui.Get("Options").Element.OnPressed(Ui.Get("Options").Element));
+            game.WaitUntil(() => Ui.Get("Options") == null);
+            game.Run(() => Ui.Remove("InGameMenu"));
 
-        // the map button now switches the view to the other map and back
-        game.WaitUntil(() => !mapButton.IsDisabled && TooltipText(mapButton) == Text("MapSwitch"));
-        SwitchMapTo("LifeMaps");
-        game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
-        SwitchMapTo(Localization.Get(LnCategory.Names, "Town"));
-        game.WaitUntil(() => GameImpl.Instance.CurrentMap == person.Map && Ui.Get("Transition") == null);
+            // the map button now switches the view to the other map and back
+            game.WaitUntil(() => !mapButton.IsDisabled && TooltipText(mapButton) == Text("MapSwitch"));
+            SwitchMapTo("LifeMaps");
+            game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
+            SwitchMapTo(Localization.Get(LnCategory.Names, "Town"));
+            game.WaitUntil(() => GameImpl.Instance.CurrentMap == person.Map && Ui.Get("Transition") == null);
 
-        // the person travels there, out of town for a while, and the camera follows them over
-        UseFromMenu(person, ActionType.TravelToMap, argument: "LifeMaps");
-        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
-        game.WaitUntil(() => person.Map == other, 120);
-        game.Run(() => GameImpl.Instance.FollowPerson(person));
-        game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
-        game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
+            // the person travels there, out of town for a while, and the camera follows them over
+            UseFromMenu(person, ActionType.TravelToMap, argument: "LifeMaps");
+            game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+            game.WaitUntil(() => person.Map == other, 120);
+            game.Run(() => GameImpl.Instance.FollowPerson(person));
+            game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
+            game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
+        } finally {
+            // the map made for this test is taken away again, so other saves don't list it
+            foreach (var ext in new[] { ".json", ".txt", ".png" })
+                File.Delete(custom + ext);
+        }
     }
 
     [Fact]
@@ -621,6 +627,13 @@ public class LifeTests(GameFixture game) {
         var (width, height) = game.Run(() => (GameImpl.Instance.GraphicsDevice.Viewport.Width, GameImpl.Instance.GraphicsDevice.Viewport.Height));
         Assert.Equal(width, header[16] << 24 | header[17] << 16 | header[18] << 8 | header[19]);
         Assert.Equal(height, header[20] << 24 | header[21] << 16 | header[22] << 8 | header[23]);
+
+        // the BigScreenshot cheat saves the whole map, larger than the window (names have one-second resolution)
+        Thread.Sleep(1100);
+        Cheat("BigScreenshot");
+        var big = Assert.Single(Directory.GetFiles(folder).Except(before).Except([file]));
+        var bigHeader = File.ReadAllBytes(big)[..24];
+        Assert.True((bigHeader[16] << 24 | bigHeader[17] << 16 | bigHeader[18] << 8 | bigHeader[19]) > width);
         game.Run(() => Ui.Remove("ScreenshotInfo"));
     }
 
