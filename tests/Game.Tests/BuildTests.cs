@@ -84,6 +84,7 @@ public class BuildTests(GameFixture game) {
         game.Run(() => GameImpl.Instance.Camera.LookingPosition = onWall);
         game.WaitUntil(() => {
             this.SetMouse(onWall, false);
+            DrawSelection();
             return Tool.SelectedWall == walls[1];
         }, 10);
         this.Click(onWall);
@@ -135,7 +136,7 @@ public class BuildTests(GameFixture game) {
 
     // The tools read the mouse and keyboard through the game's input handler, which reads the devices once a frame.
     // A test has no devices to press, so each frame below stands in for that reading: it sets what the handler read
-    // (this frame's and last frame's state) and gives the current tool its update, as the game does after reading input.
+    // (this frame's and last frame's state), picks what is under the mouse as the draw does, and gives the current tool its update.
     private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));
     private static readonly PropertyInfo LastMouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastMouseState));
     private static readonly PropertyInfo KeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.KeyboardState));
@@ -152,9 +153,13 @@ public class BuildTests(GameFixture game) {
         KeyboardState.SetValue(input, new KeyboardState(keys));
     }
 
+    /// <summary>Picks the wall or object under the mouse, as each frame's draw does; the game's own frames read the real, unmoved mouse.</summary>
+    private static void DrawSelection() => GameImpl.Instance.Selection.Draw(new GameTime(), GameImpl.Instance.SpriteBatch);
+
     private void Frames(params (Vector2 pos, bool down, Keys[] keys)[] frames) => game.Run(() => {
         foreach (var (pos, down, keys) in frames) {
             this.SetMouse(pos, down, keys);
+            DrawSelection();
             GameImpl.Instance.CurrentTool.Update(new GameTime());
         }
     });
