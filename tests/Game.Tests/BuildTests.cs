@@ -1,7 +1,5 @@
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using MLEM.Input;
 using MLEM.Misc;
 using MLEM.Ui.Elements;
 using TinyLife;
@@ -83,7 +81,7 @@ public class BuildTests(GameFixture game) {
         // the player moves the camera to the wall and points at it
         game.Run(() => GameImpl.Instance.Camera.LookingPosition = onWall);
         game.WaitUntil(() => {
-            this.SetMouse(onWall, false);
+            GameFixture.SetInput(onWall, false);
             DrawSelection();
             return Tool.SelectedWall == walls[1];
         }, 10);
@@ -134,31 +132,14 @@ public class BuildTests(GameFixture game) {
     /// <summary>Where the middle of the wall along the top edge of a tile is on screen: half a wall's height above its base.</summary>
     private static Vector2 WallCenter(Point tile) => (tile.ToVector2() + new Vector2(0.5f, 0)).ToScreenPos() - new Vector2(0, Tile.Height);
 
-    // The tools read the mouse and keyboard through the game's input handler, which reads the devices once a frame.
-    // A test has no devices to press, so each frame below stands in for that reading: it sets what the handler read
-    // (this frame's and last frame's state), picks what is under the mouse as the draw does, and gives the current tool its update.
-    private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));
-    private static readonly PropertyInfo LastMouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastMouseState));
-    private static readonly PropertyInfo KeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.KeyboardState));
-    private static readonly PropertyInfo LastKeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastKeyboardState));
-
-    /// <summary>Puts the mouse at a world screen position (converted through the camera) with the left button up or down; the next draw picks the object under it.</summary>
-    private void SetMouse(Vector2 worldScreenPos, bool down, params Keys[] keys) {
-        var input = GameImpl.Instance.InputHandler;
-        var pos = GameImpl.Instance.Camera.ToCameraPos(worldScreenPos).ToPoint();
-        LastMouseState.SetValue(input, input.MouseState);
-        LastKeyboardState.SetValue(input, input.KeyboardState);
-        var state = down ? ButtonState.Pressed : ButtonState.Released;
-        MouseState.SetValue(input, new MouseState(pos.X, pos.Y, input.ScrollWheel, state, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
-        KeyboardState.SetValue(input, new KeyboardState(keys));
-    }
-
     /// <summary>Picks the wall or object under the mouse, as each frame's draw does; the game's own frames read the real, unmoved mouse.</summary>
     private static void DrawSelection() => GameImpl.Instance.Selection.Draw(new GameTime(), GameImpl.Instance.SpriteBatch);
 
+    // A test has no devices to press: each frame below sets what the input handler read, picks what is under the mouse
+    // as the draw does, and gives the current tool its update.
     private void Frames(params (Vector2 pos, bool down, Keys[] keys)[] frames) => game.Run(() => {
         foreach (var (pos, down, keys) in frames) {
-            this.SetMouse(pos, down, keys);
+            GameFixture.SetInput(pos, down, keys);
             DrawSelection();
             GameImpl.Instance.CurrentTool.Update(new GameTime());
         }

@@ -1,9 +1,14 @@
 using System.Reflection;
 using Coroutine;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using MLEM.Input;
 using MLEM.Startup;
 using MLEM.Ui.Elements;
 using TinyLife;
+using TinyLife.Actions;
 using TinyLife.Objects;
+using TinyLife.Tools;
 using TinyLife.Uis;
 using TinyLife.World;
 using Xunit;
@@ -55,7 +60,7 @@ public sealed class GameFixture : IDisposable {
         return result.Task.GetAwaiter().GetResult();
     }
 
-    public void Run(Action action) => this.Run(() => {
+    public void Run(System.Action action) => this.Run(() => {
         action();
         return true;
     });
@@ -136,6 +141,41 @@ public sealed class GameFixture : IDisposable {
         this.WaitUntil(() => GameImpl.Instance.Mode == GameImpl.GameMode.InGameHousehold && GameImpl.Instance.UiSystem.Get("Transition") == null);
         return lot;
     }
+
+    // The game reads the mouse and keyboard once a frame through its input handler. A test has no devices to press,
+    // so it sets what the handler read in their stead (this frame's and last frame's state).
+    private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));
+    private static readonly PropertyInfo LastMouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastMouseState));
+    private static readonly PropertyInfo KeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.KeyboardState));
+    private static readonly PropertyInfo LastKeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastKeyboardState));
+
+    /// <summary>Sets what the input handler read this frame: the mouse at a world screen position (converted through the camera) with the left button up or down, and the keys held.</summary>
+    public static void SetInput(Vector2 worldScreenPos, bool down, params Keys[] keys) {
+        var input = GameImpl.Instance.InputHandler;
+        var pos = GameImpl.Instance.Camera.ToCameraPos(worldScreenPos).ToPoint();
+        LastMouseState.SetValue(input, input.MouseState);
+        var state = down ? ButtonState.Pressed : ButtonState.Released;
+        MouseState.SetValue(input, new MouseState(pos.X, pos.Y, input.ScrollWheel, state, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
+        HoldKeys(keys);
+    }
+
+    /// <summary>Sets the keys the input handler read as held this frame.</summary>
+    public static void HoldKeys(params Keys[] keys) {
+        var input = GameImpl.Instance.InputHandler;
+        LastKeyboardState.SetValue(input, input.KeyboardState);
+        KeyboardState.SetValue(input, new KeyboardState(keys));
+    }
+
+    /// <summary>
+    /// Opens the action menu that a click with the person selected opens, as the play mode tool does: the actions whose context
+    /// fits the clicked thing's categories and that the person may see.
+    /// </summary>
+    public static void OpenActionMenu(ActionInfo info, ObjectCategory contexts) {
+        var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(contexts) && info.Person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
+        OpenInteraction.Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+    }
+
+    private static readonly MethodInfo OpenInteraction = typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance);
 
     public void Dispose() {
         if (this.thread.IsAlive) {

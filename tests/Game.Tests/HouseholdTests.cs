@@ -293,11 +293,11 @@ public class HouseholdTests(GameFixture game) : IDisposable {
 
         // a ctrl-click deletes it again and refunds its clothes
         game.Run(() => {
-            KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState(Keys.LeftControl));
+            GameFixture.HoldKeys(Keys.LeftControl);
             // the outfit strip holds a button per outfit, then the one adding an outfit
             var second = this.Creator.GetChildren<Button>(regardGrandchildren: true).First(b => TooltipText(b) == Ui("AddOutfit")).Parent.GetChildren<Button>().ElementAt(1);
             second.OnPressed(second);
-            KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState());
+            GameFixture.HoldKeys();
             Assert.Single(person.Outfits);
             Assert.Equal(money, person.Money, 2);
         });
@@ -315,8 +315,7 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         // the wardrobe's action walks there and opens the creator for outfits only: no person tab, done without asking
         game.Run(() => {
             var info = new ActionInfo(person, person.Map.Info.Name, closet.Position, closet.Floor, closet.Id);
-            var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(closet.GetCategories(person)) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
-            typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+            GameFixture.OpenActionMenu(info, closet.GetCategories(person));
         });
         this.PressButton("Interaction", b => b.GetChildren<Paragraph>().Any(p => p.Text.EndsWith(ActionType.EditOutfits.GetDisplayName(null, false))));
         game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
@@ -352,10 +351,10 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         // a ctrl-click on a member deletes them; deleting the last one ends the household and returns to the map
         foreach (var person in new[] { first, second }) {
             game.Run(() => {
-                KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState(Keys.LeftControl));
+                GameFixture.HoldKeys(Keys.LeftControl);
                 var button = this.Creator.GetChildren<Button>(regardGrandchildren: true).First(b => b.GetChildren<Image>().Any(i => (i.GetTextureCallback?.Invoke(i) ?? i.Texture)?.Texture == person.Portrait));
                 button.OnPressed(button);
-                KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState());
+                GameFixture.HoldKeys();
                 Assert.DoesNotContain(person, household.Members);
             });
         }
@@ -656,20 +655,9 @@ public class HouseholdTests(GameFixture game) : IDisposable {
 
     private Furniture Find(Lot lot, string type) => lot.GetObjects<Furniture>().Single(f => f.Type.Settings.Name == type);
 
-    // The game reads the mouse once a frame through its input handler. A test has no mouse to move, so a frame below
-    // stands in for that reading: it sets what the handler read (this frame's and last frame's state) and gives the
+    // A test has no mouse to move: a frame below sets what the input handler read (GameFixture.SetInput) and gives the
     // part of the game that reads clicks its update, as the game does after reading input.
-    private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));
-    private static readonly PropertyInfo LastMouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastMouseState));
-    private static readonly PropertyInfo KeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.KeyboardState));
-    private static readonly PropertyInfo LastKeyboardState = typeof(InputHandler).GetProperty(nameof(InputHandler.LastKeyboardState));
-
-    private static void SetMouse(Vector2 world, bool down) {
-        var input = GameImpl.Instance.InputHandler;
-        var pos = GameImpl.Instance.Camera.ToCameraPos(world.ToScreenPos()).ToPoint();
-        LastMouseState.SetValue(input, input.MouseState);
-        MouseState.SetValue(input, new MouseState(pos.X, pos.Y, input.ScrollWheel, down ? ButtonState.Pressed : ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released));
-    }
+    private static void SetMouse(Vector2 world, bool down, params Keys[] keys) => GameFixture.SetInput(world.ToScreenPos(), down, keys);
 
     /// <summary>A click on a spot of the map in household selection.</summary>
     private void ClickOnMap(Vector2 world) => game.Run(() => {
@@ -679,21 +667,14 @@ public class HouseholdTests(GameFixture game) : IDisposable {
     });
 
     /// <summary>A click on the ground in play opens the menu of what the person can do there: the ground's actions the person may execute.</summary>
-    private void ClickGround(Person person, Vector2 world) => game.Run(() => {
-        var info = ActionInfo.FromLocation(person, person.Map, world);
-        var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(ObjectCategory.Ground) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
-        typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
-    });
+    private void ClickGround(Person person, Vector2 world) => game.Run(() => GameFixture.OpenActionMenu(ActionInfo.FromLocation(person, person.Map, world), ObjectCategory.Ground));
 
     /// <summary>Frames of mouse input at world positions (and keys held), each followed by the current tool's update.</summary>
     private void Frames(params (Vector2 world, bool down, Keys[] keys)[] frames) => game.Run(() => {
         foreach (var (world, down, keys) in frames) {
-            SetMouse(world, down);
-            LastKeyboardState.SetValue(GameImpl.Instance.InputHandler, GameImpl.Instance.InputHandler.KeyboardState);
-            KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState(keys ?? []));
+            SetMouse(world, down, keys ?? []);
             GameImpl.Instance.CurrentTool.Update(new GameTime());
         }
-        KeyboardState.SetValue(GameImpl.Instance.InputHandler, new KeyboardState());
     });
 
     private static (Vector2, bool, Keys[]) F(Vector2 world, bool down, params Keys[] keys) => (world, down, keys);

@@ -731,9 +731,7 @@ public class LifeTests(GameFixture game) {
         var name = game.Run(() => {
             var person = Tool.PlayModeTool.SelectedPerson;
             var info = obj != null ? new ActionInfo(person, obj.Map.Info.Name, obj.Position, obj.Floor, obj.Id) : ActionInfo.FromLocation(person, person.Map, position.Value, 0);
-            var contexts = obj?.GetCategories(person) ?? ObjectCategory.Ground;
-            var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(contexts) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
-            typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+            GameFixture.OpenActionMenu(info, obj?.GetCategories(person) ?? ObjectCategory.Ground);
             return type.GetDisplayName(info, false);
         });
         // the action sits in the menu's category buttons named by its path, as Phone/Job/GetJobPhone

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Microsoft.Xna.Framework;
 using MLEM.Misc;
 using MLEM.Ui.Elements;
@@ -48,9 +47,7 @@ public class PlayTests(GameFixture game) {
         // a click on the toilet opens its action menu: the actions whose context fits it
         game.Run(() => {
             var info = new ActionInfo(person, person.Map.Info.Name, toilet.Position, toilet.Floor, toilet.Id);
-            var contexts = toilet.GetCategories(person);
-            var actions = ActionType.Types.Values.Where(a => a.Settings.Context.HasAnyFlags(contexts) && person.CanExecuteAction(a, info).Type != CanExecuteResult.ResultType.Hidden).ToArray();
-            typeof(PlayModeTool).GetMethod("OpenInteraction", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Tool.PlayModeTool, [actions, info, new Vector2(640, 360), Array.Empty<string>(), new int[1]]);
+            GameFixture.OpenActionMenu(info, toilet.GetCategories(person));
         });
         game.Run(() => {
             var use = GameImpl.Instance.UiSystem.Get("Interaction").Element.GetChildren<Button>(regardGrandchildren: true)
