@@ -142,6 +142,14 @@ public sealed class GameFixture : IDisposable {
         return lot;
     }
 
+    /// <summary>Holds the keys down for one frame, as the keyboard reports them to the game's window, and lets go.</summary>
+    public void PressKey(params Keys[] keys) {
+        var down = (List<Keys>) typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        this.Run(() => down.AddRange(keys));
+        this.Run(() => down.RemoveAll(keys.Contains));
+        this.Run(() => { });
+    }
+
     // The game reads the mouse and keyboard once a frame through its input handler. A test has no devices to press,
     // so it sets what the handler read in their stead (this frame's and last frame's state).
     private static readonly PropertyInfo MouseState = typeof(InputHandler).GetProperty(nameof(InputHandler.MouseState));

@@ -36,36 +36,36 @@ public class LifeTests(GameFixture game) {
         });
 
         // End lowers the walls a step, Home raises them; the wall icons pick a mode
-        PressKey(Keys.End);
+        game.PressKey(Keys.End);
         Assert.Equal(WallDisplay.Auto, game.Run(() => Options.Instance.WallMode));
-        PressKey(Keys.End);
-        PressKey(Keys.End);
+        game.PressKey(Keys.End);
+        game.PressKey(Keys.End);
         Assert.Equal(WallDisplay.Down, game.Run(() => Options.Instance.WallMode));
-        PressKey(Keys.Home);
+        game.PressKey(Keys.Home);
         Assert.Equal(WallDisplay.Auto, game.Run(() => Options.Instance.WallMode));
         PressImage(TextureHandler.UiTexture[7 + (int) WallDisplay.Up, 0]);
         Assert.Equal(WallDisplay.Up, game.Run(() => Options.Instance.WallMode));
 
         // Page Up and Page Down, or the arrows, change the floor within 0 to 4
-        PressKey(Keys.PageUp);
+        game.PressKey(Keys.PageUp);
         PressImage(TextureHandler.UiTexture[0, 6]);
         Assert.Equal(2, game.Run(() => Options.Instance.CurrentFloor));
         PressImage(TextureHandler.UiTexture[1, 6]);
-        PressKey(Keys.PageDown);
-        PressKey(Keys.PageDown);
+        game.PressKey(Keys.PageDown);
+        game.PressKey(Keys.PageDown);
         Assert.Equal(0, game.Run(() => Options.Instance.CurrentFloor));
 
         // C turns the camera clockwise, Shift+C back, as do the rotate icons
-        PressKey(Keys.C);
+        game.PressKey(Keys.C);
         Assert.Equal(Direction2.Right, game.Run(() => Options.Instance.CameraRotation));
-        PressKey(Keys.LeftShift, Keys.C);
+        game.PressKey(Keys.LeftShift, Keys.C);
         PressImage(TextureHandler.UiTexture[14, 4]);
         Assert.Equal(Direction2.Left, game.Run(() => Options.Instance.CameraRotation));
         PressImage(TextureHandler.UiTexture[15, 4]);
 
         // the arrow keys move the camera and the mouse wheel zooms it where the cursor is
         var (looking, scale) = game.Run(() => (GameImpl.Instance.Camera.LookingPosition, GameImpl.Instance.Camera.Scale));
-        PressKey(Keys.Right);
+        game.PressKey(Keys.Right);
         Assert.True(game.Run(() => GameImpl.Instance.Camera.LookingPosition.X) > looking.X);
         game.Run(() => Mouse.SetPosition(640, 300));
         game.WaitUntil(() => MlemGame.Input.MousePosition == new Point(640, 300) && !GameImpl.Instance.IsCursorOnUi());
@@ -77,13 +77,13 @@ public class LifeTests(GameFixture game) {
 
         // G shows and hides the build grid, in build mode only
         var grid = game.Run(() => Options.Instance.ShowBuildModeGrid);
-        PressKey(Keys.G);
+        game.PressKey(Keys.G);
         Assert.Equal(grid, game.Run(() => Options.Instance.ShowBuildModeGrid));
         PlaceRequiredFurniture(lot);
         PressImageButton(TextureHandler.UiTexture[5, 2]);
-        PressKey(Keys.G);
+        game.PressKey(Keys.G);
         Assert.Equal(!grid, game.Run(() => Options.Instance.ShowBuildModeGrid));
-        PressKey(Keys.G);
+        game.PressKey(Keys.G);
         PressImageButton(TextureHandler.UiTexture[5, 2]);
 
         // the view is kept in the options file
@@ -100,9 +100,9 @@ public class LifeTests(GameFixture game) {
         Assert.Same(anna, Selected());
 
         // Tab goes to the next member and wraps around
-        PressKey(Keys.Tab);
+        game.PressKey(Keys.Tab);
         Assert.Same(ben, Selected());
-        PressKey(Keys.Tab);
+        game.PressKey(Keys.Tab);
         Assert.Same(anna, Selected());
 
         // a portrait selects its person; pressing the selected one follows them with the camera
@@ -117,7 +117,7 @@ public class LifeTests(GameFixture game) {
         // the panels show the selected person, and moving the camera stops following
         OpenTab(StatType.About);
         Assert.Contains(StatsTexts(), t => t == Text("DaysLived", ben.DaysLived));
-        PressKey(Keys.Up);
+        game.PressKey(Keys.Up);
         Assert.Null(game.Run(() => GameImpl.Instance.FollowingPerson));
     }
 
@@ -571,7 +571,7 @@ public class LifeTests(GameFixture game) {
         game.WaitUntil(() => Ui.Get("Options") == null);
 
         // Escape closes it again and the game goes on
-        PressKey(Keys.Escape);
+        game.PressKey(Keys.Escape);
         game.WaitUntil(() => Ui.Get("InGameMenu") == null);
         Assert.NotEqual(GameSpeed.Paused, game.Run(() => GameImpl.Instance.Speed));
 
@@ -616,7 +616,7 @@ public class LifeTests(GameFixture game) {
         game.CreateHousehold("LifeScreenshot");
         var folder = Path.Combine(game.GameDir, "Screenshots");
         var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : [];
-        PressKey(Keys.F12);
+        game.PressKey(Keys.F12);
         game.WaitUntil(() => Ui.Get("ScreenshotInfo") != null);
         var file = Assert.Single(Directory.GetFiles(folder).Except(before));
         Assert.EndsWith(".png", file);
@@ -694,14 +694,6 @@ public class LifeTests(GameFixture game) {
         button.OnPressed(button);
     });
 
-    /// <summary>Holds the keys down for one frame, as the keyboard reports them, and lets go.</summary>
-    private void PressKey(params Keys[] keys) {
-        var down = (List<Keys>) typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-        game.Run(() => down.AddRange(keys));
-        game.Run(() => down.RemoveAll(keys.Contains));
-        game.Run(() => { });
-    }
-
     /// <summary>Turns the mouse wheel by notches, as the window reports it.</summary>
     private void Scroll(int notches) {
         var wheel = typeof(Mouse).GetField("ScrollY", BindingFlags.NonPublic | BindingFlags.Static)!;
@@ -709,9 +701,8 @@ public class LifeTests(GameFixture game) {
         game.Run(() => { });
     }
 
-
     private void OpenInGameMenu() {
-        PressKey(Keys.Escape);
+        game.PressKey(Keys.Escape);
         game.WaitUntil(() => Ui.Get("InGameMenu") != null);
         Assert.Equal(GameSpeed.Paused, game.Run(() => GameImpl.Instance.Speed));
     }
@@ -756,7 +747,6 @@ public class LifeTests(GameFixture game) {
         game.WaitUntil(() => Ui.Get("Interaction") == null && Tool.PlayModeTool.SelectedPerson.AllActions.Any(a => a.Type == type));
     }
 
-
     /// <summary>Presses major trait buttons of a personality selector until the person has as many as their age allows.</summary>
     private static void PickMajorTraits(Element root, Person person) {
         var majors = PersonalityType.Types.Values.Where(t => t.Category == PersonalityType.TypeCategory.Major).ToArray();
@@ -766,7 +756,6 @@ public class LifeTests(GameFixture game) {
                 button.OnPressed(button);
         }
     }
-
 
     /// <summary>Opens the top bar's map switch and picks the map of that name.</summary>
     private void SwitchMapTo(string name) {
@@ -780,7 +769,6 @@ public class LifeTests(GameFixture game) {
             entry.OnPressed(entry);
         });
     }
-
 
     /// <summary>Moves the clock to two minutes before midnight, as the Time cheat does.</summary>
     private void JustBeforeMidnight() => game.Run(() => {
