@@ -48,11 +48,10 @@ public class RootElement : GenericDataHolder {
         this.SelectedElement = element;
         old?.OnDeselected?.Invoke(old);
         element?.OnSelected?.Invoke(element);
-        this.System.OnSelectedElementChanged?.Invoke(element);
     }
 
     private static bool HasSelectable(Element element) {
-        return !element.IsHidden && (element.CanBeSelected || element.GetChildren().Any(HasSelectable));
+        return !element.IsHidden && (element.CanBeSelected || element.Children.Any(HasSelectable));
     }
 
 }

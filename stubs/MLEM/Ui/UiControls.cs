@@ -124,10 +124,6 @@ public class UiControls {
         return null;
     }
 
-    public void SelectElement(RootElement root, Element element, bool? autoNav = null) {
-        root?.SelectElement(element, autoNav);
-    }
-
     /// <summary>Moves the selection of the active root: along <paramref name="direction"/> to the nearest selectable
     /// element of the same AutoNavGroup, or (direction null) to the next/previous one in tree order.</summary>
     private void Navigate(Vector2? direction, bool backwards) {
@@ -180,7 +176,7 @@ public class UiControls {
             return;
         if (element.CanBeSelected && element.DisplayArea.Width > 0 && element.DisplayArea.Height > 0)
             list.Add(element);
-        foreach (var child in element.GetChildren())
+        foreach (var child in element.Children)
             CollectSelectable(child, list);
     }
 

@@ -37,7 +37,6 @@ public class UiSystem {
 
     /// <summary>Called after the selected element of a root is drawn, inside the UI batch.</summary>
     public Element.DrawCallback OnSelectedElementDrawn;
-    public Element.GenericCallback OnSelectedElementChanged;
 
     public Rectangle Viewport => this.GraphicsDevice.Viewport.Bounds;
 
@@ -100,7 +99,7 @@ public class UiSystem {
     public IEnumerable<RootElement> GetRootElements() => this.SortedRoots.AsEnumerable().Reverse().ToArray();
 
     public void ApplyToAll(Action<Element> action) {
-        foreach (var root in this.SortedRoots.ToArray())
+        foreach (var root in this.SortedRoots)
             root.Element.AndChildren(action);
     }
 
@@ -111,7 +110,7 @@ public class UiSystem {
             this.SetAllDirty();
         }
         this.Controls.Update();
-        foreach (var root in this.SortedRoots.ToArray()) {
+        foreach (var root in this.SortedRoots) {
             if (this.rootElements.Contains(root))
                 root.Element.Update(time);
         }
@@ -122,10 +121,10 @@ public class UiSystem {
     public void Draw(GameTime time, SpriteBatch batch) {
         var watch = Stopwatch.StartNew();
         var context = CreateContext();
-        foreach (var root in this.SortedRoots.ToArray()) {
+        foreach (var root in this.SortedRoots) {
             if (root.Element.IsHidden)
                 continue;
-            Begin(batch, context);
+            context.Begin(batch);
             root.Element.DrawTransformed(time, batch, root.Element.DrawAlpha, context);
             batch.End();
         }
@@ -136,10 +135,7 @@ public class UiSystem {
 
     private List<RootElement> SortedRoots => this.sortedRoots ??= this.rootElements.Select((r, i) => (r, i)).OrderBy(t => t.r.Priority).ThenBy(t => t.i).Select(t => t.r).ToList();
 
-    private void SetAllDirty() {
-        foreach (var root in this.rootElements)
-            root.Element.AndChildren(e => e.SetAreaDirty());
-    }
+    private void SetAllDirty() => this.ApplyToAll(e => e.SetAreaDirty());
 
     /// <summary>Shows the tooltip attached to the hovered element (or, in auto-nav mode, the selected one) or its
     /// nearest ancestor that has one, after the tooltip's delay, and keeps it beside the mouse or the element.</summary>
@@ -179,14 +175,5 @@ public class UiSystem {
     // ---- sprite batch state (SpriteBatchContext comes from MLEM.Graphics) ----
 
     internal static SpriteBatchContext CreateContext() => new(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp);
-
-    internal static Matrix GetTransform(SpriteBatchContext context) => context.TransformMatrix == default ? Matrix.Identity : context.TransformMatrix;
-
-    internal static SpriteBatchContext WithTransform(SpriteBatchContext context, Matrix transform) {
-        context.TransformMatrix = transform;
-        return context;
-    }
-
-    internal static void Begin(SpriteBatch batch, SpriteBatchContext context) => context.Begin(batch);
 
 }

@@ -66,11 +66,6 @@ public class Button : Element {
         base.Update(time);
     }
 
-    protected internal override void Press(bool secondary) {
-        if (!this.IsDisabled)
-            base.Press(secondary);
-    }
-
     public override void Draw(GameTime time, SpriteBatch batch, float alpha, SpriteBatchContext context) {
         var tex = this.Texture;
         if (tex != null) {

@@ -20,7 +20,7 @@ public abstract class Element : GenericDataHolder {
     public delegate void OtherElementCallback(Element element, Element otherElement);
 
     /// <summary>The children in the order they were added (GetChildren order). Change only through AddChild/RemoveChild.</summary>
-    protected readonly List<Element> Children = new();
+    protected internal readonly List<Element> Children = new();
     private List<Element> sortedChildren;
 
     private Anchor anchor;
@@ -52,7 +52,6 @@ public abstract class Element : GenericDataHolder {
     public TimeCallback OnUpdated;
     public DrawCallback OnDrawn;
     public OtherElementCallback OnChildAdded;
-    public OtherElementCallback OnChildRemoved;
 
     protected Element(Anchor anchor, Vector2 size) {
         this.anchor = anchor;
@@ -131,7 +130,7 @@ public abstract class Element : GenericDataHolder {
             return this.area;
         }
     }
-    public RectangleF Area => ElementHelper.Offset(this.UnscrolledArea, this.ScrollOffset);
+    public RectangleF Area => this.UnscrolledArea.OffsetCopy(this.ScrollOffset);
     public RectangleF DisplayArea => ElementHelper.Shrink(this.Area, this.Padding, this.Scale);
     /// <summary>The area children are laid out in: the unscrolled area without Padding and ChildPadding.</summary>
     public virtual RectangleF ChildPaddedArea => ElementHelper.Shrink(ElementHelper.Shrink(this.UnscrolledArea, this.Padding, this.Scale), this.ChildPadding, this.Scale);
@@ -162,7 +161,6 @@ public abstract class Element : GenericDataHolder {
         element.Parent = null;
         if (this.System != null)
             element.AndChildren(e => e.RemovedFromUi());
-        this.OnChildRemoved?.Invoke(this, element);
         this.SetAreaDirty();
     }
 
@@ -254,7 +252,7 @@ public abstract class Element : GenericDataHolder {
 
     // ---- layout ----
 
-    private void SetLayout<T>(ref T field, T value) {
+    protected void SetLayout<T>(ref T field, T value) {
         if (EqualityComparer<T>.Default.Equals(field, value))
             return;
         field = value;
@@ -439,8 +437,9 @@ public abstract class Element : GenericDataHolder {
 
     public virtual void Update(GameTime time) {
         this.OnUpdated?.Invoke(this, time);
-        // callbacks may remove elements or whole roots meanwhile: only what is still in this tree and a UI goes on
-        foreach (var child in this.SortedChildren.ToArray()) {
+        // callbacks may remove elements or whole roots meanwhile (which builds a new sorted list and leaves this one as it is):
+        // only what is still in this tree and a UI goes on
+        foreach (var child in this.SortedChildren) {
             if (child.Parent == this && child.System != null)
                 child.Update(time);
         }
@@ -454,7 +453,7 @@ public abstract class Element : GenericDataHolder {
     }
 
     protected virtual void DrawChildren(GameTime time, SpriteBatch batch, float alpha, SpriteBatchContext context) {
-        foreach (var child in this.SortedChildren.ToArray()) {
+        foreach (var child in this.SortedChildren) {
             if (!child.IsHidden)
                 child.DrawTransformed(time, batch, alpha * child.DrawAlpha, context);
         }
@@ -467,11 +466,12 @@ public abstract class Element : GenericDataHolder {
             this.Draw(time, batch, alpha, context);
         } else {
             batch.End();
-            var transformed = UiSystem.WithTransform(context, this.Transform * UiSystem.GetTransform(context));
-            UiSystem.Begin(batch, transformed);
+            var transformed = context;
+            transformed.TransformMatrix = this.Transform * context.TransformMatrix;
+            transformed.Begin(batch);
             this.Draw(time, batch, alpha, transformed);
             batch.End();
-            UiSystem.Begin(batch, context);
+            context.Begin(batch);
         }
         if (this.IsSelected && this.System != null) {
             var indicator = this.System.Style.SelectionIndicator;

@@ -94,10 +94,6 @@ public static class ElementHelper {
 
     // ---- layout helpers ----
 
-    internal static RectangleF Offset(RectangleF rect, Vector2 offset) {
-        return offset == Vector2.Zero ? rect : new RectangleF(rect.Location + offset, new Vector2(rect.Width, rect.Height));
-    }
-
     internal static RectangleF Shrink(RectangleF rect, Padding padding, float scale) {
         return new RectangleF(
             new Vector2(rect.X + padding.Left * scale, rect.Y + padding.Top * scale),

@@ -76,7 +76,7 @@ public class Panel : Group {
     /// <summary>Moves every element inside the panel by the scroll amount (added to the panel's own scroll offset).</summary>
     private void ApplyScrollOffset() {
         var offset = this.ScrollOffset - new Vector2(0, this.ScrollBar.CurrentValue * this.Scale);
-        foreach (var child in this.GetChildren()) {
+        foreach (var child in this.Children) {
             if (child != this.ScrollBar)
                 SetScrollOffset(child, offset);
         }
@@ -88,7 +88,7 @@ public class Panel : Group {
             panel.ApplyScrollOffset();
             return;
         }
-        foreach (var child in element.GetChildren())
+        foreach (var child in element.Children)
             SetScrollOffset(child, offset);
     }
 

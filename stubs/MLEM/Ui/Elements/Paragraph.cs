@@ -54,12 +54,12 @@ public class Paragraph : Element {
 
     public float TextScale {
         get => this.textScale >= 0 ? this.textScale : this.Style.Value?.TextScale ?? 1;
-        set => this.SetTextLayout(ref this.textScale, value);
+        set => this.SetLayout(ref this.textScale, value);
     }
 
     public float TextScaleMultiplier {
         get => this.textScaleMultiplier;
-        set => this.SetTextLayout(ref this.textScaleMultiplier, value);
+        set => this.SetLayout(ref this.textScaleMultiplier, value);
     }
 
     public Color TextColor {
@@ -79,7 +79,7 @@ public class Paragraph : Element {
     /// <summary>Cut lines that don't fit with an ellipsis instead of wrapping them.</summary>
     public bool TruncateIfLong {
         get => this.truncateIfLong;
-        set => this.SetTextLayout(ref this.truncateIfLong, value);
+        set => this.SetLayout(ref this.truncateIfLong, value);
     }
 
     /// <summary>Paragraphs can be moused only when they hold links, unless set otherwise.</summary>
@@ -87,9 +87,6 @@ public class Paragraph : Element {
         get => this.canBeMoused ?? this.hasLinks;
         set => this.canBeMoused = value;
     }
-
-    /// <summary>The formatted text as laid out at the last area update.</summary>
-    public TokenizedString TokenizedText => this.tokens;
 
     public Paragraph(Anchor anchor, float width, string text, bool autoAdjustWidth = false) : base(anchor, new Vector2(width, 0)) {
         this.text = text ?? string.Empty;
@@ -101,13 +98,6 @@ public class Paragraph : Element {
         this.GetTextCallback = textCallback;
         this.AutoAdjustWidth = autoAdjustWidth;
         this.CanBeSelected = false;
-    }
-
-    private void SetTextLayout<T>(ref T field, T value) {
-        if (EqualityComparer<T>.Default.Equals(field, value))
-            return;
-        field = value;
-        this.SetAreaDirty();
     }
 
     /// <summary>The scale the text is drawn with: <see cref="TextScale"/> × <see cref="TextScaleMultiplier"/> × the UI scale.</summary>
