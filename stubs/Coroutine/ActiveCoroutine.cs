@@ -9,9 +9,6 @@ public class ActiveCoroutine {
 
     /// <summary>True once the coroutine has run to its end, thrown, or been cancelled.</summary>
     public bool IsFinished { get; private set; }
-    /// <summary>True if <see cref="Cancel"/> stopped the coroutine before it ended.</summary>
-    public bool WasCanceled { get; private set; }
-
     internal ActiveCoroutine(IEnumerator<Wait> enumerator) {
         this.enumerator = enumerator;
     }
@@ -21,7 +18,6 @@ public class ActiveCoroutine {
         if (this.IsFinished)
             return false;
         this.IsFinished = true;
-        this.WasCanceled = true;
         this.enumerator.Dispose();
         return true;
     }

@@ -23,6 +23,8 @@ public class AnimationFrame : GenericDataHolder
 public class SpriteAnimation
 {
     private readonly AnimationFrame[] frames;
+    /// <summary>How long one loop of the frames lasts.</summary>
+    private readonly double loopSeconds;
     private int currentIndex;
     private double timeInFrame;
 
@@ -31,13 +33,13 @@ public class SpriteAnimation
         if (frames.Length <= 0)
             throw new ArgumentException("An animation needs at least one frame", nameof(frames));
         this.frames = frames;
+        this.loopSeconds = frames.Sum(f => Math.Max(0, f.Seconds));
     }
 
     /// <summary>An animation that shows each region as one single-layer frame for <paramref name="timePerFrame"/> seconds.</summary>
     public SpriteAnimation(double timePerFrame, params TextureRegion[] regions) : this(regions.Select(r => new AnimationFrame(timePerFrame, r)).ToArray()) { }
 
     public AnimationFrame this[int index] => this.frames[index];
-    public int FrameCount => this.frames.Length;
     public AnimationFrame CurrentFrame => this.frames[this.currentIndex];
     public TextureRegion CurrentRegion => this.CurrentFrame.Region;
     public IList<TextureRegion> CurrentRegions => this.CurrentFrame.Regions;
@@ -50,9 +52,8 @@ public class SpriteAnimation
             this.timeInFrame -= Math.Max(0, this.CurrentFrame.Seconds);
             this.currentIndex = (this.currentIndex + 1) % this.frames.Length;
         }
-        var loop = this.frames.Sum(f => Math.Max(0, f.Seconds));
-        if (loop > 0 && this.timeInFrame > loop)
-            this.timeInFrame %= loop;
+        if (this.loopSeconds > 0 && this.timeInFrame > this.loopSeconds)
+            this.timeInFrame %= this.loopSeconds;
     }
 
     /// <summary>Starts again from the first frame.</summary>

@@ -32,26 +32,6 @@ public abstract class GenericFont {
         return new Vector2(width, lines.Length * this.LineHeight);
     }
 
-    /// <summary>Cuts each line of the text so that it fits into <paramref name="width"/> at the given scale, appending <paramref name="ellipsis"/> where it cut.</summary>
-    public string TruncateString(string text, float width, float scale, string ellipsis = "") {
-        var ret = new StringBuilder();
-        var lines = text.Split('\n');
-        for (var l = 0; l < lines.Length; l++) {
-            var line = lines[l];
-            if (this.MeasureLineWidth(line) * scale > width) {
-                var max = width / scale - this.MeasureLineWidth(ellipsis);
-                var len = line.Length;
-                while (len > 0 && this.MeasureLineWidth(line[..len]) > max)
-                    len--;
-                line = line[..len] + ellipsis;
-            }
-            if (l > 0)
-                ret.Append('\n');
-            ret.Append(line);
-        }
-        return ret.ToString();
-    }
-
     /// <summary>Word-wraps plain text so that no line is wider than <paramref name="width"/> at the given scale, only by inserting line breaks
     /// (spaces stay at the end of the line before the break); words longer than a line are split.</summary>
     public string SplitString(string text, float width, float scale) {

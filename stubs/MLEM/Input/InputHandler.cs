@@ -2,12 +2,11 @@
 using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Input.Touch;
 
 namespace MLEM.Input;
 
 /// <summary>
-/// Keeps this frame's and last frame's keyboard, mouse, gamepad and touch state. An input is "down" while held and
+/// Keeps this frame's and last frame's keyboard, mouse and gamepad state. An input is "down" while held and
 /// "pressed" in the frame it went down. A press can be consumed (by the UI) so that <see cref="IsPressedAvailable"/>
 /// no longer reports it to the game's tools; consumption is cleared every <see cref="Update"/>.
 /// </summary>
@@ -23,8 +22,6 @@ public class InputHandler {
     public KeyboardState LastKeyboardState { get; private set; }
     public MouseState MouseState { get; private set; }
     public MouseState LastMouseState { get; private set; }
-    public TouchCollection TouchState { get; private set; }
-    public TouchCollection LastTouchState { get; private set; }
     /// <summary>One more than the highest index of a connected gamepad.</summary>
     public int ConnectedGamepads { get; private set; }
 
@@ -33,14 +30,9 @@ public class InputHandler {
     public int ScrollWheel => this.MouseState.ScrollWheelValue;
     public int LastScrollWheel => this.LastMouseState.ScrollWheelValue;
 
-    /// <summary>Every input held this frame, on any device.</summary>
-    public IEnumerable<GenericInput> InputsDown => this.down;
-    /// <summary>Every input that went down this frame, on any device.</summary>
-    public IEnumerable<GenericInput> InputsPressed => this.down.Where(i => !this.lastDown.Contains(i));
-
     private readonly GamePadState[] gamepads = new GamePadState[Math.Min(4, GamePad.MaximumGamePadCount)];
     private readonly GamePadState[] lastGamepads = new GamePadState[Math.Min(4, GamePad.MaximumGamePadCount)];
-    private HashSet<GenericInput> down = [], lastDown = [];
+    private readonly HashSet<GenericInput> down = [];
     private readonly HashSet<GenericInput> consumed = [];
     private readonly Dictionary<GenericInput, TimeSpan> downSince = new();
     private readonly Dictionary<GenericInput, TimeSpan> heldBeforeRelease = new();
@@ -54,10 +46,8 @@ public class InputHandler {
     public void Update() {
         this.LastKeyboardState = this.KeyboardState;
         this.LastMouseState = this.MouseState;
-        this.LastTouchState = this.TouchState;
         this.KeyboardState = Keyboard.GetState();
         this.MouseState = Mouse.GetState();
-        this.TouchState = TouchPanel.GetState();
         this.ConnectedGamepads = 0;
         for (var i = 0; i < this.gamepads.Length; i++) {
             this.lastGamepads[i] = this.gamepads[i];
@@ -67,7 +57,6 @@ public class InputHandler {
         }
         this.consumed.Clear();
 
-        (this.lastDown, this.down) = (this.down, this.lastDown);
         this.down.Clear();
         foreach (var key in this.KeyboardState.GetPressedKeys())
             this.down.Add(key);
@@ -96,11 +85,9 @@ public class InputHandler {
     }
 
     public GamePadState GetGamepadState(int index) => this.gamepads[index];
-    public GamePadState GetLastGamepadState(int index) => this.lastGamepads[index];
 
     /// <summary>Whether the input is held. For gamepad buttons, <paramref name="index"/> picks a gamepad; -1 means any.</summary>
     public bool IsDown(GenericInput input, int index = -1) => this.IsDown(input, index, false);
-    public bool IsUp(GenericInput input, int index = -1) => !this.IsDown(input, index, false);
     /// <summary>Whether the input went down this frame.</summary>
     public bool IsPressed(GenericInput input, int index = -1) => this.IsDown(input, index, false) && !this.IsDown(input, index, true);
     /// <summary>Whether the input went up this frame.</summary>

@@ -96,9 +96,6 @@ public struct RectangleF : IEquatable<RectangleF>
     /// <summary>A copy shrunk by <paramref name="amount"/> on each side.</summary>
     public RectangleF Shrink(Vector2 amount) => new(this.X + amount.X, this.Y + amount.Y, this.Width - amount.X * 2, this.Height - amount.Y * 2);
 
-    /// <summary>A copy shrunk by the padding's sides.</summary>
-    public RectangleF Shrink(Padding padding) => new(this.X + padding.Left, this.Y + padding.Top, this.Width - padding.Width, this.Height - padding.Height);
-
     public static implicit operator RectangleF(Rectangle rect) => new(rect.X, rect.Y, rect.Width, rect.Height);
 
     public static explicit operator Rectangle(RectangleF rect) =>

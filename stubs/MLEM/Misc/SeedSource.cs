@@ -79,8 +79,6 @@ public static class SingleRandom
     /// <summary>A float in [<paramref name="min"/>, <paramref name="max"/>) determined by <paramref name="source"/>.</summary>
     public static float Single(float min, float max, SeedSource source) => min + Single(source) * (max - min);
 
-    public static int Int(SeedSource source) => SeedSource.Mix(source.Get()) & int.MaxValue;
-
     /// <summary>An entry chosen with a probability proportional to its weight, determined by <paramref name="source"/>.</summary>
     public static T GetRandomWeightedEntry<T>(IList<T> entries, Func<T, float> weightFunc, SeedSource source) =>
         Extensions.RandomExtensions.PickWeighted(entries, weightFunc, Single(source));

@@ -1,6 +1,7 @@
 // Part of the replacement for the MLEM library, written from the game's calls.
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using MLEM.Extensions;
 using MLEM.Misc;
 
 namespace MLEM.Textures;
@@ -24,13 +25,8 @@ public static class TextureRegionExtensions
         batch.Draw(texture.Texture, destinationRectangle, texture.Area, color);
 
     /// <summary>Draws the region stretched over a float rectangle; <paramref name="origin"/> (in region pixels) lands on the rectangle's location.</summary>
-    public static void Draw(this SpriteBatch batch, TextureRegion texture, RectangleF destinationRectangle, Color color, float rotation = 0, Vector2 origin = default, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0)
-    {
-        if (texture.Width == 0 || texture.Height == 0)
-            return;
-        var scale = destinationRectangle.Size / texture.Size.ToVector2();
-        batch.Draw(texture.Texture, destinationRectangle.Location, texture.Area, color, rotation, origin, scale, effects, layerDepth);
-    }
+    public static void Draw(this SpriteBatch batch, TextureRegion texture, RectangleF destinationRectangle, Color color, float rotation = 0, Vector2 origin = default, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0) =>
+        batch.Draw(texture.Texture, destinationRectangle, texture.Area, color, rotation, origin, effects, layerDepth);
 
     /// <summary>Draws the region with <paramref name="batch"/>; the argument order lets callers name only what they need.</summary>
     public static void Draw(this TextureRegion texture, SpriteBatch batch, Vector2 position, Color color, float rotation = 0, Vector2 origin = default, float scale = 1, SpriteEffects effects = SpriteEffects.None, float layerDepth = 0) =>

@@ -43,11 +43,4 @@ public class UniformTextureAtlas
     }
 
     public TextureRegion this[Point position] => this[position.X, position.Y];
-
-    /// <summary>Every cell with its grid position, row by row.</summary>
-    public IEnumerable<(Point Position, TextureRegion Region)> GetRegions()
-    {
-        for (var i = 0; i < this.regions.Length; i++)
-            yield return (new Point(i % this.RegionAmountX, i / this.RegionAmountX), this.regions[i]);
-    }
 }
