@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.Serialization;
 using Microsoft.Xna.Framework;
 using MLEM.Data.Json;
@@ -52,27 +50,5 @@ public class Memory : JsonTypeSafeGenericDataHolder
 
     public virtual void Update(GameTime time, TimeSpan passedInGame, float speedMultiplier)
     {
-    }
-
-    private static Dictionary<MemoryType, ActionType> actionsDone;
-
-    /// <summary>
-    /// Whether this memory carries the given property.
-    /// </summary>
-    public bool HasProperty(MemoryProperty property) => this.GetProperty(null, property) != null;
-
-    /// <summary>
-    /// Returns the given property of this memory, or <paramref name="defaultValue"/> if it carries none.
-    /// A memory of one of the <see cref="MemoryType.ActionDone"/> types carries the <see cref="ActionType"/> it was created for as <see cref="MemoryProperty.Action"/>.
-    /// </summary>
-    public object GetProperty(object defaultValue, MemoryProperty property)
-    {
-        if (property == MemoryProperty.Action)
-        {
-            actionsDone ??= MemoryType.ActionDone.ToDictionary(kv => kv.Value, kv => kv.Key);
-            if (this.Type != null && actionsDone.TryGetValue(this.Type, out var action))
-                return action;
-        }
-        return defaultValue;
     }
 }

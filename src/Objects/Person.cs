@@ -523,10 +523,7 @@ public partial class Person : MapObject, IUpdatingObject
     /// <summary>
     /// A latest-first list of actions this person recently did
     /// </summary>
-    public IEnumerable<(ActionType Type, Memory Memory)> RecentActions => this.Memories.SelectMany(kv => kv.Value.Select(m => (kv.Key, m)))
-                                                                               .Where(kv => kv.Item1 != "_generic" && kv.Item2.HasProperty(MemoryProperty.Action))
-                                                                               .Select(kv => ((ActionType)kv.Item2.GetProperty(null, MemoryProperty.Action), kv.Item2))
-                                                                               .OrderBy(kv => kv.Item2.TimeSinceOccured);
+    public IEnumerable<(ActionType Type, Memory Memory)> RecentActions => GetMemories(this).OrderBy(kv => kv.Item2.TimeSinceOccured);
 
     /// <summary>
     /// The update mode of this person. People in the current household are always updated
