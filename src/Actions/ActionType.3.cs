@@ -922,11 +922,7 @@ public partial class ActionType : IEmotionSource
 	public static readonly ActionType Woodworking = ActionType.Register(new TypeSettings("Woodworking", ObjectCategory.WoodworkingItem, typeof(WoodworkingAction))
 	{
 		Ai = { PassivePriority = p => 10 * MathHelper.Clamp(1 - p.GetNeedPercentage(NeedType.Entertainment), 0.1f, 1), CanDoRandomly = true },
-		PossibleArguments = (i, _) => WoodworkingRecipe.Recipes.Values.Select(r => new ActionArgument(r.Name, r)
-		{
-			DisplayName = () => r.Output.GetDisplayName(),
-			CanExecute = (i2, _) => i2.Person.HasSkillLevel(SkillType.Woodworking, r.RequiredLevel) ? CanExecuteResult.Valid : CanExecuteResult.NotEnoughSkill
-		}),
+		PossibleArguments = (i, _) => WoodworkingRecipe.GetVarieties(i),
 		CanExecute = ActionType.IsEmptyHanded,
 		RequiredAges = AgeGroup.Adult
 	});
