@@ -1268,9 +1268,7 @@ public class GameImpl : MlemGame {
 				// A save given at launch starts right after the main menu appears; a missing save
 				// is only logged.
 				if (ProgramConfig.SaveToLaunch != null) {
-					// Loading looks in the save's folder, which would create it, so a missing save is
-					// checked for first and doesn't leave an empty save behind.
-					var perSaveOptions = Directory.Exists(Path.Combine(SaveHandler.GetSavesDir().FullName, ProgramConfig.SaveToLaunch)) ? PerSaveOptions.Load(ProgramConfig.SaveToLaunch) : null;
+					var perSaveOptions = PerSaveOptions.Load(ProgramConfig.SaveToLaunch);
 					if (perSaveOptions != null)
 						this.StartGame(ProgramConfig.SaveToLaunch, perSaveOptions);
 					else

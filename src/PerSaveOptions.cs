@@ -74,7 +74,8 @@ public static PerSaveOptions Instance { get; internal set; }
 	public static PerSaveOptions Load(string save, bool create = false)
 	{
 		PerSaveOptions ret = null;
-		var file = GetFile(save);
+		// read without GetFile, which creates the save's folder: a missing save stays missing
+		var file = new FileInfo(Path.Combine(SaveHandler.GetSavesDir().FullName, save, "Options.json"));
 		if(file.Exists)
 		{
 			// A broken file is logged and treated as missing, so it is either replaced by defaults
