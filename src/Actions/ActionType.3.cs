@@ -876,7 +876,7 @@ public partial class ActionType : IEmotionSource
 	public static readonly ActionType HaveBaby = ActionType.Register(new("HaveBaby", ObjectCategory.Self, typeof(HaveBabyAction))
 	{
 		Ai = { PassivePriority = p => p.IsInLabor ? 10000 : 0, IgnoreAiDisabled = true, CanDoAtAnyPoint = true },
-		CanExecute = (_, _) => CanExecuteResult.Valid
+		CanExecute = (i, _) => i.Person.IsInLabor ? CanExecuteResult.Valid : CanExecuteResult.Hidden
 	});
 	public static readonly ActionType HaveAbortion = ActionType.Register(new("HaveAbortion", ObjectCategory.Self, typeof(HaveAbortionAction))
 	{

@@ -194,7 +194,10 @@ public partial class Person : MapObject, IUpdatingObject
         // When the held object is not animated, the offset stays fixed at the first frame of the
         // current animation.
         var frame = this.AnimateHeldObject ? baseAnim.CurrentFrame : baseAnim.CurrentAnimation[0];
-        var offset = HoldingOffsets[this.Age][frame.GetData<int>("HoldingOffsetIndex")];
+        // A pose without holding offsets (a negative start, as laying for adults and children) has a
+        // negative index, which gives a negative offset: the item is not shown in that pose.
+        var index = frame.GetData<int>("HoldingOffsetIndex");
+        var offset = index >= 0 ? HoldingOffsets[this.Age][index] : -Vector2.One;
 
         if (includeItemOffsets)
         {

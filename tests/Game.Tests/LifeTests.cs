@@ -403,11 +403,13 @@ public class LifeTests(GameFixture game) {
         });
         Cheat("ExtremelyFast");
         try {
-            // a pregnancy that is due goes into labor and the birth takes the mother out of town
+            // a pregnancy that is due goes into labor and the birth takes the mother out of town; only labor offers the birth
+            bool Offered(Person p) => p.CanExecuteAction(ActionType.HaveBaby, ActionInfo.FromSelf(p)) == CanExecuteResult.Valid;
+            Assert.False(game.Run(() => Offered(mother) || Offered(father)));
             Cheat("Pregnancy 1 " + father.FullName.Replace(" ", ""));
-            Assert.True(game.Run(() => mother.IsPregnant));
+            Assert.True(game.Run(() => mother.IsPregnant && !Offered(mother)));
             game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
-            game.WaitUntil(() => mother.IsInLabor || mother.CurrentActions.Any(a => a.Type == ActionType.HaveBaby), 120);
+            game.WaitUntil(() => mother.IsInLabor && Offered(mother), 120);
             game.WaitUntil(() => Ui.Get("HadBaby") != null, 120);
 
             // the baby is named in a popup that pauses the game; its Okay button can be scrolled to
@@ -476,6 +478,35 @@ public class LifeTests(GameFixture game) {
         } finally {
             Cheat("ExtremelyFast");
         }
+    }
+
+    [Fact]
+    public void PersonHoldingAnItemSleepsInBed() {
+        var lot = game.CreateHousehold("LifeSleepHolding");
+        var (person, bed, toy) = game.Run(() => {
+            var p = GameImpl.Instance.CurrentHousehold.Members.Single();
+            var b = FurnitureType.ModernSingleBed.Construct<Furniture>(FurnitureType.ModernSingleBed.Settings.DefaultColors, p.Map, lot.Area.Location.ToVector2() + new Vector2(6, 6), 0);
+            p.Map.AddObject(b);
+            var t = FurnitureType.ToyCar.Construct<Furniture>(FurnitureType.ToyCar.Settings.DefaultColors, p.Map, lot.Area.Location.ToVector2() + new Vector2(3.5f, 6.5f), 0);
+            p.Map.AddObject(t);
+            p.Needs[NeedType.Energy.Name].Value = Need.Max * 0.1f;
+            return (p, b, t);
+        });
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+        UseFromMenu(toy, ActionType.PickUp);
+        game.WaitUntil(() => person.GetHeldObject<Furniture>() == toy, 120);
+
+        // sleeping with the toy in hand lays the person down, and the held toy is not drawn in that pose
+        UseFromMenu(bed, ActionType.Sleep);
+        game.WaitUntil(() => person.CurrentPose == Pose.Laying, 120);
+        var draws = 0;
+        game.Run(() => GameImpl.Instance.OnDraw += (_, _) => draws++);
+        game.WaitUntil(() => draws >= 10 || person.CurrentPose != Pose.Laying);
+        game.Run(() => {
+            Assert.Same(toy, person.GetHeldObject<Furniture>());
+            Assert.False(person.ShouldDrawHeldItem());
+            GameImpl.Instance.Speed = GameSpeed.Regular;
+        });
     }
 
     [Fact]
