@@ -441,6 +441,10 @@ public class HouseholdTests(GameFixture game) : IDisposable {
         // the lot tool appears; dragging over free ground makes a lot there
         this.PressButton("InGameUi", b => b == this.ToolButton(nameof(LotTool)));
         var count = game.Run(() => GameImpl.Instance.CurrentMap.GetLots().Count());
+        // a plain click, or a drag along one row, marks no area and adds no lot
+        this.Frames(F(new Vector2(3, 42), false), F(new Vector2(3, 42), true), F(new Vector2(3, 42), false));
+        this.Frames(F(new Vector2(3, 42), true), F(new Vector2(9, 42), true), F(new Vector2(9, 42), false));
+        game.Run(() => Assert.Equal(count, GameImpl.Instance.CurrentMap.GetLots().Count()));
         this.Frames(F(new Vector2(3, 42), false), F(new Vector2(3, 42), true), F(new Vector2(6, 44), true), F(new Vector2(9, 46), true), F(new Vector2(9, 46), false));
         game.Run(() => {
             Assert.Equal(count + 1, GameImpl.Instance.CurrentMap.GetLots().Count());

@@ -117,8 +117,15 @@ public class MenuTests(GameFixture game) {
         // Load Game is only offered while there are saves
         Assert.Equal(!Directory.EnumerateDirectories(Path.Combine(game.GameDir, "Saves")).Any(), loadHidden);
 
-        // the accessibility icon opens the options on their accessibility tab
-        Press<Image>("MainMenu", i => i.OnPressed != null && i.Anchor == Anchor.TopRight);
+        // the accessibility icon under the mouse takes it, and opens the options on their accessibility tab
+        // (notifications lie over it while shown, so those left over are clicked away first)
+        static Panel[] Notifications() => Ui.Get("MainMenu").Element.GetChildren<Panel>(p => p.OnPressed != null && p.GetChildren<Group>().Any(g => g.OnDrawn != null), true).ToArray();
+        game.Run(() => Array.ForEach(Notifications(), n => n.OnPressed(n)));
+        game.WaitUntil(() => Notifications().Length == 0);
+        var icon = game.Run(() => Find<Image>("MainMenu", i => i.OnPressed != null && i.Anchor == Anchor.TopRight));
+        game.Run(() => Mouse.SetPosition((int) icon.DisplayArea.Center.X, (int) icon.DisplayArea.Center.Y));
+        game.WaitUntil(() => Ui.Controls.MousedElement == icon);
+        Press<Image>("MainMenu", i => i == icon);
         game.WaitUntil(() => FindText("Options", Text("UiAnimations")) != null);
         CloseOptions(true);
     }
@@ -188,6 +195,21 @@ public class MenuTests(GameFixture game) {
             Options.Instance.InstantTooltips = false;
             Options.Instance.Save();
         });
+    }
+
+    [Fact]
+    public void OptionsTabOpensAtTheTopAfterAScrolledOne() {
+        OpenOptions(OptionsMenu.Tab.Controls);
+        var panel = game.Run(() => {
+            var p = FindText("Options", Text("Controls")).Parent as Panel;
+            Assert.True(p.ScrollBar.MaxValue > 0);
+            p.ScrollBar.CurrentValue = p.ScrollBar.MaxValue;
+            return p;
+        });
+        Press<Button>("Options", b => TooltipOf(b) == Text("Audio"));
+        game.WaitUntil(() => FindText("Options", Text("StingVolume")) != null);
+        Assert.Equal(0, game.Run(() => panel.ScrollBar.CurrentValue));
+        CloseOptions();
     }
 
     [Fact]

@@ -27,7 +27,7 @@ public struct RectangleF : IEquatable<RectangleF>
     public float Right => this.X + this.Width;
     public float Top => this.Y;
     public float Bottom => this.Y + this.Height;
-    public bool IsEmpty => this.X == 0 && this.Y == 0 && this.Width == 0 && this.Height == 0;
+    public bool IsEmpty => this.Width <= 0 || this.Height <= 0;
     public Vector2 Center => new(this.X + this.Width / 2, this.Y + this.Height / 2);
 
     public Vector2 Location {

@@ -298,8 +298,8 @@ public abstract class Element : GenericDataHolder {
             var inner = this.ChildPaddedArea;
             var outerW = this.area.Width - inner.Width;
             var outerH = this.area.Height - inner.Height;
-            // without children, a size given in units is kept (an icon drawn in OnDrawn); a share of the parent collapses
-            var empty = this.Children.Count == 0;
+            // without children, a size given in units is kept by an element drawn in OnDrawn (an icon); others collapse
+            var empty = this.Children.Count == 0 && this.OnDrawn != null;
             if (this.SetWidthBasedOnChildren && !(empty && this.Size.X > 1))
                 autoSize.X = this.GetChildrenExtent(inner, true) + outerW;
             if (this.SetHeightBasedOnChildren && !(empty && this.Size.Y > 1))

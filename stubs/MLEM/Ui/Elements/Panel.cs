@@ -49,6 +49,9 @@ public class Panel : Group {
     /// <summary>Removes the matching children, but never the panel's own <see cref="ScrollBar"/>.</summary>
     public override void RemoveChildren(Func<Element, bool> condition = null) {
         base.RemoveChildren(c => c != this.ScrollBar && (condition == null || condition(c)));
+        // a panel emptied of its content starts at the top again
+        if (this.ScrollBar != null && this.Children.Count == 1)
+            this.ScrollBar.CurrentValue = 0;
     }
 
     public override void ForceUpdateArea() {

@@ -74,6 +74,12 @@ public class TextField : Element {
         this.Multiline = multiline;
         if (text != null)
             this.SetText(text, true);
+        // once selected, the platform's on-screen keyboard is asked for the text; null means there is none, so typing goes on here
+        this.OnSelected += async _ => {
+            var typed = await MlemPlatform.Current.OpenOnScreenKeyboard(this.PlaceholderText, null, this.text, false);
+            if (typed != null)
+                this.SetText(typed);
+        };
     }
 
     /// <summary>Replaces the text. If it doesn't pass the rule, nothing changes, unless <paramref name="removeMismatching"/> is set, which
