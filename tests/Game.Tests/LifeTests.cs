@@ -536,55 +536,44 @@ public class LifeTests(GameFixture game) {
     public void SecondMapIsAddedSwitchedToAndTravelledTo() {
         game.CreateHousehold("LifeMaps");
         var person = game.Run(() => Selected());
-        // the bundled content has one map, so the map switch is unavailable at first
+        // a new save holds only the map it started on, so the map switch is unavailable at first
         var mapButton = game.Run(() => FindAll<Button>(b => b.GetChildren<Image>().Any(i => i.Texture?.Area == TextureHandler.UiTexture[19, 3].Area)).Single());
         game.Run(() => {
             Assert.True(mapButton.IsDisabled);
             Assert.Equal(Text("MapSwitchUnavailable"), TooltipText(mapButton));
         });
 
-        // the town saved as a custom map (the export cheat) is added to the save in the gameplay options
-        var custom = Path.Combine(game.GameDir, "Custom Maps", "LifeMaps");
-        try {
-            Cheat("ExportCustomMap");
-            Assert.True(File.Exists(custom + ".json"));
-            // a map's maker puts a description and a preview beside it
-            File.WriteAllText(custom + ".txt", "The town again.");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Content", "Maps", "Town.png"), custom + ".png");
-            OpenInGameMenu();
-            game.Press("InGameMenu", Text("Options"));
-            game.WaitUntil(() => Ui.Get("Options") != null);
-            PressButtonWithTooltip(Text("Gameplay"));
-            game.Run(() => {
-                var row = Ui.Get("Options").Element.GetChildren<Panel>(p => p.GetChildren<Paragraph>().Any(t => t.Text == "LifeMaps"), true).Single();
-                var add = row.GetChildren<Button>(b => TooltipOf(b) == Text("AddMapToSave"), true).Single();
-                add.OnPressed(add);
-            });
-            game.WaitUntil(() => GameImpl.Instance.CurrentMaps.Count == 2 && Ui.Get("LoadingScreen") == null && Ui.Get("Transition") == null, 120);
-            var other = game.Run(() => GameImpl.Instance.CurrentMaps["LifeMaps"]);
-            game.Run(() => Ui.Get("Options").Element.OnPressed(Ui.Get("Options").Element));
-            game.WaitUntil(() => Ui.Get("Options") == null);
-            game.Run(() => Ui.Remove("InGameMenu"));
+        // the bundled village is added to the save in the gameplay options
+        var village = Localization.Get(LnCategory.Names, "Village");
+        OpenInGameMenu();
+        game.Press("InGameMenu", Text("Options"));
+        game.WaitUntil(() => Ui.Get("Options") != null);
+        PressButtonWithTooltip(Text("Gameplay"));
+        game.Run(() => {
+            var row = Ui.Get("Options").Element.GetChildren<Panel>(p => p.GetChildren<Paragraph>().Any(t => t.Text == village), true).Single();
+            var add = row.GetChildren<Button>(b => TooltipOf(b) == Text("AddMapToSave"), true).Single();
+            add.OnPressed(add);
+        });
+        game.WaitUntil(() => GameImpl.Instance.CurrentMaps.Count == 2 && Ui.Get("LoadingScreen") == null && Ui.Get("Transition") == null, 120);
+        var other = game.Run(() => GameImpl.Instance.CurrentMaps["Village"]);
+        game.Run(() => Ui.Get("Options").Element.OnPressed(Ui.Get("Options").Element));
+        game.WaitUntil(() => Ui.Get("Options") == null);
+        game.Run(() => Ui.Remove("InGameMenu"));
 
-            // the map button now switches the view to the other map and back
-            game.WaitUntil(() => !mapButton.IsDisabled && TooltipText(mapButton) == Text("MapSwitch"));
-            SwitchMapTo("LifeMaps");
-            game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
-            SwitchMapTo(Localization.Get(LnCategory.Names, "Town"));
-            game.WaitUntil(() => GameImpl.Instance.CurrentMap == person.Map && Ui.Get("Transition") == null);
+        // the map button now switches the view to the other map and back
+        game.WaitUntil(() => !mapButton.IsDisabled && TooltipText(mapButton) == Text("MapSwitch"));
+        SwitchMapTo(village);
+        game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
+        SwitchMapTo(Localization.Get(LnCategory.Names, "Town"));
+        game.WaitUntil(() => GameImpl.Instance.CurrentMap == person.Map && Ui.Get("Transition") == null);
 
-            // the person travels there, out of town for a while, and the camera follows them over
-            UseFromMenu(person, ActionType.TravelToMap, argument: "LifeMaps");
-            game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
-            game.WaitUntil(() => person.Map == other, 120);
-            game.Run(() => GameImpl.Instance.FollowPerson(person));
-            game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
-            game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
-        } finally {
-            // the map made for this test is taken away again, so other saves don't list it
-            foreach (var ext in new[] { ".json", ".txt", ".png" })
-                File.Delete(custom + ext);
-        }
+        // the person travels there, out of town for a while, and the camera follows them over
+        UseFromMenu(person, ActionType.TravelToMap, argument: village);
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.VeryFast);
+        game.WaitUntil(() => person.Map == other, 120);
+        game.Run(() => GameImpl.Instance.FollowPerson(person));
+        game.WaitUntil(() => GameImpl.Instance.CurrentMap == other && Ui.Get("Transition") == null);
+        game.Run(() => GameImpl.Instance.Speed = GameSpeed.Regular);
     }
 
     [Fact]
