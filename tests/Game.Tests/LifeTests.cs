@@ -500,9 +500,11 @@ public class LifeTests(GameFixture game) {
         UseFromMenu(bed, ActionType.Sleep);
         game.WaitUntil(() => person.CurrentPose == Pose.Laying, 120);
         var draws = 0;
-        game.Run(() => GameImpl.Instance.OnDraw += (_, _) => draws++);
+        MlemGame.GenericCallback count = (_, _) => draws++;
+        game.Run(() => GameImpl.Instance.OnDraw += count);
         game.WaitUntil(() => draws >= 10 || person.CurrentPose != Pose.Laying);
         game.Run(() => {
+            GameImpl.Instance.OnDraw -= count;
             Assert.Same(toy, person.GetHeldObject<Furniture>());
             Assert.False(person.ShouldDrawHeldItem());
             GameImpl.Instance.Speed = GameSpeed.Regular;
