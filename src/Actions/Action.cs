@@ -768,9 +768,9 @@ namespace TinyLife.Actions {
 
             // The upper bound of Random.Next is exclusive, so the count is 1 to MaximumArguments.
             // With a maximum of 3 it is 1, 2 or 3.
-            ActionArgument[] arguments = new ActionArgument[Random.Next(1, type.Settings.MaximumArguments + 1)];
-            // Too few valid arguments for the drawn count gives an empty array, not null. Null is
-            // kept for "arguments not possible at all".
+            ActionArgument[] arguments = new ActionArgument[Math.Min(Random.Next(1, type.Settings.MaximumArguments + 1), validArguments.Count)];
+            // The drawn count is capped at the number of valid arguments, so no valid arguments
+            // gives an empty array, not null. Null is kept for "arguments not possible at all".
             if (validArguments.Count < arguments.Length)
                 return Array.Empty<ActionArgument>();
 
