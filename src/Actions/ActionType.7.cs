@@ -156,7 +156,7 @@ namespace TinyLife.Actions
         /// </summary>
         public static readonly ActionType TeachingHomework = new(4010) {
             CanExecute = (i, av) => i.Person.CanExecuteAction(DoHomework, i, av),
-            CanSpawnFrom = (i, av) => i.Person.Age > AgeGroup.Adult ? CanExecuteResult.Valid : CanExecuteResult.Hidden,
+            CanSpawnFrom = (i, av) => i.Person.Age >= AgeGroup.Adult ? CanExecuteResult.Valid : CanExecuteResult.Hidden,
             GetMin = p => 1500,
         };
 
