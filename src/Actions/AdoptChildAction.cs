@@ -36,7 +36,7 @@ internal class AdoptChildAction : MultiAction
 
         // Children and older are adopted right after typing; younger ones need the out-of-town
         // pickup step as well.
-        if (this.PersonToAdopt.Age < AgeGroup.Child)
+        if (this.PersonToAdopt?.Age < AgeGroup.Child)
             yield return new PickUpBaby(this.Info);
     }
 
