@@ -63,5 +63,5 @@ internal class BakeFoodAction : MultiAction
     /// The stored item has to be reattached to the map on validation, as it lives off-map during
     /// baking.
     /// </summary>
-    public override bool Validate(Person person) => base.Validate(person) && this.bakingItem?.SetMapAndValidate(person.Map) == true;
+    public override bool Validate(Person person) => base.Validate(person) && this.bakingItem?.SetMapAndValidate(person.Map) != false;
 }
