@@ -32,7 +32,7 @@ internal class BlowOutCandlesAction : MultiAction
     {
         // Taking the candle off the food stops another blow-out, since CanExecute hides the action
         // without one.
-        if (this.Info.GetActionObject<Food>() is { } candle)
+        if (type == CompletionType.Completed && this.Info.GetActionObject<Food>() is { } candle)
             candle.HasCandle = false;
     }
 
