@@ -37,6 +37,7 @@ internal class ReadBabyBookAction : BehaviorAction<ReadBehavior>
 
     protected override void AndThenOnCompleted(CompletionType type)
     {
+        base.AndThenOnCompleted(type);
         // InProgressTime.Minutes is the minutes component, not the total, so this relies on the
         // fifteen-minute limit keeping the session under one hour.
         if (this.InProgressTime.Minutes >= 10)
