@@ -49,7 +49,7 @@ internal class RepairAction : MultiAction
                 // Electrical hazards stop at repair level 10. At level 0 the chance per update is
                 // about 1 in 1500, divided by the speed multiplier, and it shrinks as the level
                 // rises.
-                if (level <= 9 && Random.NextSingle((level + 1) * 1500 / speedMultiplier) <= 0)
+                if (level <= 9 && Random.NextSingle((level + 1) * 1500 / speedMultiplier) < 1)
                 {
                     // A second shock while still under RepairFail can be fatal if dying is
                     // allowed; the first shock only cancels the repair.
