@@ -26,7 +26,8 @@ internal abstract class ScrapProgrammingProjectAction : ProgrammingProjectAction
     protected override void AndThenOnCompleted(CompletionType type) {
         base.AndThenOnCompleted(type);
 
-        // The scrap prompt opens whenever the action ends, whatever the completion type.
-        Project.OpenScrapPrompt(this, this.ProjectType, this.ProjectName);
+        // The scrap prompt opens only when the action completed successfully.
+        if (type == CompletionType.Completed)
+            Project.OpenScrapPrompt(this, this.ProjectType, this.ProjectName);
     }
 }
