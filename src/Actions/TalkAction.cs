@@ -193,9 +193,9 @@ namespace TinyLife.Actions
 					action.Person.GainSkill( SkillType.Communication, 1000 * completion, action.Info );
 				}
 
-				// The extra skill is granted on failure only when GainSkillOnFailure is true, and
-				// on success only when it is false.
-				if( this.GainedSkill.Skill != null && failed == this.GainSkillOnFailure )
+				// The extra skill is always granted on success, and on failure only when
+				// GainSkillOnFailure is true.
+				if( this.GainedSkill.Skill != null && (!failed || this.GainSkillOnFailure) )
 					action.Person.GainSkill( this.GainedSkill.Skill, this.GainedSkill.Amount, action.Info );
 
 				// was romantic with someone who's not my partner
