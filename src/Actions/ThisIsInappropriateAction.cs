@@ -68,9 +68,10 @@ namespace TinyLife.Actions
 			if( type == CompletionType.Completed )
 			{
 				// Both sides run this, each lowering their own friendship toward the other, the
-				// main side by more. Only the partner gets the emotion, from both sides.
+				// main side by more. Only the offender gets the emotion, from the main side.
 				this.Person.ChangeFriendship( this.Partner, this.IsMain ? -800 : -300 );
-				this.Partner.AddEmotion( EmotionModifier.CaughtBeingInappropriate, 3, TimeSpan.FromHours( 1 ), this.Type );
+				if( this.IsMain )
+					this.Partner.AddEmotion( EmotionModifier.CaughtBeingInappropriate, 3, TimeSpan.FromHours( 1 ), this.Type );
 			}
 		}
 	}
