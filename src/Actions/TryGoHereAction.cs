@@ -55,8 +55,9 @@ public class TryGoHereAction : Action
     {
         if (this.PositionsToTry.Count > 0)
         {
-            // Failed positions are not removed, so the same spot may be picked again.
+            // Picked positions are removed, so the same spot is not tried again.
             var pos = Random.GetRandomEntry(this.PositionsToTry);
+            this.PositionsToTry.Remove(pos);
             var info = ActionInfo.FromLocation(this.Person, this.Info.GoalMap, pos.Pos, pos.Floor);
             this.underlying.Initialize<Action>(ActionType.GoHere, info, true);
             return true;
