@@ -124,7 +124,7 @@ class WoodworkingAction : MultiAction
             // This is a per-update chance of about one in 1000 * (level + 2) / speedMultiplier. At
             // level 0 and speed 1 that is 1 in 2000, and at level 8 it is 1 in 10000, so skill
             // makes splinters rarer.
-            if (Action.Random.NextSingle(1000 * (this.Person.GetSkillLevel(SkillType.Woodworking) + 2) / speedMultiplier) <= 0)
+            if (Action.Random.NextSingle(1000 * (this.Person.GetSkillLevel(SkillType.Woodworking) + 2) / speedMultiplier) < 1)
             {
                 this.Person.AddEmotion(EmotionModifier.WoodworkingSplinter, 2, TimeSpan.FromHours(5), this.Type);
                 // A splinter cancels the action but leaves the unfinished woodwork and its
