@@ -93,7 +93,7 @@ class WriteBookAction : WritingAction
 
         // This chance applies only when Entertainment is at or below 75%: about 1 in 5000 /
         // speedMultiplier per update.
-        if (this.Person.GetNeedPercentage(NeedType.Entertainment) <= 0.75f && Action.Random.NextSingle(5000 / speedMultiplier) <= 0)
+        if (this.Person.GetNeedPercentage(NeedType.Entertainment) <= 0.75f && Action.Random.NextSingle(5000 / speedMultiplier) < 1)
         {
             this.Person.AddEmotion(EmotionModifier.WritersBlock, 3, TimeSpan.FromHours(Action.Random.Next(3, 10)), this.Type);
             this.ForceResult = CompletionType.Canceled;
