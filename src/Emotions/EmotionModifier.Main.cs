@@ -418,6 +418,6 @@ public partial class EmotionModifier {
 		// The condition delegates are supplied by FollowAdultAction, with the flag telling apart
 		// the negative variant.
 		Register(new EmotionModifier("FollowAdultPositive", TextureHandler.UiTexture[17, 3], EmotionType.Relaxed, FollowAdultAction.GetEmotionStrength(false)));
-		Register(new EmotionModifier("FollowAdultNegative", TextureHandler.UiTexture[18, 3], EmotionType.Relaxed, FollowAdultAction.GetEmotionStrength(true)));
+		Register(new EmotionModifier("FollowAdultNegative", TextureHandler.UiTexture[18, 3], EmotionType.Uneasy, FollowAdultAction.GetEmotionStrength(true)));
 	}
 }
