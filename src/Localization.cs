@@ -49,7 +49,7 @@ namespace TinyLife {
 				culture = new CultureInfo(language.Replace('_', '-'), true);
 			} catch (CultureNotFoundException e) {
 				ProgramConfig.Logger.Error("Couldn't find culture for language " + language + ", using invariant instead", e);
-				culture = CultureInfo.InvariantCulture;
+				culture = (CultureInfo) CultureInfo.InvariantCulture.Clone();
 			}
 
 			// The currency symbol is a placeholder token, so any currency formatting under this
