@@ -49,6 +49,8 @@ public static class ModLoader
         foreach (var frame in frames)
         {
             var method = frame.GetMethod();
+            if (method?.DeclaringType == null)
+                continue;
             var caller = method.DeclaringType.Assembly;
 
             if (caller == Assembly.GetExecutingAssembly())
