@@ -41,10 +41,10 @@ public class ActionSpot : AbstractSpot
 
     public IEnumerable<Person> GetOccupants(Furniture furniture, bool visualOnly = false, bool includeGroup = false)
     {
-        // People are filtered under the map's access lock, but the query is lazy, so enumeration
-        // happens after the lock is released.
+        // People are filtered under the map's access lock, and the result is collected before
+        // the lock is released.
         lock (furniture.Map.AccessLock)
-            return furniture.Map.InternalPeople.Where(p => p.IsOccupying(furniture, this, visualOnly, includeGroup));
+            return furniture.Map.InternalPeople.Where(p => p.IsOccupying(furniture, this, visualOnly, includeGroup)).ToList();
     }
 
     #region Predefined Lists
