@@ -83,6 +83,9 @@ namespace TinyLife.Objects
             else if (this.ExpirationTime != TimeSpan.Zero)
                 description.Add(Localization.Get(LnCategory.Ui, "ExpiresIn", (this.ExpirationTime - this.Map.Time).ToSimpleLocalizedString()));
 
+            // Without a food type there are no intolerances to describe.
+            if (this.FoodType == null)
+                return;
             var intolerances = string.Join('\n', this.FoodType.GetIntolerancesDescription(true));
             if (intolerances.Length > 0)
                 description.Add(intolerances);
