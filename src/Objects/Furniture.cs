@@ -341,10 +341,10 @@ public class Furniture : MapObject
 
         // Move roofed furniture to the previous floor if no longer pointing at roof (for example after floors were changed)
         if (this.Type.HasCategory(ObjectCategory.RoofAttached)) {
-            // If no roof exists at this floor any more, the object is moved up one floor; the
-            // floor value rises, it does not fall.
+            // If no roof exists at this floor any more, the object is moved down one floor; the
+            // floor value falls, it does not rise.
             if (this.Map.GetRoof(this.Position.ToPoint(), this.Floor.Floor()) == null)
-                this.Floor++;
+                this.Floor--;
         }
 
         return base.Validate();
@@ -892,9 +892,9 @@ public class Furniture : MapObject
         }
 
         this.ParentFurnitureId = parent.Id;
-        // The id is assigned first so that ParentFurniture resolves the parent here; the spot
-        // index is -1 if the spot is not on the parent.
-        this.ParentObjectSpotId = Array.IndexOf(this.ParentFurniture!.Type.Settings.ObjectSpots, spot);
+        // The spot index is looked up on the given parent; it is -1 if the spot is not on the
+        // parent.
+        this.ParentObjectSpotId = Array.IndexOf(parent.Type.Settings.ObjectSpots, spot);
         this.Position = spot.GetLocation(parent, true);
         this.Floor = parent.Floor;
     }
