@@ -254,12 +254,11 @@ namespace TinyLife.Objects
             {
                 list = new List<Memory>();
                 this.Memories.Add(memory.Type.Name, list);
-                // Only the first memory of each type is added to the updating list. Later memories
-                // of the same type are only kept in the type's list.
-                if (memory.Type.ConstructedType != null)
-                    this.UpdatingMemories.Add(memory);
             }
 
+            // Every memory of a type that needs updates is added to the updating list.
+            if (memory.Type.ConstructedType != null)
+                this.UpdatingMemories.Add(memory);
             list.Add(memory);
         }
 
