@@ -41,8 +41,8 @@ public class UnfinishedWoodwork : Furniture
 	}
 
 	/// <summary>
-	/// Without a recipe output and chosen colors the object is invalid, and the base validation is
-	/// never consulted.
+	/// Without a recipe output and chosen colors the object is invalid, and the base validation must
+	/// also pass.
 	/// </summary>
-	public override bool Validate() => this.Recipe?.Output is not null && this.SelectedColors is not null;
+	public override bool Validate() => base.Validate() && this.Recipe?.Output is not null && this.SelectedColors is not null;
 }
