@@ -178,16 +178,17 @@ public class TileTool : Tool
         if (Money < this.activeTile.Price)
             yield break;
 
-        // With Shift or the right trigger held, the flood-fill area is yielded first, then the
-        // code falls through and also yields the hovered tile or the rectangle, so a point may
-        // appear twice.
+        // With Shift or the right trigger held, only the flood-fill area, including the hovered
+        // tile, is yielded.
         if (Input.IsModifierKeyDown(ModifierKey.Shift) || Input.IsDown(Options.Instance.RightTrigger))
         {
             var tiles = new HashSet<Point>();
+            tiles.Add(this.hoveredTile);
             FloodFillTiles(this.hoveredTile, Map.GetTile(this.hoveredTile, CurrentFloor), tiles);
 
             foreach (var tile in tiles)
                 yield return tile;
+            yield break;
         }
 
         if (this.startTile == null)
