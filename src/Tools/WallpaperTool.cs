@@ -41,7 +41,7 @@ public partial class WallpaperTool : Tool {
 
         // Fires every frame the button is held; unchanged surfaces are skipped, so dragging only
         // records actual changes.
-        if (Input.IsAnyDown(MouseButton.Left, Options.Instance.AButton)) {
+        if (Input.IsAnyDown(MouseButton.Left, Options.Instance.AButton) && this.GetMouseCursor() != CursorType.Disallowed) {
             // All surfaces painted in one frame become one undoable entry.
             var undo = new UndoableAction(false);
             var anyChanged = false;
