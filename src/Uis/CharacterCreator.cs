@@ -744,7 +744,7 @@ public class CharacterCreator
 
                         // The current outfit is copied with fresh WornClothes and copied color
                         // arrays, so editing the copy never changes the source outfit.
-                        var newOutfit = new Outfit(this.person.CurrentOutfit.Clothes.ToDictionary(kv => kv.Key, kv => new WornClothes(kv.Value.Type, kv.Value.Colors.ToArray())));
+                        var newOutfit = new Outfit(this.person.CurrentOutfit.Clothes.ToDictionary(kv => kv.Key, kv => new WornClothes(kv.Value.Type, kv.Value.Colors.ToArray()) { FromStorage = kv.Value.FromStorage }));
 
                         this.person.Outfits.Add(newOutfit);
 
