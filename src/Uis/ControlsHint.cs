@@ -50,7 +50,7 @@ namespace TinyLife.Uis {
 			));
 			Register(new ControlsHint(
 				"RotateCamera",
-				(o, gamepad) => gamepad ? new Keybind(Buttons.LeftThumbstickUp, o.RightTrigger) : o.RotateCameraKeybind,
+				(o, gamepad) => gamepad ? new Keybind(Buttons.LeftThumbstickLeft, o.RightTrigger) : o.RotateCameraKeybind,
 				g => g.Mode > GameImpl.GameMode.MainMenu && g.Mode != GameImpl.GameMode.CharacterCreation
 			));
 			Register(new ControlsHint(
