@@ -247,7 +247,7 @@ namespace TinyLife.Utilities {
                         case GenealogyType.Grandchild:
                             return GenealogyType.DistantlyRelated;
                         case GenealogyType.Cousin:
-                            return GenealogyType.Nibling;
+                            return GenealogyType.DistantlyRelated;
                     }
                     break;
                 case GenealogyType.Sibling:
