@@ -371,7 +371,7 @@ namespace TinyLife.World {
                                 color = new(color * 0.6f, 1f);
                             }
                         }
-                        batch.DrawIsoArea((RectangleF) iteratedLot.Area, 0f, color, false, (p, f) => Tile.GetDepth(this, p, f, 125f, false));
+                        batch.DrawIsoArea((RectangleF) iteratedLot.Area, 0f, color, false, (p, f) => Tile.GetDepth(this, p, f, 0.0125f, false));
                     }
                 }
 
