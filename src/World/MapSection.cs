@@ -78,7 +78,7 @@ public class MapSection : JsonTypeSafeGenericDataHolder {
 
         // Runs after loading, before Validate. It relinks each object to the map and registers
         // people, updating objects and ids.
-        foreach (var obj in this.Objects) {
+        foreach (var obj in this.Objects.ToArray()) {
             obj.Map = map;
 
             if (obj is Person p)
