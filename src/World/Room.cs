@@ -53,9 +53,9 @@ namespace TinyLife.World
         public bool Validate()
         {
             IEnumerable<Room> others;
-            // SelectMany is lazy, so the enumeration below runs after the lock is released.
+            // The rooms are copied while the lock is held, so the enumeration below uses that copy.
             lock (this.sectionLock)
-                others = this.CoveredSections.SelectMany(s => s.Rooms);
+                others = this.CoveredSections.SelectMany(s => s.Rooms).ToList();
 
             // the room can't be valid if there already is a smaller one within this one
             foreach (var other in others)
