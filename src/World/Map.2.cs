@@ -770,9 +770,9 @@ namespace TinyLife.World {
         public IEnumerable<(Gravestone Obj, Person Person)> GetStoredDeadPeople() {
             lock (this.AccessLock) {
                 // Graves in household furniture storage are included as well as placed ones. The
-                // query runs lazily, after the lock has been released.
+                // result is collected before the lock is released.
                 return this.sections.Cast<MapSection>().SelectMany(s => s.Objects).Concat(this.households.SelectMany(h => h.FurnitureStorage))
-                    .OfType<Gravestone>().Where(g => g.DeadPerson != null).Select(g => (g, g.DeadPerson));
+                    .OfType<Gravestone>().Where(g => g.DeadPerson != null).Select(g => (g, g.DeadPerson)).ToList();
             }
         }
 

@@ -475,10 +475,9 @@ namespace TinyLife.World
         /// <summary>Gets all persons on this map that belong to the <see cref="Person.IsRegularVisitor"/> group</summary>
         public IEnumerable<Person> GetRegularVisitors()
         {
-            // The lock only covers creating the lazy Where; the filtering itself runs later,
-            // outside the lock, when the caller enumerates.
+            // The people are filtered and collected while the lock is held.
             lock (this.AccessLock)
-                return this.InternalPeople.Where(p => p.IsRegularVisitor);
+                return this.InternalPeople.Where(p => p.IsRegularVisitor).ToList();
         }
 
         /// <summary>
