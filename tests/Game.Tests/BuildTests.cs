@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MLEM.Misc;
+using MLEM.Extensions;
 using MLEM.Ui.Elements;
 using TinyLife;
 using TinyLife.Objects;
@@ -13,7 +14,13 @@ using Xunit;
 namespace Game.Tests;
 
 [Collection("Game")]
-public class BuildTests(GameFixture game) {
+public class BuildTests(GameFixture game) : IDisposable {
+
+    /// <summary>A test that ends in build mode on a lot without a mailbox and trash can leaves a game that can't be quit; the next test starts from household selection.</summary>
+    public void Dispose() => game.Run(() => {
+        if (!GameImpl.Instance.CanSwitchGameModes())
+            GameImpl.Instance.SwitchGameMode(GameImpl.GameMode.SelectHousehold);
+    });
 
     [Fact]
     public void PlaceAndRemoveFurnitureWithUndo() {
@@ -94,6 +101,44 @@ public class BuildTests(GameFixture game) {
         game.Run(() => Assert.Null(walls[1].Opening));
         Assert.Equal(start - 3 * 125, this.Money());
         game.Run(() => Assert.Same(walls[1], GameImpl.Instance.CurrentMap.GetWallBetween<Wall>(from + new Point(1, 0), from + new Point(1, -1), 0)));
+
+        // a click with the wallpaper tool papers the side of the wall pointed at, for the wallpaper's price
+        this.PressTool(nameof(WallpaperTool));
+        this.PressBuy(Localization.Get(LnCategory.BuildMode, "SingleColor"));
+        this.Click(onWall);
+        var wallpapers = game.Run(() => walls[1].Wallpapers.Select(w => w.BaseName).ToArray());
+        Assert.Contains("SingleColor", wallpapers);
+        Assert.Equal(start - 3 * 125 - 8, this.Money());
+
+        // a wallpaper chosen while it was affordable doesn't go up once the money is short of its price
+        this.PressBuy(Localization.Get(LnCategory.BuildMode, "ModernBricks"));
+        game.Run(() => GameImpl.Instance.CurrentHousehold.Money = 10);
+        this.Click(onWall);
+        Assert.Equal(wallpapers, game.Run(() => walls[1].Wallpapers.Select(w => w.BaseName).ToArray()));
+        Assert.Equal(10, this.Money());
+    }
+
+    [Fact]
+    public void FloorTilesAreLaidAndFilled() {
+        var lot = game.CreateHousehold("BuildFloor");
+        this.PressBuildButton();
+        this.PressTool(nameof(TileTool));
+        this.PressBuy(Localization.Get(LnCategory.BuildMode, "ModernBricks"));
+        var tiles = game.Run(() => lot.Area.GetPoints().ToDictionary(p => p, p => GameImpl.Instance.CurrentMap.GetTile(p, 0)));
+        var start = this.Money();
+
+        // a click lays one tile, paying its price less the refunded price of the one it replaces
+        var first = lot.Area.Location + new Point(3, 3);
+        this.Click(TileCenter(first));
+        game.Run(() => Assert.Equal("ModernBricks", GameImpl.Instance.CurrentMap.GetTile(first, 0).BaseName));
+        Assert.Equal(start - (10 - tiles[first].Price), this.Money());
+
+        // with shift held, a click fills the grass around the tile clicked, each tile paid once
+        var clicked = TileCenter(first + new Point(2, 0));
+        this.Frames((clicked, false, [Keys.LeftShift]), (clicked, true, [Keys.LeftShift]), (clicked, false, [Keys.LeftShift]));
+        var changed = game.Run(() => tiles.Where(kv => GameImpl.Instance.CurrentMap.GetTile(kv.Key, 0) != kv.Value).Select(kv => kv.Value).ToArray());
+        Assert.True(changed.Length > 2, $"{changed.Length} tiles laid");
+        Assert.Equal(start - changed.Sum(t => 10 - t.Price), this.Money());
     }
 
     private float Money() => game.Run(() => GameImpl.Instance.CurrentHousehold.Money);
