@@ -449,7 +449,7 @@ namespace TinyLife.Actions
                 Ai = { PassivePriority = p => 50 }
             });
 
-        // Moved here from ActionType.6.cs: these ten fields belong to the same other object model as this file.
+        // Moved here from ActionType.ObjectRules.cs: these ten fields belong to the same other object model as this file.
         // Fridge
         public static readonly ActionType UseFridge = Register(new TypeSettings("UseFridge", ObjectCategory.Fridge)
         {
