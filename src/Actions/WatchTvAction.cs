@@ -55,7 +55,8 @@ public class WatchTvAction : MultiAction
         if (free != null)
         {
             this.Person.EnqueueAction<Action>(ActionType.Sit, free);
-            // Sitting is queued as a separate action, so nothing is yielded here.
+            // Sitting is queued as a separate action. The lone null ends this first stage at once; an
+            // empty list would fail the action.
             yield return null;
         }
         else

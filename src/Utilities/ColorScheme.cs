@@ -14,8 +14,8 @@ namespace TinyLife.Utilities;
 public class ColorScheme : IReadOnlyCollection<Color> {
 
 	/// <summary>
-	/// Each palette is one 1-pixel column of the palette texture, and the region index is the
-	/// palette's column.
+	/// Each palette is one 1-pixel row of the palette texture, and the region index is the
+	/// palette's row.
 	/// </summary>
 	private static readonly UniformTextureAtlas Texture = new(TextureHandler.LoadGameTexture("Textures/ColorSchemes"), 1, 32);
 
