@@ -16,11 +16,8 @@ namespace Game.Tests;
 [Collection("Game")]
 public class BuildTests(GameFixture game) : IDisposable {
 
-    /// <summary>A test that ends in build mode on a lot without a mailbox and trash can leaves a game that can't be quit; the next test starts from household selection.</summary>
-    public void Dispose() => game.Run(() => {
-        if (!GameImpl.Instance.CanSwitchGameModes())
-            GameImpl.Instance.SwitchGameMode(GameImpl.GameMode.SelectHousehold);
-    });
+    /// <summary>A test that ends in build mode on a lot without a mailbox and trash can leaves a game that can't be quit.</summary>
+    public void Dispose() => game.LeaveUnquittableGame();
 
     [Fact]
     public void PlaceAndRemoveFurnitureWithUndo() {

@@ -90,6 +90,15 @@ public sealed class GameFixture : IDisposable {
         });
     }
 
+    /// <summary>
+    /// A test may end in a game that can't be quit (an incomplete person in the creator, a lifted lot, build mode on a lot
+    /// without its required objects); this sends it to household selection, so the next test can start.
+    /// </summary>
+    public void LeaveUnquittableGame() => this.Run(() => {
+        if (!GameImpl.Instance.CanSwitchGameModes())
+            GameImpl.Instance.SwitchGameMode(GameImpl.GameMode.SelectHousehold);
+    });
+
     /// <summary>Leaves a running game through the in-game menu's "quit to main menu", as a player does.</summary>
     public void ReturnToMainMenu() {
         if (this.Run(() => GameImpl.Instance.Mode) == GameImpl.GameMode.MainMenu)

@@ -20,12 +20,11 @@ namespace Game.Tests;
 [Collection("Game")]
 public class HouseholdTests(GameFixture game) : IDisposable {
 
-    /// <summary>A failed test may leave what can't be left (an incomplete person in the creator, a lifted lot) or world editing on; the next test starts from the main menu.</summary>
-    public void Dispose() => game.Run(() => {
-        Debug.EditWorld = false;
-        if (!GameImpl.Instance.CanSwitchGameModes())
-            GameImpl.Instance.SwitchGameMode(GameImpl.GameMode.SelectHousehold);
-    });
+    /// <summary>A failed test may leave world editing on, or a game that can't be quit; the next test starts from the main menu.</summary>
+    public void Dispose() {
+        game.Run(() => Debug.EditWorld = false);
+        game.LeaveUnquittableGame();
+    }
 
     [Fact]
     public void BrowseMapAndInspectLot() {
