@@ -771,8 +771,6 @@ namespace TinyLife.Actions {
             ActionArgument[] arguments = new ActionArgument[Math.Min(Random.Next(1, type.Settings.MaximumArguments + 1), validArguments.Count)];
             // The drawn count is capped at the number of valid arguments, so no valid arguments
             // gives an empty array, not null. Null is kept for "arguments not possible at all".
-            if (validArguments.Count < arguments.Length)
-                return Array.Empty<ActionArgument>();
 
             for (int i = 0; i < arguments.Length; i++) {
                 var argument = Random.GetRandomWeightedEntry(validArguments, kv => kv.Item2);
