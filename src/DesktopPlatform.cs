@@ -15,15 +15,15 @@ public class DesktopPlatform : MlemPlatform.DesktopGl<TextInputEventArgs>
     }
 
     /// <summary>
-    /// Every SDK is asked at once and all are awaited. Non-null answers are joined in SDK order; if
-    /// none returns text, the result is null.
+    /// The SDKs are asked in order, one at a time; the first one that returns text ends the search.
+    /// If none returns text, the result is null.
     /// </summary>
     public override async Task<string?> OpenOnScreenKeyboard(string title, string description, string defaultText, bool usePasswordMode)
     {
-        var keyboards = GameImpl.Instance.Sdks.Select(s => s.OpenOnScreenKeyboard(title, description, defaultText, usePasswordMode));
-        var resultTasks = await Task.WhenAll(keyboards);
-        var result = resultTasks.Where(s => s != null).ToArray();
-        return result.Length > 0 ? string.Concat(result) : null;
+        foreach (var sdk in GameImpl.Instance.Sdks)
+            if (await sdk.OpenOnScreenKeyboard(title, description, defaultText, usePasswordMode) is { } result)
+                return result;
+        return null;
     }
 
     public override void OpenLinkOrFile(string link)
