@@ -746,8 +746,8 @@ namespace TinyLife.Objects {
                         // uses.
                         var mems = list.Where(m => m.GetType() == typeof(T) && (condition == null || condition((T)m)));
                         if(toKeep > 0)
-                            mems = mems.OrderBy(m => m.TimeOccured).Skip(toKeep);
-                        foreach(var remove in mems) {
+                            mems = mems.OrderByDescending(m => m.TimeOccured).Skip(toKeep);
+                        foreach(var remove in mems.ToList()) {
                             list.Remove(remove);
                             removed++;
                         }
