@@ -274,7 +274,7 @@ public partial class Map : JsonTypeSafeGenericDataHolder {
                 if (!minorUpdate && (currentMode == IUpdatingObject.UpdateMode.Minor || newMode == IUpdatingObject.UpdateMode.Minor))
                     return false; // no minor updates on this frame
 
-                if (!activeUpdate && (currentMode == IUpdatingObject.UpdateMode.MajorIfActive || newMode == IUpdatingObject.UpdateMode.AlwaysMajor))
+                if (!activeUpdate && (currentMode == IUpdatingObject.UpdateMode.MajorIfActive || newMode == IUpdatingObject.UpdateMode.MajorIfActive))
                     return false; // no active updates on this frame
 
                 // A null previous mode means the object is not yet in any list. Otherwise it is
