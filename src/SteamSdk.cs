@@ -556,12 +556,11 @@ namespace TinyLife
                     string prevText = button.Text.Text;
                     button.Text.Text = Localization.Get(LnCategory.Ui, "SharingToSteam");
                     // The temp directory is named after the item, so two items with the same name
-                    // share it. File.Copy throws if a file from an earlier failed upload is still
-                    // there.
+                    // share it. A file left there by an earlier failed upload is overwritten.
                     DirectoryInfo tempDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name));
                     foreach (string file in filesToUpload())
                     {
-                        File.Copy(file, Path.Combine(tempDir.FullName, Path.GetFileName(file)));
+                        File.Copy(file, Path.Combine(tempDir.FullName, Path.GetFileName(file)), true);
                     }
                     // Steam uploads the whole folder, so only the listed files are copied in to
                     // keep other files out of the item.
@@ -693,9 +692,9 @@ namespace TinyLife
             try
             {
                 string text = Path.Combine(Path.GetTempPath(), save);
-                // CreateFromDirectory throws if the temp zip already exists, e.g. one left behind
-                // by a failed earlier run. The catch below then logs the error and leaves the
-                // cloud copy unchanged.
+                // CreateFromDirectory throws if the temp zip already exists, so one left behind by
+                // a failed earlier run is deleted first.
+                File.Delete(text);
                 ZipFile.CreateFromDirectory(SaveHandler.GetSaveDir(save).FullName, text);
                 SteamRemoteStorage.FileWrite(save, File.ReadAllBytes(text));
                 File.Delete(text);
