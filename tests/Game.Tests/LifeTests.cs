@@ -171,6 +171,19 @@ public class LifeTests(GameFixture game) {
         OpenTab(StatType.Relationships);
         Assert.Contains(other.FullNamePronouns, StatsTexts());
         game.Run(() => Assert.Equal(RelationshipType.Friends, Selected().GetRelationship(other, false).Type));
+        game.Run(() => {
+            // a memory of the relationship that is added again replaces the one before
+            var rel = Selected().GetRelationship(other, false);
+            rel.AddMemory<Memory>(MemoryType.HadFirstKiss);
+            rel.AddMemory<Memory>(MemoryType.HadFirstKiss);
+            Assert.Single(rel.GetMemories<Memory>(MemoryType.HadFirstKiss));
+            // of the actions done, the newest are kept and the oldest forgotten
+            var done = MemoryType.ActionDone[ActionType.Talk];
+            var time = Selected().Map.Time;
+            foreach (var hours in new[] {3, 2, 1})
+                Selected().AddMemory<Memory>(done, null, 2, time - TimeSpan.FromHours(hours));
+            Assert.Equal(new[] {time - TimeSpan.FromHours(2), time - TimeSpan.FromHours(1)}, Selected().GetMemories<Memory>(done).Select(m => m.TimeOccured).Order());
+        });
 
         Cheat($"Forget {name}");
         OpenTab(StatType.About);
@@ -558,6 +571,15 @@ public class LifeTests(GameFixture game) {
         });
         game.WaitUntil(() => GameImpl.Instance.CurrentMaps.Count == 2 && Ui.Get("LoadingScreen") == null && Ui.Get("Transition") == null, 120);
         var other = game.Run(() => GameImpl.Instance.CurrentMaps["Village"]);
+        // someone who comes to the map that isn't active joins the people updated while it is active only with the
+        // map's next passive update, so they aren't given the time that piled up before they came
+        game.Run(() => {
+            var arrived = Person.Create(other, new Random(1), AgeGroup.Adult, false);
+            other.AddObject(arrived);
+            other.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)), TimeSpan.Zero, 1);
+            Assert.DoesNotContain(arrived, other.UpdatingObjects[IUpdatingObject.UpdateMode.MajorIfActive]);
+            other.RemoveObject(arrived);
+        });
         game.Run(() => Ui.Get("Options").Element.OnPressed(Ui.Get("Options").Element));
         game.WaitUntil(() => Ui.Get("Options") == null);
         game.Run(() => Ui.Remove("InGameMenu"));
